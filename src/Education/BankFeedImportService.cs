@@ -1,3 +1,4 @@
+using VALNEVIK.Huxley.API.BankFeeds;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
@@ -9,7 +10,6 @@ using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.Factory;
 using VALNEVIK.Huxley.Domain.LLBLGen.API;
-using VALNEVIK.Huxley.ServiceModel;
 using VALNEVIK.Huxley.Services.API.Core;
 using VALNEVIK.Huxley.Services.Core;
 using System;
@@ -20,6 +20,9 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Education
 {
     public class BankFeedImportTransaction : IBankFeedImportTransaction
     {
+        public string TransactionId { get; set; }
+        public int TransactionCode { get; set; }
+        public string Reference { get; set; }
         public DateTime Date { get; set; }
         public decimal Amount { get; set; }
         public bool IsCredit { get; set; }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using VALNEVIK.Huxley.Domain.LLBLGen.DTOs;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.BankFeeds;
 using VALNEVIK.Huxley.API.Core.Validation;

@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using System.Linq;
+using VALNEVIK.Huxley.API.BankFeeds;
+using VALNEVIK.Huxley.Domain.LLBLGen.API;
+using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
+
+namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
+{
+    public class BankFeedAccountRepository : IBankFeedAccountRepository
+    {
+        public ISAPIBankFeedAccount GetNewBankFeedAccount()
+        {
+            return new BankFeedAccountEntity();
+        }
+
+        public IEnumerable<IBankFeedAccount> GetBankFeedAccountsByAccountIds(IAdapterContext context, int[] accountIds)
+        {
+            return BankFeedAccounts(context).Where(account => account.AccountId.HasValue && accountIds.Contains(account.AccountId.Value)).ToList();
+        }
+
+        public void AddBankFeedAccount(IAdapterContext context, ISAPIBankFeedAccount bankFeedAccount)
+        {
+            context.Write(database => database.Save((BankFeedAccountEntity)bankFeedAccount));
+        }
+
+        /// <summary>
+        /// The stored feed accounts, each holding its stored AccountId as the value its changes are measured from.
+        /// </summary>
+        private static IEnumerable<BankFeedAccountEntity> BankFeedAccounts(IAdapterContext context)
+        {
+            return context.Fetch<BankFeedAccountEntity>().Select(account =>
+            {
+                account.AccountIdDbValue = account.AccountId;
+                return account;
+            });
+        }
+    }
+}

@@ -1,0 +1,18 @@
+// Stand-in for the host's configuration settings, as far as bank feeds read them.
+namespace VALNEVIK.Huxley.API.Core
+{
+    public interface IHuxleyConfigurationSettings
+    {
+        string BankFeedsUrl { get; }
+        string BankFeedsUrlSourceParameter { get; }
+        int BankFeedsRequestTimeout { get; }
+        string BankFeedsAutoMatchQueueConnectionString { get; }
+        string BankFeedsAutoMatchQueueName { get; }
+        bool IsRecordSuggestionDismissalFilterEnabled { get; }
+        bool IsMatchTransactionByAvailableInformationRuleEnabled { get; }
+        bool IsMatchTransactionByInvoiceNumberAndCustomerNameRuleEnabled { get; }
+        bool IsMatchTransactionByBillNumberAndSupplierNameRuleEnabled { get; }
+        bool IsMatchTransactionForInvoiceOrBillBySameAmountRuleEnabled { get; }
+        bool IsMatchTransactionByRefundRuleEnabled { get; }
+    }
+}
