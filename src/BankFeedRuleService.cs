@@ -16,7 +16,6 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
     using VALNEVIK.Huxley.LiveServices.Services.API;
     using VALNEVIK.Huxley.Services.API.Core;
     using VALNEVIK.Huxley.Services.Validation;
-    using VALNEVIK.Huxley.ServiceModel;
     using VALNEVIK.Huxley.ValidationFramework;
 
     [EndpointContract(typeof(IBankFeedRuleService))]

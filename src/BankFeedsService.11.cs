@@ -15,7 +15,6 @@ using VALNEVIK.Huxley.API.BankFeeds;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Configuration;
-using VALNEVIK.Huxley.ServiceModel;
 using VALNEVIK.Huxley.Services.API.EntityServices;
 using VALNEVIK.Huxley.Services.Core;
 using VALNEVIK.Huxley.Services.API.Core;

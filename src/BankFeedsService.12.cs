@@ -6,20 +6,18 @@ using System.Transactions;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Configuration;
-using VALNEVIK.Huxley.API.Core.Events;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.BankFeeds;
+using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Services.BankFeeds;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.BusinessLayer.Entities;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
-using VALNEVIK.Huxley.BusinessLayer.Framework.Logic;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Utilities;
 using VALNEVIK.Huxley.Core;
-using VALNEVIK.Huxley.Core.MultiMatch.DTOs;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.Factory;
@@ -28,14 +26,11 @@ using VALNEVIK.Huxley.Domain.LLBLGen.API;
 using VALNEVIK.Huxley.Domain.LLBLGen.DTOs;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Services;
-using VALNEVIK.Huxley.Services.ARLiveBridge;
-using VALNEVIK.Huxley.Services.Accounting.BusinessEntityServices;
 using VALNEVIK.Huxley.Services.Accounting.EventManagement.CashPaymentService;
 using VALNEVIK.Huxley.Services.Accounting.EventManagement.CashReceiptService;
 using VALNEVIK.Huxley.Services.Core;
 using VALNEVIK.Huxley.Utilities;
 using VALNEVIK.Huxley.ValidationFramework;
-using VALNEVIK.Huxley.ServiceModel;
 using VALNEVIK.Huxley.Services.API.Core;
 using VALNEVIK.Huxley.Services.API.EntityServices;
 
@@ -128,7 +123,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             var repo = _repositoryFactoryManager.CreateRepository<IBankFeedsRepository>();
             using (var context = _repositoryFactoryManager.CreateAdapterContext(CompanyFile.Connection))
             {
-                return repo.GetBankFeedJournalLinesByBankFeedIds(context, bankFeedTransactionIds);
+                return repo.GetBankFeedJournalLinesByBankFeedTransactionIds(context, bankFeedTransactionIds);
             }
         }
 

@@ -3,66 +3,30 @@ using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.Huxley.Domain.LLBLGen;
 using VALNEVIK.Huxley.API.Configuration;
-using VALNEVIK.Huxley.API.Entities.SOPT;
-using VALNEVIK.Huxley.BusinessLayer.Audit;
-using VALNEVIK.Huxley.API.Entities.SysUsers;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
-using VALNEVIK.Huxley.BusinessLayer.Framework.Query;
-using VALNEVIK.Huxley.BusinessLayer.PayrollDataFeeds;
-using VALNEVIK.Huxley.ServiceModel;
 using VALNEVIK.Huxley.Services.API.Core;
 using VALNEVIK.Huxley.Services.API.EntityServices;
 using VALNEVIK.Huxley.Services.Core;
 using VALNEVIK.Huxley.VersionIndependent.Utilities.Logging;
 using VALNEVIK.Huxley.Utilities.EventEmitter;
-using VALNEVIK.Huxley.Utilities.EventEmitter.ELEventPayloadV6;
-using VALNEVIK.Inspire.MY.BankFeeds.ServiceModel.Messages.Transactions;
-using VALNEVIK.Inspire.MY.BankFeeds.ServiceModel.Messages.Transactions.ApproveBankFeedJournalLines;
-using VALNEVIK.Inspire.MY.BankFeeds.ServiceModel.Messages.Transactions.UnapproveBankFeedJournalLines;
 using VALNEVIK.Huxley.API.Services.BankFeeds;
-using VALNEVIK.Huxley.Services.API.Validators.Validators.Entities.BankFeed;
-using VALNEVIK.Huxley.VersionIndependent.DataAccessHelper;
-using VALNEVIK.Huxley.BusinessLayer.BankFeeds.BankFeedsAutoMatch;
-using VALNEVIK.Inspire.MY.BankFeeds.ServiceModel.Messages;
 using Newtonsoft.Json;
-using Converters = VALNEVIK.Inspire.MY.BankFeeds.ServiceModel.Converters;
-using VALNEVIK.Inspire.MY.BankFeeds.ServiceModel.Messages.Transactions.GetHistory;
-using VALNEVIK.Huxley.Services.API.Validators.Validators.Entities.BankFeeds;
-using VALNEVIK.Huxley.LiveServices.Repositories;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
-using VersionIndependentDataAccessHelper.CommandText;
 using System.Data.Common;
 using VALNEVIK.Huxley.Utilities;
-using VersionIndependentDataAccessHelper;
-using VALNEVIK.Huxley.LiveServices.Repositories.CompanyFile;
 using System.Collections;
 using VALNEVIK.Huxley.API.Entities;
-using BankFeedsRefactor = VALNEVIK.Inspire.MY.BankFeeds.ServiceModel.Converters.BankFeedsRefactor;
 using VALNEVIK.Huxley.Domain.LLBLGen.API;
-using VALNEVIK.Huxley.Domain.LLBLGen.QueryableExtensions;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.BankFeeds;
-using VALNEVIK.Huxley.Utilities.Verifiers;
-using VALNEVIK.Huxley.Domain.LLBLGen.CodeGenerated;
-using SD.LLBLGen.Pro.ORMSupportClasses;
-using VALNEVIK.Huxley.API.BankFeeds.RecoJournalLines;
-using VALNEVIK.Huxley.Services.API.Entities;
 using System.Transactions;
-using VALNEVIK.Huxley.API.Caching.Interfaces;
-using VALNEVIK.Huxley.Services.API.Publishers.BankFeeds;
-using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses.HelperClasses;
 using VALNEVIK.Huxley.LiveServices.Services.BankFeeds;
-using VALNEVIK.Huxley.Utilities.EventEmitter.Events;
 using System.Collections.Concurrent;
-using VALNEVIK.Huxley.Utilities.EventEmitter.Wrapper;
-using VALNEVIK.Huxley.Collections;
 
 namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 {
-    using static VALNEVIK.Huxley.API.Entities.DotNetExtensions.ObjectExtensions;
-    using static VALNEVIK.Huxley.Domain.LLBLGen.API.SapiExtensions;
 
     public partial class BankFeedsService : VALNEVIK.Huxley.Services.Core.Service, ISAPIBankFeedsService
     {

@@ -6,7 +6,6 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 	using VALNEVIK.Huxley.API.Core.Validation;
 	using VALNEVIK.Huxley.API.Entities;
 	using VALNEVIK.Huxley.API.Entities.Lines;
-	using VALNEVIK.Huxley.API.Sorting;
 	using VALNEVIK.Huxley.API.Services.Accounting;
 	using VALNEVIK.Huxley.API.Services.BankFeeds;
 	using VALNEVIK.Huxley.API.Services.Core;
@@ -14,25 +13,13 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 	using VALNEVIK.Huxley.API.ValueObjects;
 	using VALNEVIK.Huxley.BusinessLayer;
 	using VALNEVIK.Huxley.BusinessLayer.ValueObjects;
-	using VALNEVIK.Huxley.BusinessLayer.Sorting;
 	using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
-	using VALNEVIK.Huxley.BusinessLayer.Helpers;
-	using VALNEVIK.Huxley.BusinessLayer.ValidationFramework;
-	using VALNEVIK.Huxley.BusinessLayer.ValidationFramework.Core;
 	using VALNEVIK.Huxley.DataAccessLayer;
-	using VALNEVIK.Huxley.DataAccessLayer.EntityCollections;
 	using VALNEVIK.Huxley.Domain.LLBLGen.API;
 	using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
-	using VALNEVIK.Huxley.ErrorHandling;
-	using VALNEVIK.Huxley.ErrorHandling.FaultContracts;
-	using VALNEVIK.Huxley.LiveServices.Repositories;
 	using VALNEVIK.Huxley.Services;
 	using VALNEVIK.Huxley.Services.API.EntityServices;
-	using VALNEVIK.Huxley.Services.API.Validation;
 	using VALNEVIK.Huxley.Services.Core;
-	using VALNEVIK.Huxley.Services.Core.Security;
-	using VALNEVIK.Huxley.Services.CustomizationKernel;
-	using VALNEVIK.Huxley.Utilities.Annotations;
 	using System;
 	using System.Collections.Generic;
 	using System.ComponentModel;
@@ -107,7 +94,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 				{
 					// If allocations is empty, this property is never set and the event is saved
 					// with no lines.
-					cashReceiptEvent.Properties.Add(API.Entities.EventPropertyKeys.IsTaxInclusiveOnScreen, new PropertyObject(bankFeedRuleAllocationEntity.TaxInclusive));
+					cashReceiptEvent.Properties.Add(VALNEVIK.Huxley.API.Entities.EventPropertyKeys.IsTaxInclusiveOnScreen, new PropertyObject(bankFeedRuleAllocationEntity.TaxInclusive));
 				}
 			}
 
@@ -116,7 +103,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 			// abort it with an exception. Warnings alone still let the save through.
 			if (cashReceiptEvent.IsNew)
 			{
-				var result = this.RunInNewStack(this.CompanyFile, cashReceiptEvent);
+				var result = RunInNewStack(this.CompanyFile, cashReceiptEvent);
 
 				if (result == null)
 				{
@@ -206,14 +193,14 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 
 				if (lineCount == 1)
 				{
-					cashPaymentEvent.Properties.Add(API.Entities.EventPropertyKeys.IsTaxInclusiveOnScreen, new PropertyObject(bankFeedRuleAllocationEntity.TaxInclusive));
+					cashPaymentEvent.Properties.Add(VALNEVIK.Huxley.API.Entities.EventPropertyKeys.IsTaxInclusiveOnScreen, new PropertyObject(bankFeedRuleAllocationEntity.TaxInclusive));
 				}
 			}
 
 			int? spendMoneyIdWithoutUpdatingNumber = null;
 			if (cashPaymentEvent.IsNew)
 			{
-				var result = this.RunInNewStack(this.CompanyFile, cashPaymentEvent);
+				var result = RunInNewStack(this.CompanyFile, cashPaymentEvent);
 
 				if (result == null)
 				{
@@ -250,7 +237,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 		{
 			string finalEventId = null;
 			var bankFeedTransactionType = new BankFeedTransactionTypeHelper().GetTransactionType(bankFeedProposedlLine.TransactionCode, bankFeedAccount);
-			if (bankFeedTransactionType != BankFeedTransactionType.Deposit)
+			if (bankFeedTransactionType != BankFeedTransactionType.DepositTransaction)
 			{
 				finalEventId = Core.Languages.ElectronicFundsTransferAbbreviation;
 			}

@@ -5,45 +5,21 @@ using VALNEVIK.Huxley.API.BankFeeds;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Enums;
-using VALNEVIK.Huxley.API.Metadata;
-using VALNEVIK.Huxley.API.Permissions;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.BankFeeds;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.BusinessLayer.Entities;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
-using VALNEVIK.Huxley.BusinessLayer.IBankFeedsRepository;
-using VALNEVIK.Huxley.BusinessLayer.IRepositories;
-using VALNEVIK.Huxley.CustomErrorTypes;
 using VALNEVIK.Huxley.Domain.LLBLGen.DTOs;
-using VALNEVIK.Huxley.DataAccessLayer.MetadataFramework;
-using VALNEVIK.Huxley.Domain.LLBLGen.Enums;
-using VALNEVIK.Huxley.LiveServices.Repositories.BankFeeds;
 using VALNEVIK.Huxley.LiveServices.Services.BankFeeds.BankFeedsResultModel;
-using VALNEVIK.Huxley.LiveServices.Services.BankFeeds.BankFeedsServiceModel;
-using VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Parsers.SpendMoney;
-using VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Parsers.TransferMoney;
-using VALNEVIK.Huxley.ServiceModel;
-using VALNEVIK.Huxley.Services.API.BankFeeds;
 using VALNEVIK.Huxley.Services.API.EntityServices;
-using VALNEVIK.Huxley.Services.API.EntityServices.BusinessEvents;
-using VALNEVIK.Huxley.Services.API.Serialisation.JsonConverters;
 using VALNEVIK.Huxley.Services.Core;
 using VALNEVIK.Huxley.Utilities;
 using VALNEVIK.Huxley.VersionIndependent.Utilities;
-using BankModel = VALNEVIK.Huxley.API.BankFeeds.Model;
 
 namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 {
     using VALNEVIK.Huxley.API.Core;
-    using VALNEVIK.Huxley.API.Core.Exceptions;
-    using VALNEVIK.Huxley.API.Services.BankFeeds.Core;
-    using VALNEVIK.Huxley.BusinessLayer.IRepositories.BankFeeds;
-    using VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Parsers.ApplyCredit;
-    using VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Parsers.AssignFunds;
-    using VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Parsers.ReceiveMoney;
-    using VALNEVIK.Huxley.Services.API.BankFeeds.BankFeedModels;
-    using VALNEVIK.Huxley.Services.API.Serialisation.Json;
     using Unit = VALNEVIK.Huxley.LiveServices.Services.BankFeeds.BankFeedsResultModel.Unit;
 
     public partial class BankFeedsService : Service, ISAPIBankFeedsService

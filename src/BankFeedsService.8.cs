@@ -12,11 +12,10 @@ using VALNEVIK.Huxley.BusinessLayer.Entities;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.LiveServices.Services.BankFeeds;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
-using VALNEVIK.Huxley.ServiceModel;
 using VALNEVIK.Huxley.Services.API.EntityServices;
 using VALNEVIK.Huxley.Services.Core;
 using VALNEVIK.Huxley.Utilities;
-using static VALNEVIK.Huxley.LiveServices.Services.BankFeeds.BankFeedsResultModel;
+using VALNEVIK.Huxley.LiveServices.Services.BankFeeds.BankFeedsResultModel;
 
 namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 {

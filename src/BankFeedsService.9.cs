@@ -8,76 +8,20 @@ using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.BankFeeds;
-using VALNEVIK.Huxley.API.Services.ExpressionImport;
-using VALNEVIK.Huxley.API.ValidationService.Validation;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
-using VALNEVIK.Huxley.BusinessLayer.Framework.Logic;
-using VALNEVIK.Huxley.BusinessLayer.Logic.Core;
-using VALNEVIK.Huxley.BusinessLayer.Logic.MerchantServices;
-using VALNEVIK.Huxley.BusinessLayer.Logic.Utils;
-using VALNEVIK.Huxley.BusinessLayer.Logic.ValidationBases;
-using VALNEVIK.Huxley.Dataaccessobjects;
-using VALNEVIK.Huxley.DataAccess.Sync.LogicInterfaces;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Utilities;
-using VALNEVIK.Huxley.BusinessLayer.Logic.Core.AdapterContext.Utils;
-using VALNEVIK.Huxley.BusinessLayer.Logic.Core.Events;
-using VALNEVIK.Huxley.Constants;
-using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.AdapterFetch;
-using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.HelperClasses;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.Factory;
-using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.Payrolls;
-using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.PaySuper;
-using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.Reports;
-using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.TaskRunnerRepository;
 using VALNEVIK.Huxley.Domain.LLBLGen.API;
-using VALNEVIK.Huxley.Domain.LLBLGen.API.Core;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
-using VALNEVIK.Huxley.DomainLLBLLite.Querytypes;
-using VALNEVIK.Huxley.DomainLLBLLite.Querytypes.Queries;
-using VALNEVIK.Huxley.DomainLLBLLite.Querytypes.Queries.PaySuper;
-using VALNEVIK.Huxley.DomainLLBLLite.Querytypes.Queries.PaySuper.StpScenario;
-using VALNEVIK.Huxley.DomainLLBLLite.Querytypes.Queries.Reports;
-using VALNEVIK.Huxley.DomainLLBLLite.Querytypes.Queries.TaskRunners;
-using VALNEVIK.Huxley.DprintLib;
-using VALNEVIK.Huxley.Entities;
-using VALNEVIK.Huxley.EntityFrameworkCore.ValidationLogic;
-using VALNEVIK.Huxley.EntityFrameworkCore.ValidationLogic.BusinessEvents;
-using VALNEVIK.Huxley.EntityFrameworkCore.ValidationLogic.MTD;
-using VALNEVIK.Huxley.EntityFrameworkCore.ValidationLogic.MTD.Moss;
-using VALNEVIK.Huxley.LiveServices.Repositories.PaySuper;
-using VALNEVIK.Huxley.Messaging;
-using VALNEVIK.Huxley.Messaging.Azure;
 using VALNEVIK.Huxley.Presentation.API;
-using VALNEVIK.Huxley.PresentationEntities;
-using VALNEVIK.Huxley.ResultsApi;
-using VALNEVIK.Huxley.ResultsApi.Contracts;
-using VALNEVIK.Huxley.ResultsApi.Model;
-using VALNEVIK.Huxley.ResultsApi.Payrolls.PayrollDeductionItem;
-using VALNEVIK.Huxley.ResultsApi.Payrolls.PayrollIncomeItem;
-using VALNEVIK.Huxley.ResultsApi.PaySuper.PaySuperFunds;
-using VALNEVIK.Huxley.ResultsApiEntityMapper.Contracts.Mappers;
 using VALNEVIK.Huxley.Services.Core;
 using VALNEVIK.Huxley.Services.API.Core;
 using VALNEVIK.Huxley.Services.API.EntityServices;
-using VALNEVIK.Huxley.Services.API.LookupStrings;
-using VALNEVIK.Huxley.Services.Enums;
-using VALNEVIK.Huxley.Services.Interface;
-using VALNEVIK.Huxley.Services.Logic.ValidationBases;
-using VALNEVIK.Huxley.Services.Reporting.EntityLookups;
-using VALNEVIK.Huxley.ServiceModel;
-using VALNEVIK.Huxley.Shared.Base.BAS;
-using VALNEVIK.Huxley.Shared.Base.Behaviours;
-using VALNEVIK.Huxley.Shared.Base.Events;
-using VALNEVIK.Huxley.Shared.Base.Logging;
 using VALNEVIK.Huxley.Utilities;
-using VALNEVIK.Huxley.Utilities.Crypto;
 using VALNEVIK.Huxley.Utilities.General;
-using VALNEVIK.Huxley.Utilities.Interfaces;
 using VALNEVIK.Huxley.ValidationFramework;
-using VALNEVIK.Huxley.API.FeatureModification;
-using CONSTANTS = VALNEVIK.Huxley.Constants;
 
 namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 {
@@ -116,7 +60,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                 {
                     new ValidationResult
                     {
-                        PropertyName = nameof(request.Id),
+                        PropertyName = nameof(request.BankFeedTransactionId),
                         Severity = Severity.Error,
                         Code = ValidationCodes.TheSelectedDiscountDoesNotExist
                     }
@@ -144,7 +88,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                         // not just the lines that were passed in.
                         var bankFeedTransactionIds = bankFeedJournalLines.Select(bfl => bfl.BankFeedTransactionId).ToArray();
                         var bankFeedJournalLinesFull = bankFeedsRepository
-                            .GetBankFeedJournalLinesByBankFeedIds(ctx, bankFeedTransactionIds);
+                            .GetBankFeedJournalLinesByBankFeedTransactionIds(ctx, bankFeedTransactionIds);
 
                         // This path runs no reconciliation validation, unlike
                         // UnapproveTransaction.

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Huxley.IAPI;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.BankFeeds;
 using VALNEVIK.Huxley.API.Configuration;
@@ -18,7 +17,6 @@ using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.BusinessLayer.API.Repositories;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Utilities;
-using VALNEVIK.Huxley.Core.Interfaces;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.Factory;
@@ -29,13 +27,10 @@ using VALNEVIK.Huxley.Presentation.API;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using VALNEVIK.Huxley.Services.API.Core;
 using VALNEVIK.Huxley.Services.API.EntityServices;
-using VALNEVIK.Huxley.Services.API.Events;
 using VALNEVIK.Huxley.Services.Core;
-using VALNEVIK.Huxley.ServiceModel;
 using VALNEVIK.Huxley.Utilities;
 using VALNEVIK.Huxley.Utilities.EventEmitter;
 using VALNEVIK.Huxley.VersionIndependent.Utilities.Logging;
-using Huxley.Services.System;
 using IBankFeedsDataObject = VALNEVIK.Huxley.LiveServices.Services.BankFeeds.BankFeedsResultModel.IBankFeedsDataObject;
 using IBankFeedAccount = VALNEVIK.Huxley.API.BankFeeds.IBankFeedAccount;
 
@@ -338,7 +333,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                 // on whatever set it before this call.
                 feedRequestResult.NewFeedInfo = newFeedsInfo;
 
-                if (feedRequestResult.EntitlementStatus == BankFeedEntitlementStatus.BankFeedEntitlementStatusUnknown)
+                if (feedRequestResult.EntitlementStatus == BankFeedEntitlementStatus.Unknown)
                 {
                     _logger.Information(string.Format("New unknown entitlement status -{0}- is returned from translator.", feedResult.EntitlementStatus));
                 }

@@ -12,7 +12,6 @@ using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.Factory;
 using VALNEVIK.Huxley.Domain.LLBLGen.DTOs;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.LiveServices.Services.BankFeeds.MatchTransactionRules;
-using VALNEVIK.Huxley.ServiceModel;
 using VALNEVIK.Huxley.Services.Core;
 using VALNEVIK.Huxley.Utilities;
 

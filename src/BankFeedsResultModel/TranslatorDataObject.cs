@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.BankFeeds;
 using VALNEVIK.Huxley.API.Services.BankFeeds;
-using VALNEVIK.Huxley.IAPI;
 
 namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.BankFeedsResultModel
 {

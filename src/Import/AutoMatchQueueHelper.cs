@@ -41,7 +41,7 @@ public class AutoMatchQueueHelper : IAutoMatchQueueHelper
         {
             CloudQueue queue = GetQueue();
             CloudQueueMessage cloudMessage = new CloudQueueMessage(JsonConvert.SerializeObject(new AutoMatchRequest { CompanyFileId = companyFileId, FeedIds = new []{translatorAccountId}, MessageId = System.Guid.NewGuid().ToString()}));
-            queue.AddMessage(cloudMessage);
+            queue.AddMessageAsync(cloudMessage).GetAwaiter().GetResult();
         }
         catch (Exception ex)
         {

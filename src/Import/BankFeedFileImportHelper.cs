@@ -8,7 +8,6 @@ using VALNEVIK.Huxley.Domain.LLBLGen.API;
 using VALNEVIK.Huxley.API.BankFeeds;
 using VALNEVIK.Huxley.API.Services.BankFeeds;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds;
-using VALNEVIK.Huxley.Domain.LLBLGen.Contracts.BankFeeds;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.Factory;
 using VALNEVIK.Huxley.Utilities;
 using VALNEVIK.Huxley.Utilities.Context;

@@ -10,18 +10,15 @@ using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.Factory;
 using VALNEVIK.Huxley.Domain.LLBLGen.API;
-using VALNEVIK.Huxley.Domain.LLBLGen.API.BankFeeds;
 using VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Education;
 using VALNEVIK.Huxley.Services.API;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.Entities;
-using VALNEVIK.Huxley.ApprovalServices.Common.BankFeeds.EventPayload;
 using VALNEVIK.Huxley.Services.API.Core;
 using VALNEVIK.Huxley.Services.Core;
 using System;
-using VALNEVIK.Huxley.BusinessLayer.Framework.EventFactory;
 using VALNEVIK.Huxley.Services.API.EntityServices;
 using VALNEVIK.Huxley.Utilities;
 using VALNEVIK.Huxley.Utilities.EventEmitter;
@@ -421,7 +418,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Import
 				// create the bank feed account as it didn't exist
 				var account = GetAccount(accountId);
 
-				bankFeedAccount = _fileImportHelper.ToNewBankFeedAccount(account);
+				bankFeedAccount = _fileImportHelper.ToNewBankFeedAccount(account, null);
 
 				repository.AddBankFeedAccount(context, bankFeedAccount);
 				context.Commit();
@@ -451,7 +448,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Import
 				// check bank name is valid
 				if (String.IsNullOrWhiteSpace(bankFeedImportObject.Account.InstitutionName))
 				{
-					var validationResults = new List<API.Core.Validation.IValidationResult>
+					var validationResults = new List<VALNEVIK.Huxley.API.Core.Validation.IValidationResult>
 				{
 					new ValidationResult(ValidationCodes.MissingMandatoryValue, VALNEVIK.Huxley.API.Core.Validation.Severity.Validation)
 					{

@@ -13,5 +13,13 @@ namespace VALNEVIK.Huxley.Utilities
         {
             return DateTime.Today;
         }
+
+        /// <summary>
+        /// Whether the first date's day is the second's or an earlier one.
+        /// </summary>
+        public static bool IsOnOrBefore(DateTime date, DateTime other)
+        {
+            return date.Date <= other.Date;
+        }
     }
 }

@@ -17,6 +17,19 @@ namespace VALNEVIK.Huxley.ValidationFramework
         ValidationCodeBankFeedsImportInvalidCharactersInDescription,
         ValidationCodeBankFeedsImportInvalidDescription,
         ValidationCodeBankFeedsImportInvalidAmount,
-        ValidationCodeBankFeedsImportInvalidIsCredit
+        ValidationCodeBankFeedsImportInvalidIsCredit,
+        BankFeedNotExist,
+        BankFeedsMergeFailed,
+        BankFeedHasUnMatchedBankTransaction,
+        BankFeedGlobalConnectorUsedByLocalRule,
+        BankFeedsInstitutionNameRequired,
+        BankFeedRuleInUse,
+        BankFeedMatchRuleNotFound,
+        BankFeedsEventIdNotExists,
+        BankFeedsDateLocked,
+        BankFeedsJournalLineIdRequired,
+        BankFeedsJournalLineAlreadyCleared,
+        BankFeedsTransactionNotFound,
+        BankFeedsTransactionAmountMismatch
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the host application: settings from a file, services found by their [RegisterProfiledType].
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -24,11 +25,22 @@ namespace VALNEVIK.Huxley.API.Core
 
         public T CreateService<T>(ICompanyFile companyFile)
         {
-            var serviceType = ServiceTypes.GetOrAdd(typeof(T), contract => AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(LoadableTypes)
+            return (T)Activator.CreateInstance(RegisteredType(typeof(T)), companyFile);
+        }
+
+        /// <summary>
+        /// The class marked [RegisterProfiledType] for the contract.
+        /// </summary>
+        internal static Type RegisteredType(Type contract)
+        {
+            return ServiceTypes.GetOrAdd(contract, _ => RegisteredTypes()
                 .FirstOrDefault(type => type.GetCustomAttributes<RegisterProfiledTypeAttribute>().Any(a => a.Contract == contract))
                 ?? throw new InvalidOperationException("No service is registered for " + contract.FullName));
-            return (T)Activator.CreateInstance(serviceType, companyFile);
+        }
+
+        internal static IEnumerable<Type> RegisteredTypes()
+        {
+            return AppDomain.CurrentDomain.GetAssemblies().SelectMany(LoadableTypes).Where(type => type.IsDefined(typeof(RegisterProfiledTypeAttribute)));
         }
 
         private static Type[] LoadableTypes(Assembly assembly)

@@ -14,6 +14,8 @@ namespace VALNEVIK.Huxley.API.Core
         public DateTime ConvertDate { get; set; }
         public bool IsOnlineFile { get; set; }
         public int CurrentUserId { get; set; }
+        public string Culture { get; set; }
+        public Dictionary<DefaultAccountSettingType, int> DefaultAccounts { get; set; } = new Dictionary<DefaultAccountSettingType, int>();
         public List<AccountEntity> Accounts { get; set; } = new List<AccountEntity>();
 
         public void Load(InMemoryDatabase database)

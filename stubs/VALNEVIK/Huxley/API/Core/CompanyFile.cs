@@ -1,9 +1,11 @@
 // Stand-in for the host's company file: its database is in memory, loaded from a company data file.
 using System;
+using System.Globalization;
 using System.IO;
 using Newtonsoft.Json;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Security.Licensing;
+using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.Data.InMemory;
 using VALNEVIK.Huxley.Services.API.Core;
@@ -21,6 +23,8 @@ namespace VALNEVIK.Huxley.API.Core
             AccountingProperties = new AccountingProperties { ConvertDate = data.ConvertDate };
             IsOnlineFile = data.IsOnlineFile;
             CurrentUser = new User { Id = data.CurrentUserId };
+            Culture = new Culture { CultureInfo = new CultureInfo(data.Culture ?? "en-AU") };
+            DefaultAccountSettingsService = new DefaultAccountSettingsService(data.DefaultAccounts);
             data.Load(Connection.Database);
         }
 
@@ -32,6 +36,19 @@ namespace VALNEVIK.Huxley.API.Core
         public AccountingProperties AccountingProperties { get; }
         public bool IsOnlineFile { get; }
         public User CurrentUser { get; }
+        public Culture Culture { get; }
+        public RepositoryFactory RepositoryFactory { get; } = new RepositoryFactory();
+        public IDefaultAccountSettingsService DefaultAccountSettingsService { get; }
+
+        public UnitOfWork GetNewUnitOfWork(bool readOnly)
+        {
+            return new UnitOfWork(Connection.Database);
+        }
+    }
+
+    public class Culture
+    {
+        public CultureInfo CultureInfo { get; set; }
     }
 
     public class ProductProfile

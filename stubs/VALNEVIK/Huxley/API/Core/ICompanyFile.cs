@@ -11,5 +11,9 @@ namespace VALNEVIK.Huxley.API.Core
         AccountingProperties AccountingProperties { get; }
         bool IsOnlineFile { get; }
         User CurrentUser { get; }
+        Culture Culture { get; }
+        RepositoryFactory RepositoryFactory { get; }
+
+        UnitOfWork GetNewUnitOfWork(bool readOnly);
     }
 }

@@ -18,6 +18,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.API
         string Particulars { get; set; }
         string Description { get; set; }
         string TextField { get; set; }
+        string DescriptionDisplay { get; }
         string Note { get; set; }
         FeedTransactionStatus FeedTransactionStatus { get; set; }
     }

@@ -21,6 +21,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public string Particulars { get; set; }
         public string Description { get; set; }
         public string TextField { get; set; }
+        public string DescriptionDisplay => string.IsNullOrEmpty(TextField) ? Description : TextField;
         public string Note { get; set; }
         public FeedTransactionStatus FeedTransactionStatus { get; set; }
 

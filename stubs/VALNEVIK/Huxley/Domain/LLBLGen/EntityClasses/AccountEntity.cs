@@ -8,6 +8,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
     {
         public int Id { get; set; }
         public string AccountName { get; set; }
+        public string AccountDescription { get; set; }
+        public int? TaxCodeRecordId { get; set; }
         public SubAccountType SubType { get; set; }
         public BankingDetails BankingDetails { get; set; } = new BankingDetails();
 

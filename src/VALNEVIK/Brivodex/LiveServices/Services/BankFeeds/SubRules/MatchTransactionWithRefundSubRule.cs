@@ -1,16 +1,16 @@
-using VALNEVIK.Brivodex.DataAccessLayer.LLBLGen.Repositories;
-using VALNEVIK.Brivodex.API.BankFeeds;
-using VALNEVIK.Brivodex.API.Enums;
-using VALNEVIK.Brivodex.Core.Extensions;
-using VALNEVIK.Brivodex.DataAccessLayer.LLBLGen.Repositories.BankFeeds;
-using VALNEVIK.Brivodex.Domain.LLBLGen.DTOs;
-using VALNEVIK.Brivodex.Domain.LLBLGen.EntityClasses;
-using VALNEVIK.Brivodex.Services.API.Core;
+using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories;
+using VALNEVIK.Huxley.API.BankFeeds;
+using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.Utilities.General;
+using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds;
+using VALNEVIK.Huxley.Domain.LLBLGen.DTOs;
+using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
+using VALNEVIK.Huxley.Services.API.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace VALNEVIK.Brivodex.LiveServices.Services.BankFeeds.SubRules
+namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.SubRules
 {
     public class MatchTransactionWithRefundSubRule : MatchTransactionSubRule
     {

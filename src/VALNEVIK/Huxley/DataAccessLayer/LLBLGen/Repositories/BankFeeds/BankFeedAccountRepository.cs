@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System;
 using VALNEVIK.Huxley.API.BankFeeds;
 using VALNEVIK.Huxley.Domain.LLBLGen.API;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
@@ -33,6 +34,51 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
                 account.AccountIdDbValue = account.AccountId;
                 return account;
             });
+        }
+
+        public IEnumerable<IBankFeedAccount> GetBankFeedAccountWithBank(IAdapterContext context)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<ISAPIBankFeedAccount> GetBankFeedAccountsByTranslatorAccountId(IAdapterContext context, string[] translatorAccountIds)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<IBankFeedAccount> GetBankFeedAccountsByBankFeedAccountId(IAdapterContext context, int[] bankFeedAccountIds)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Tuple<DateTime?, decimal?> GetLatestClosingBalance(IAdapterContext context, int accountId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool HasUnassociatedAccountWithBankFeedTransaction(IAdapterContext context)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool HasBankFeedAccount(IAdapterContext context, int accountId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void AssociateBankFeedWithAccount(IAdapterContext context, IEnumerable<IBankFeedAccount> bankFeedAccounts)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void MergeAccountsCreatedOnImportAndOnOnboarding(IAdapterContext context, IBankFeedAccount actualBankFeedAccount, IBankFeedAccount bankFeedAccountFromFeed)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void DeleteBankFeedWithAccount(IAdapterContext context, int[] bankFeedAccountIds)
+        {
+            throw new NotImplementedException();
         }
     }
 }

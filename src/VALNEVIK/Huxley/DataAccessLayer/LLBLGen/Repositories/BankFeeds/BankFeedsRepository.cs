@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System;
+using VALNEVIK.Huxley.API.BankFeeds;
 using VALNEVIK.Huxley.Domain.LLBLGen.API;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 
@@ -29,6 +31,151 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
                     database.Save(transaction);
                 });
             }));
+        }
+
+        public ISAPIBankFeedImportInformation GetNewBankFeedImportInformation()
+        {
+            throw new NotImplementedException();
+        }
+
+        public int[] HasBankTransaction(IAdapterContext context, int[] bankFeedAccountIds, FeedTransactionStatus? status = null)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<string> GetBankFeedTransactionByTranslatorTransactionIds(IAdapterContext context, string[] translatorTransactionIds)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<IExistingBankFeedTransaction> GetExistingBankFeedTransactions(IAdapterContext context, Tuple<string, DateTime, decimal>[] transactions, int? accountId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<ISAPIBankFeedTransaction> GetBankFeedTransactionsInDateRange(IAdapterContext context, DateTime? fromDate, DateTime? toDate, int accountId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void AddBankFeedImportInformation(IAdapterContext context, IEnumerable<ISAPIBankFeedImportInformation> importInformation)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<IBankFeedImportInformation> GetBankFeedImportInformationByAccountId(IAdapterContext context, int accountId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<IBankFeedTransactionLine> GetBankFeedImportTransactionsByBankFeedEventId(IAdapterContext context, int bankFeedEventId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<IBankFeedJournalLine> GetBankFeedJournalLines(IAdapterContext context, IBankFeedsMatchTransactionFilter filter)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<IBankFeedJournalLine> GetApprovedBankTransactionLines(IAdapterContext context, int accountId, Tuple<int, int>[] bankTransactions)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<ISAPIBankFeedTransaction> GetBankFeedTransactions(IAdapterContext context, int[] bankFeedTransactionIds)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void AddBankFeedJournalLines(IAdapterContext context, IList<IBankFeedJournalLine> bankFeedJournalLines)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateBankFeedTransactionLinesStatus(IAdapterContext context, int[] bankFeedTransactionIds, FeedTransactionStatus status)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<IBankFeedJournalLine> GetBankFeedJournalLinesWithJournalLineAndJournalTransaction(IAdapterContext context, int[] bankFeedJournalLineIds)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<IBankFeedJournalLine> GetBankFeedJournalLineByJournalLineIds(IAdapterContext context, int[] journalLineIds)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<IBankFeedJournalLine> GetBankFeedJournalLinesByBankFeedTransactionIds(IAdapterContext context, int[] bankFeedTransactionIds)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<ISAPIBankFeedTransaction> GetBankFeedTransactionsOnlyWithDateByJournaline(IAdapterContext context, int[] bankFeedTransactionIds)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void DeleteBankFeedJournalLines(IAdapterContext context, IEnumerable<IBankFeedJournalLine> bankFeedJournalLines)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateBankFeedTransactionNote(IAdapterContext context, int bankFeedTransactionId, string note)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpsertRecordSuggestionDismissals(IAdapterContext context, List<IBankFeedRecordSuggestionDismissalPair> dismissals)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpsertCategorySuggestionDismissal(IAdapterContext context, IBankFeedCategorySuggestionDismissalPair dismissal)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<IBankFeedCategorySuggestionDismissalPair> GetCategorySuggestionDismissals(IAdapterContext context, List<int> bankFeedTransactionIds)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IList<IBankFeedRecordSuggestionDismissalPair> GetRecordSuggestionDismissals(IAdapterContext context, List<int> bankFeedTransactionIds)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateBankFeedJournalLineMatchingType(IAdapterContext context, int bankFeedTransactionId, int matchingType)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool CheckBankFeedEventIsExist(IAdapterContext context, int bankFeedEventId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<ISAPIBankFeedTransaction> GetBankFeedImportTransactionIdAndDateByBankFeedEventId(IAdapterContext context, int bankFeedEventId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void DeleteBankFeedTransactions(IAdapterContext context, int bankFeedEventId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void DeleteBankFeedImportInformation(IAdapterContext context, int bankFeedEventId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void DeleteBankFeedEvent(IAdapterContext context, int bankFeedEventId)
+        {
+            throw new NotImplementedException();
         }
     }
 }

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System;
+using VALNEVIK.Huxley.API.BankFeeds;
 using VALNEVIK.Huxley.Domain.LLBLGen.API;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 
@@ -20,6 +22,11 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
         public void AddBank(IAdapterContext context, ISAPIBank bank)
         {
             context.Write(database => database.Save((BankEntity)bank));
+        }
+
+        public IEnumerable<ISAPIBank> GetBankByName(IAdapterContext context, string[] names)
+        {
+            throw new NotImplementedException();
         }
     }
 }

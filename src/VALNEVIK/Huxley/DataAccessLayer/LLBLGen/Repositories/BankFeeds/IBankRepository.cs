@@ -9,6 +9,8 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
 
         IEnumerable<ISAPIBank> GetBankByCode(IAdapterContext context, string[] codes);
 
+        IEnumerable<ISAPIBank> GetBankByName(IAdapterContext context, string[] names);
+
         void AddBank(IAdapterContext context, ISAPIBank bank);
     }
 }

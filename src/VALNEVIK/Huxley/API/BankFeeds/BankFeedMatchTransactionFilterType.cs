@@ -1,0 +1,9 @@
+namespace VALNEVIK.Huxley.API.BankFeeds
+{
+    public enum BankFeedMatchTransactionFilterType
+    {
+        Match,
+        Record,
+        Exchange
+    }
+}

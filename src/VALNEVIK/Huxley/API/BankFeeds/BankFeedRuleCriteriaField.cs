@@ -1,0 +1,8 @@
+namespace VALNEVIK.Huxley.API.BankFeeds
+{
+    public enum BankFeedRuleCriteriaField
+    {
+        Description = 1,
+        Amount = 2
+    }
+}

@@ -1,0 +1,7 @@
+namespace VALNEVIK.Huxley.API.BankFeeds
+{
+    public enum FeedEventType
+    {
+        BalanceStatement = 1
+    }
+}

@@ -1,0 +1,8 @@
+namespace VALNEVIK.Huxley.API.BankFeeds
+{
+    public interface IBankFeedCategorySuggestionDismissalPair
+    {
+        int BankFeedTransactionId { get; }
+        int AccountId { get; }
+    }
+}

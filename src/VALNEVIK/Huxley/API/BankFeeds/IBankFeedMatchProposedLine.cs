@@ -1,0 +1,7 @@
+namespace VALNEVIK.Huxley.API.BankFeeds
+{
+    public interface IBankFeedMatchProposedLine
+    {
+        int BankFeedTransactionId { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace VALNEVIK.Huxley.API.BankFeeds
+{
+    public interface IBankFeedRecordSuggestionDismissalPair
+    {
+        int BankFeedTransactionId { get; }
+        int BusinessEventId { get; }
+    }
+}

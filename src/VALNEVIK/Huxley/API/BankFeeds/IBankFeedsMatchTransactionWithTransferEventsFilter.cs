@@ -1,0 +1,11 @@
+using System;
+
+namespace VALNEVIK.Huxley.API.BankFeeds
+{
+    public interface IBankFeedsMatchTransactionWithTransferEventsFilter
+    {
+        int AccountId { get; }
+        DateTime? StartDate { get; }
+        DateTime? EndDate { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace VALNEVIK.Huxley.API.BankFeeds
+{
+    public interface IMatchBankTransactionsWithJournalLines
+    {
+        int BankFeedTransactionId { get; }
+        int JournalLineId { get; }
+    }
+}

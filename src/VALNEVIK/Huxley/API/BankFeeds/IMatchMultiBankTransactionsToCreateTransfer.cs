@@ -1,0 +1,8 @@
+namespace VALNEVIK.Huxley.API.BankFeeds
+{
+    public interface IMatchMultiBankTransactionsToCreateTransfer
+    {
+        int FromBankFeedTransactionId { get; }
+        int ToBankFeedTransactionId { get; }
+    }
+}

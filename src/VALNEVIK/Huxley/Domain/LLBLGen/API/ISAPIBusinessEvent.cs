@@ -1,0 +1,10 @@
+using VALNEVIK.Huxley.API.Enums;
+
+namespace VALNEVIK.Huxley.Domain.LLBLGen.API
+{
+    public interface ISAPIBusinessEvent
+    {
+        int Id { get; }
+        BusinessEventOfType BusinessEventType { get; }
+    }
+}

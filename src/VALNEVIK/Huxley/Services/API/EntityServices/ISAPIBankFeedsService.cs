@@ -1,0 +1,8 @@
+using VALNEVIK.Huxley.API.Services.BankFeeds;
+
+namespace VALNEVIK.Huxley.Services.API.EntityServices
+{
+    public interface ISAPIBankFeedsService : IBankFeedsService
+    {
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the accounting engine's payment details contract.
+namespace VALNEVIK.Huxley.API.ValueObjects
+{
+    public interface IPaymentDetails
+    {
+    }
+}
