@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.Stubs.Translator;
 
 namespace BankFeedsHost
 {
@@ -13,7 +15,10 @@ namespace BankFeedsHost
             var folder = AppContext.BaseDirectory;
             var settingsFile = args.Length > 0 ? args[0] : Path.Combine(folder, "settings.json");
             var dataFile = args.Length > 1 ? args[1] : Path.Combine(folder, "company.json");
+            var feedFile = args.Length > 2 ? args[2] : Path.Combine(folder, "feed.json");
             var host = new ServiceHost(settingsFile, dataFile);
+            using var translator = new TranslatorServer(feedFile);
+            ((HuxleyConfigurationSettings)host.Application.ConfigurationSettings).BankFeedsUrl = translator.Start();
 
             string line;
             while ((line = Console.In.ReadLine()) != null)
