@@ -26,6 +26,7 @@ using VALNEVIK.Huxley.LiveServices.Services.API;
 namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 {
     [RegisterProfiledType(typeof(IBankFeedAccountService), ProductCode.Huxley, ComplianceRegion.Default)]
+    [RegisterProfiledType(typeof(ISAPIBankFeedAccountService), ProductCode.Huxley, ComplianceRegion.Default)]
     [EndpointContract(typeof(IBankFeedAccountService))]
     public class BankFeedAccountService : Service, IBankFeedAccountService, ISAPIBankFeedAccountService
     {

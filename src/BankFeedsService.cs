@@ -37,6 +37,7 @@ using IBankFeedAccount = VALNEVIK.Huxley.API.BankFeeds.IBankFeedAccount;
 namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 {
     [RegisterProfiledType(typeof(IBankFeedsService))]
+    [RegisterProfiledType(typeof(ISAPIBankFeedsService))]
     [EndpointContractAttribute(typeof(IBankFeedsService))]
     public partial class BankFeedsService : VALNEVIK.Huxley.Services.Core.Service, ISAPIBankFeedsService
     {

@@ -6,7 +6,6 @@ using VALNEVIK.Huxley.API.Services.BankFeeds;
 using VALNEVIK.Huxley.API.Services.BankFeeds.AutoCategory;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.Services.Core;
-using VALNEVIK.Huxley.ServiceModel;
 using VALNEVIK.Huxley.VersionIndependent.Utilities.Logging;
 
 namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.AutoCategory
