@@ -4,11 +4,14 @@ using System.Globalization;
 using System.IO;
 using Newtonsoft.Json;
 using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Security.Licensing;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.Data.InMemory;
 using VALNEVIK.Huxley.Services.API.Core;
+using VALNEVIK.Huxley.Utilities.DataPlatformTelemetry;
+using VALNEVIK.Huxley.Utilities.EventEmitter;
 
 namespace VALNEVIK.Huxley.API.Core
 {
@@ -25,6 +28,9 @@ namespace VALNEVIK.Huxley.API.Core
             CurrentUser = new User { Id = data.CurrentUserId };
             Culture = new Culture { CultureInfo = new CultureInfo(data.Culture ?? "en-AU") };
             DefaultAccountSettingsService = new DefaultAccountSettingsService(data.DefaultAccounts);
+            Preferences = data.Preferences;
+            Container.Register<IEventEmitter>(new EventEmitter());
+            Container.Register<IDataPlatformTelemetryPublisher>(new DataPlatformTelemetryPublisher());
             data.Load(Connection.Database);
         }
 
@@ -39,6 +45,7 @@ namespace VALNEVIK.Huxley.API.Core
         public Culture Culture { get; }
         public RepositoryFactory RepositoryFactory { get; } = new RepositoryFactory();
         public IDefaultAccountSettingsService DefaultAccountSettingsService { get; }
+        public CompanyPreferences Preferences { get; }
 
         public UnitOfWork GetNewUnitOfWork(bool readOnly)
         {
