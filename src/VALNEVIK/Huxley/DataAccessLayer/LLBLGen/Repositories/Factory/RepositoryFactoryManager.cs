@@ -11,7 +11,10 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.Factory
         {
             { typeof(IBankRepository), () => new BankRepository() },
             { typeof(IBankFeedAccountRepository), () => new BankFeedAccountRepository() },
-            { typeof(IBankFeedsRepository), () => new BankFeedsRepository() }
+            { typeof(IBankFeedsRepository), () => new BankFeedsRepository() },
+            { typeof(IBankFeedRuleRepository), () => new BankFeedRuleRepository() },
+            { typeof(IJournalRepository), () => new JournalRepository() },
+            { typeof(IMatchTransactionRepository), () => new MatchTransactionRepository() }
         };
 
         public static IRepositoryFactoryManager Instance { get; } = new RepositoryFactoryManager();
