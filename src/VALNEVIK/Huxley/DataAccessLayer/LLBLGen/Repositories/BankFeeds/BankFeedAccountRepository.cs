@@ -38,17 +38,17 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
 
         public IEnumerable<IBankFeedAccount> GetBankFeedAccountWithBank(IAdapterContext context)
         {
-            throw new NotImplementedException();
+            return BankFeedAccounts(context).ToList();
         }
 
         public IEnumerable<ISAPIBankFeedAccount> GetBankFeedAccountsByTranslatorAccountId(IAdapterContext context, string[] translatorAccountIds)
         {
-            throw new NotImplementedException();
+            return BankFeedAccounts(context).Where(account => translatorAccountIds.Contains(account.TranslatorAccountId)).ToList();
         }
 
         public IEnumerable<IBankFeedAccount> GetBankFeedAccountsByBankFeedAccountId(IAdapterContext context, int[] bankFeedAccountIds)
         {
-            throw new NotImplementedException();
+            return BankFeedAccounts(context).Where(account => bankFeedAccountIds.Contains(account.Id)).ToList();
         }
 
         public Tuple<DateTime?, decimal?> GetLatestClosingBalance(IAdapterContext context, int accountId)

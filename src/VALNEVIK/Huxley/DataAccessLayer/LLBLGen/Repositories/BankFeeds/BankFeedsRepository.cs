@@ -40,12 +40,21 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
 
         public int[] HasBankTransaction(IAdapterContext context, int[] bankFeedAccountIds, FeedTransactionStatus? status = null)
         {
-            throw new NotImplementedException();
+            var eventAccountIds = context.Fetch<BankFeedEventEntity>().ToDictionary(bankFeedEvent => bankFeedEvent.Id, bankFeedEvent => bankFeedEvent.BankFeedAccountId);
+            return context.Fetch<BankFeedTransactionEntity>()
+                .Where(transaction => status == null || transaction.FeedTransactionStatus == status)
+                .Select(transaction => eventAccountIds[transaction.BankFeedEventId])
+                .Where(bankFeedAccountIds.Contains)
+                .Distinct()
+                .ToArray();
         }
 
         public IEnumerable<string> GetBankFeedTransactionByTranslatorTransactionIds(IAdapterContext context, string[] translatorTransactionIds)
         {
-            throw new NotImplementedException();
+            return context.Fetch<BankFeedTransactionEntity>()
+                .Select(transaction => transaction.TranslatorTransactionId)
+                .Where(id => translatorTransactionIds.Contains(id, StringComparer.OrdinalIgnoreCase))
+                .ToList();
         }
 
         public IEnumerable<IExistingBankFeedTransaction> GetExistingBankFeedTransactions(IAdapterContext context, Tuple<string, DateTime, decimal>[] transactions, int? accountId)
@@ -85,7 +94,7 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
 
         public IEnumerable<ISAPIBankFeedTransaction> GetBankFeedTransactions(IAdapterContext context, int[] bankFeedTransactionIds)
         {
-            throw new NotImplementedException();
+            return context.Fetch<BankFeedTransactionEntity>().Where(transaction => bankFeedTransactionIds.Contains(transaction.Id)).ToList();
         }
 
         public void AddBankFeedJournalLines(IAdapterContext context, IList<IBankFeedJournalLine> bankFeedJournalLines)

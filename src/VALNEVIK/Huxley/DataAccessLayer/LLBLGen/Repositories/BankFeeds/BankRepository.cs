@@ -26,7 +26,7 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
 
         public IEnumerable<ISAPIBank> GetBankByName(IAdapterContext context, string[] names)
         {
-            throw new NotImplementedException();
+            return context.Fetch<BankEntity>().Where(bank => names.Contains(bank.Name)).ToList();
         }
     }
 }
