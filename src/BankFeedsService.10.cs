@@ -70,8 +70,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             int businessEventId, bool shouldPersistMatchingType = false)
         {
             var businessEvent = _businessEventService.GetEventById(businessEventId);
-            // Only receipt and payment events are let through. A payment event still reaches
-            // UpdateReceiveMoney, where the cast with 'as CashReceiptEvent' yields null.
+            // Only receipt and payment events are let through.
             if (businessEvent is ICashReceiptEvent == false && businessEvent is ICashPaymentEvent == false)
             {
                 return new BankFeedAllocationResponse
@@ -98,10 +97,9 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                 allocationResult = (shouldPersistMatchingType
                         ? UpdateBankFeedMatchingType(bankFeedTransactionLine.BankFeedTransactionId, bankFeedTransactionLine.MatchingType)
                         : BusinessResult.Success())
-                    .Try(t => UpdateReceiveMoney(
-                        businessEvent as CashReceiptEvent,
-                        bankFeedTransactionLine as BankTransactionAllocationLine,
-                        taxCodes)
+                    .Try(t => (businessEvent is ICashReceiptEvent
+                        ? UpdateReceiveMoney(businessEvent as CashReceiptEvent, bankFeedTransactionLine as BankTransactionAllocationLine, taxCodes)
+                        : UpdateSpendMoney(businessEvent as CashPaymentEvent, bankFeedTransactionLine as BankTransactionAllocationLine, taxCodes))
                         .Try(r => Approve(bankFeedTransactionLine, businessEventId, businessEvent.EventId)));
 
                 if (allocationResult.IsSuccess)

@@ -235,8 +235,9 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                 // Process Payment Information
                 var approveResult = 
                     ProcessPaymentInfo(request, journalLines, toBeApprovedJournalLines)
-                    .Try(_ => ApproveMatchingJournalLines(request, journalLines, toBeApprovedJournalLines))
-                    .Try(_ => ProcessAdjustments(request, journalLines, toBeApprovedJournalLines));
+                    .Try(_ => ProcessBankTransactionLines(request, journalLines, toBeApprovedJournalLines))
+                    .Try(_ => ProcessAdjustments(request, journalLines, toBeApprovedJournalLines))
+                    .Try(_ => ApproveMatchingJournalLines(request, journalLines, toBeApprovedJournalLines));
 
                 if (!approveResult.IsSuccess)
                 {

@@ -1,5 +1,5 @@
-// Stand-in for the accounting engine's business event types; InvoiceFull, BillFull and Transfer are other names of
-// CustomerInvoice, SupplierBill and TransferMoney.
+// Stand-in for the accounting engine's business event types; InvoiceFull, BillFull, Transfer, PaySalesPrepayment and
+// PayPurchasePrepayment are other names of CustomerInvoice, SupplierBill, TransferMoney, ReceivePayment and BillPayment.
 namespace VALNEVIK.Huxley.API.Enums
 {
     public enum BusinessEventOfType
@@ -12,9 +12,9 @@ namespace VALNEVIK.Huxley.API.Enums
         BillPayment,
         SpendMoney,
         ReceiveMoney,
-        PaySalesPrepayment,
-        PayPurchasePrepayment,
-        AdjustBill,
+        PaySalesPrepayment = ReceivePayment,
+        PayPurchasePrepayment = BillPayment,
+        AdjustBill = 10,
         AdjustInvoice,
         CustomerInvoice,
         SupplierBill,

@@ -6,7 +6,7 @@ using VALNEVIK.Huxley.Data.InMemory;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Entities
 {
-    public class PayBillEvent : IRow
+    public class PayBillEvent : IRow, IBaseTransferEvent
     {
         public int Id { get; set; }
         public string EventId { get; set; }
@@ -14,6 +14,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         public int? CardId { get; set; }
         public DateTime DateOccurred { get; set; }
         public string Memo { get; set; }
+        public int? BFCreationRuleId { get; set; }
         public DeliveryIntention DeliveryIntention { get; set; }
         public List<PayBillLine> Lines { get; set; } = new List<PayBillLine>();
         public Dictionary<string, PropertyObject> Properties { get; set; } = new Dictionary<string, PropertyObject>();

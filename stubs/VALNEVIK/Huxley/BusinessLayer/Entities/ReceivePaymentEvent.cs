@@ -6,7 +6,7 @@ using VALNEVIK.Huxley.Data.InMemory;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Entities
 {
-    public class ReceivePaymentEvent : IRow
+    public class ReceivePaymentEvent : IRow, IBaseTransferEvent
     {
         public int Id { get; set; }
         public string EventId { get; set; }
@@ -14,6 +14,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         public int? CardId { get; set; }
         public DateTime DateOccurred { get; set; }
         public string Memo { get; set; }
+        public int? BFCreationRuleId { get; set; }
         public List<ReceivePaymentToSaleEventLine> Lines { get; set; } = new List<ReceivePaymentToSaleEventLine>();
         public Dictionary<string, PropertyObject> Properties { get; set; } = new Dictionary<string, PropertyObject>();
 

@@ -1,9 +1,11 @@
 // Stand-in for the accounting engine's default account settings, from the company data file.
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 
 namespace VALNEVIK.Huxley.API.Services.Entities
 {
+    [RegisterProfiledType(typeof(IDefaultAccountSettingsService))]
     public class DefaultAccountSettingsService : IDefaultAccountSettingsService
     {
         private readonly IDictionary<DefaultAccountSettingType, int> _accounts;
@@ -11,6 +13,11 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         public DefaultAccountSettingsService(IDictionary<DefaultAccountSettingType, int> accounts)
         {
             _accounts = accounts;
+        }
+
+        public DefaultAccountSettingsService(ICompanyFile companyFile)
+            : this(((DefaultAccountSettingsService)companyFile.DefaultAccountSettingsService)._accounts)
+        {
         }
 
         public DefaultAccount GetDefaultAccount(DefaultAccountSettingType type)

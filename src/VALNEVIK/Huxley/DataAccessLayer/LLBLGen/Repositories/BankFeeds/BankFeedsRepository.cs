@@ -89,7 +89,10 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
 
         public IEnumerable<IBankFeedJournalLine> GetApprovedBankTransactionLines(IAdapterContext context, int accountId, Tuple<int, int>[] bankTransactions)
         {
-            throw new NotImplementedException();
+            return JournalLineLoader.LoadBankFeedJournalLines(context, line => bankTransactions.Any(transaction => transaction.Item1 == line.BankFeedTransactionId))
+                .Where(line => line.JournalLine?.AccountId == accountId
+                               && bankTransactions.Contains(Tuple.Create(line.BankFeedTransactionId, line.JournalLine.JournalParent?.BusinessEventId ?? 0)))
+                .ToList();
         }
 
         public IEnumerable<ISAPIBankFeedTransaction> GetBankFeedTransactions(IAdapterContext context, int[] bankFeedTransactionIds)
@@ -99,92 +102,132 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
 
         public void AddBankFeedJournalLines(IAdapterContext context, IList<IBankFeedJournalLine> bankFeedJournalLines)
         {
-            throw new NotImplementedException();
+            var lines = bankFeedJournalLines.Cast<BankFeedJournalLineEntity>().ToList();
+            context.Write(database => lines.ForEach(line =>
+            {
+                var journalLine = line.JournalLine;
+                line.JournalLine = null;
+                database.Save(line);
+                line.JournalLine = journalLine;
+            }));
         }
 
         public void UpdateBankFeedTransactionLinesStatus(IAdapterContext context, int[] bankFeedTransactionIds, FeedTransactionStatus status)
         {
-            throw new NotImplementedException();
+            context.Write(database => bankFeedTransactionIds.Select(database.Find<BankFeedTransactionEntity>).Where(transaction => transaction != null).ToList().ForEach(transaction =>
+            {
+                transaction.FeedTransactionStatus = status;
+                database.Save(transaction);
+            }));
         }
 
         public IEnumerable<IBankFeedJournalLine> GetBankFeedJournalLinesWithJournalLineAndJournalTransaction(IAdapterContext context, int[] bankFeedJournalLineIds)
         {
-            throw new NotImplementedException();
+            return JournalLineLoader.LoadBankFeedJournalLines(context, line => bankFeedJournalLineIds.Contains(line.Id));
         }
 
         public IEnumerable<IBankFeedJournalLine> GetBankFeedJournalLineByJournalLineIds(IAdapterContext context, int[] journalLineIds)
         {
-            throw new NotImplementedException();
+            return JournalLineLoader.LoadBankFeedJournalLines(context, line => journalLineIds.Contains(line.JournalLineId));
         }
 
         public IEnumerable<IBankFeedJournalLine> GetBankFeedJournalLinesByBankFeedTransactionIds(IAdapterContext context, int[] bankFeedTransactionIds)
         {
-            throw new NotImplementedException();
+            return JournalLineLoader.LoadBankFeedJournalLines(context, line => bankFeedTransactionIds.Contains(line.BankFeedTransactionId));
         }
 
         public IEnumerable<ISAPIBankFeedTransaction> GetBankFeedTransactionsOnlyWithDateByJournaline(IAdapterContext context, int[] bankFeedTransactionIds)
         {
-            throw new NotImplementedException();
+            return GetBankFeedTransactions(context, bankFeedTransactionIds);
         }
 
         public void DeleteBankFeedJournalLines(IAdapterContext context, IEnumerable<IBankFeedJournalLine> bankFeedJournalLines)
         {
-            throw new NotImplementedException();
+            var ids = bankFeedJournalLines.Select(line => line.Id).ToList();
+            context.Write(database => ids.ForEach(database.Delete<BankFeedJournalLineEntity>));
         }
 
         public void UpdateBankFeedTransactionNote(IAdapterContext context, int bankFeedTransactionId, string note)
         {
-            throw new NotImplementedException();
+            context.Write(database =>
+            {
+                var transaction = database.Find<BankFeedTransactionEntity>(bankFeedTransactionId);
+                if (transaction != null)
+                {
+                    transaction.Note = note;
+                    database.Save(transaction);
+                }
+            });
         }
 
         public void UpsertRecordSuggestionDismissals(IAdapterContext context, List<IBankFeedRecordSuggestionDismissalPair> dismissals)
         {
-            throw new NotImplementedException();
+            var pairs = dismissals.Select(dismissal => Tuple.Create(dismissal.BankFeedTransactionId, dismissal.BusinessEventId)).Distinct().ToList();
+            context.Write(database =>
+            {
+                var stored = database.Rows<RecordSuggestionDismissalEntity>().Select(dismissal => Tuple.Create(dismissal.BankFeedTransactionId, dismissal.BusinessEventId)).ToList();
+                pairs.Except(stored).ToList().ForEach(pair => database.Save(new RecordSuggestionDismissalEntity { BankFeedTransactionId = pair.Item1, BusinessEventId = pair.Item2 }));
+            });
         }
 
         public void UpsertCategorySuggestionDismissal(IAdapterContext context, IBankFeedCategorySuggestionDismissalPair dismissal)
         {
-            throw new NotImplementedException();
+            var bankFeedTransactionId = dismissal.BankFeedTransactionId;
+            var accountId = dismissal.AccountId;
+            context.Write(database =>
+            {
+                if (!database.Rows<CategorySuggestionDismissalEntity>().Any(stored => stored.BankFeedTransactionId == bankFeedTransactionId && stored.AccountId == accountId))
+                {
+                    database.Save(new CategorySuggestionDismissalEntity { BankFeedTransactionId = bankFeedTransactionId, AccountId = accountId });
+                }
+            });
         }
 
         public IEnumerable<IBankFeedCategorySuggestionDismissalPair> GetCategorySuggestionDismissals(IAdapterContext context, List<int> bankFeedTransactionIds)
         {
-            throw new NotImplementedException();
+            return context.Fetch<CategorySuggestionDismissalEntity>().Where(dismissal => bankFeedTransactionIds.Contains(dismissal.BankFeedTransactionId)).ToList();
         }
 
         public IList<IBankFeedRecordSuggestionDismissalPair> GetRecordSuggestionDismissals(IAdapterContext context, List<int> bankFeedTransactionIds)
         {
-            throw new NotImplementedException();
+            return context.Fetch<RecordSuggestionDismissalEntity>().Where(dismissal => bankFeedTransactionIds.Contains(dismissal.BankFeedTransactionId))
+                .Cast<IBankFeedRecordSuggestionDismissalPair>().ToList();
         }
 
         public void UpdateBankFeedJournalLineMatchingType(IAdapterContext context, int bankFeedTransactionId, int matchingType)
         {
-            throw new NotImplementedException();
+            context.Write(database => database.Rows<BankFeedJournalLineEntity>().Where(line => line.BankFeedTransactionId == bankFeedTransactionId).ToList().ForEach(line =>
+            {
+                line.MatchingType = matchingType;
+                database.Save(line);
+            }));
         }
 
         public bool CheckBankFeedEventIsExist(IAdapterContext context, int bankFeedEventId)
         {
-            throw new NotImplementedException();
+            return context.Fetch<BankFeedEventEntity>().Any(bankFeedEvent => bankFeedEvent.Id == bankFeedEventId);
         }
 
         public IEnumerable<ISAPIBankFeedTransaction> GetBankFeedImportTransactionIdAndDateByBankFeedEventId(IAdapterContext context, int bankFeedEventId)
         {
-            throw new NotImplementedException();
+            return context.Fetch<BankFeedTransactionEntity>().Where(transaction => transaction.BankFeedEventId == bankFeedEventId).ToList();
         }
 
         public void DeleteBankFeedTransactions(IAdapterContext context, int bankFeedEventId)
         {
-            throw new NotImplementedException();
+            context.Write(database => database.Rows<BankFeedTransactionEntity>().Where(transaction => transaction.BankFeedEventId == bankFeedEventId).ToList()
+                .ForEach(transaction => database.Delete<BankFeedTransactionEntity>(transaction.Id)));
         }
 
         public void DeleteBankFeedImportInformation(IAdapterContext context, int bankFeedEventId)
         {
-            throw new NotImplementedException();
+            context.Write(database => database.Rows<BankFeedImportInformationEntity>().Where(information => information.BankFeedEventId == bankFeedEventId).ToList()
+                .ForEach(information => database.Delete<BankFeedImportInformationEntity>(information.Id)));
         }
 
         public void DeleteBankFeedEvent(IAdapterContext context, int bankFeedEventId)
         {
-            throw new NotImplementedException();
+            context.Write(database => database.Delete<BankFeedEventEntity>(bankFeedEventId));
         }
     }
 }

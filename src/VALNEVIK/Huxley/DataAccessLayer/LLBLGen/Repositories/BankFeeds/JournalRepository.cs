@@ -11,22 +11,39 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
     {
         public void ClearedForReconciliation(IAdapterContext context, int[] journalLineIds, bool isCleared)
         {
-            throw new NotImplementedException();
+            context.Write(database => journalLineIds.Select(database.Find<JournalLineEntity>).Where(line => line != null).ToList().ForEach(line =>
+            {
+                line.Cleared = isCleared;
+                database.Save(line);
+            }));
         }
 
         public IDictionary<int, int> GetJournalLinesByBusinessEventIds(IAdapterContext context, int accountId, Tuple<int, bool>[] businessEvents)
         {
-            throw new NotImplementedException();
+            var journalLines = JournalLineLoader.Load(context, line => line.AccountId == accountId).OrderBy(line => line.Id).ToList();
+            var journalLineIds = new Dictionary<int, int>();
+            foreach (var businessEvent in businessEvents)
+            {
+                var journalLine = journalLines.FirstOrDefault(line => line.JournalParent?.BusinessEventId == businessEvent.Item1 && line.IsCredit == businessEvent.Item2);
+                if (journalLine != null)
+                {
+                    journalLineIds[businessEvent.Item1] = journalLine.Id;
+                }
+            }
+
+            return journalLineIds;
         }
 
         public IEnumerable<IJournalLine> GetActiveJournalLinesWithJournalTransaction(IAdapterContext context, int accountId, int[] journalLineIds)
         {
-            throw new NotImplementedException();
+            return JournalLineLoader.Load(context, line => line.AccountId == accountId && journalLineIds.Contains(line.Id))
+                .Where(line => line.JournalParent != null && line.JournalParent.Status != BusinessEventStatus.Reversed)
+                .ToList();
         }
 
         public IEnumerable<IJournalLine> GetReconciledJournalLines(IAdapterContext context, int[] journalLineIds)
         {
-            throw new NotImplementedException();
+            return JournalLineLoader.Load(context, line => line.ReconciledDate != null && journalLineIds.Contains(line.Id));
         }
     }
 }
