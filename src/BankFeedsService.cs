@@ -330,8 +330,8 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                 else
                     feedRequestResult.MoreDataAvailable = false;
 
-                // newFeedsInfo is not assigned anywhere in this class, so its value here depends
-                // on whatever set it before this call.
+                // newFeedsInfo is set by CreateFeedEvents when the feed is stored; otherwise it
+                // keeps whatever an earlier call on this instance set (null on a new instance).
                 feedRequestResult.NewFeedInfo = newFeedsInfo;
 
                 if (feedRequestResult.EntitlementStatus == BankFeedEntitlementStatus.Unknown)
