@@ -3,6 +3,7 @@ using System.Linq;
 using System;
 using VALNEVIK.Huxley.API.BankFeeds;
 using VALNEVIK.Huxley.Domain.LLBLGen.API;
+using VALNEVIK.Huxley.Domain.LLBLGen.DTOs;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 
 namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
@@ -35,7 +36,7 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
 
         public ISAPIBankFeedImportInformation GetNewBankFeedImportInformation()
         {
-            throw new NotImplementedException();
+            return new BankFeedImportInformationEntity();
         }
 
         public int[] HasBankTransaction(IAdapterContext context, int[] bankFeedAccountIds, FeedTransactionStatus? status = null)
@@ -59,27 +60,62 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
 
         public IEnumerable<IExistingBankFeedTransaction> GetExistingBankFeedTransactions(IAdapterContext context, Tuple<string, DateTime, decimal>[] transactions, int? accountId)
         {
-            throw new NotImplementedException();
+            var translatorIds = transactions.Select(transaction => transaction.Item1).ToHashSet();
+            var datesAndAmounts = transactions.Select(transaction => Tuple.Create(transaction.Item2, transaction.Item3)).ToHashSet();
+            var eventTypes = EventsOfAccount(context, accountId).ToDictionary(bankFeedEvent => bankFeedEvent.Id, bankFeedEvent => bankFeedEvent.Type);
+            return context.Fetch<BankFeedTransactionEntity>()
+                .Where(transaction => eventTypes.ContainsKey(transaction.BankFeedEventId))
+                .Where(transaction => translatorIds.Contains(transaction.TranslatorTransactionId) || datesAndAmounts.Contains(Tuple.Create(transaction.Date, transaction.Amount)))
+                .Select(transaction => new ExistingBankFeedTransaction
+                {
+                    TranslatorTransactionId = transaction.TranslatorTransactionId,
+                    Type = eventTypes[transaction.BankFeedEventId],
+                    Date = transaction.Date,
+                    Amount = transaction.Amount,
+                    IsCredit = transaction.IsCredit,
+                    Description = transaction.Description
+                })
+                .ToList<IExistingBankFeedTransaction>();
         }
 
         public IEnumerable<ISAPIBankFeedTransaction> GetBankFeedTransactionsInDateRange(IAdapterContext context, DateTime? fromDate, DateTime? toDate, int accountId)
         {
-            throw new NotImplementedException();
+            var eventIds = EventsOfAccount(context, accountId).Select(bankFeedEvent => bankFeedEvent.Id).ToHashSet();
+            return context.Fetch<BankFeedTransactionEntity>()
+                .Where(transaction => eventIds.Contains(transaction.BankFeedEventId))
+                .Where(transaction => (!fromDate.HasValue || transaction.Date >= fromDate.Value) && (!toDate.HasValue || transaction.Date <= toDate.Value))
+                .ToList();
         }
 
         public void AddBankFeedImportInformation(IAdapterContext context, IEnumerable<ISAPIBankFeedImportInformation> importInformation)
         {
-            throw new NotImplementedException();
+            var rows = importInformation.Cast<BankFeedImportInformationEntity>().ToList();
+            context.Write(database => rows.ForEach(database.Save));
         }
 
         public IEnumerable<IBankFeedImportInformation> GetBankFeedImportInformationByAccountId(IAdapterContext context, int accountId)
         {
-            throw new NotImplementedException();
+            var eventIds = EventsOfAccount(context, accountId).Select(bankFeedEvent => bankFeedEvent.Id).ToHashSet();
+            return context.Fetch<BankFeedImportInformationEntity>().Where(information => eventIds.Contains(information.BankFeedEventId)).ToList();
         }
 
         public IEnumerable<IBankFeedTransactionLine> GetBankFeedImportTransactionsByBankFeedEventId(IAdapterContext context, int bankFeedEventId)
         {
-            throw new NotImplementedException();
+            var bankFeedAccountId = context.Fetch<BankFeedEventEntity>().Where(bankFeedEvent => bankFeedEvent.Id == bankFeedEventId).Select(bankFeedEvent => bankFeedEvent.BankFeedAccountId).SingleOrDefault();
+            var accountId = context.Fetch<BankFeedAccountEntity>().Where(account => account.Id == bankFeedAccountId).Select(account => account.AccountId).SingleOrDefault();
+            return context.Fetch<BankFeedTransactionEntity>()
+                .Where(transaction => transaction.BankFeedEventId == bankFeedEventId)
+                .Select(transaction => new BankFeedTransactionLine
+                {
+                    BankFeedTransactionId = transaction.Id,
+                    AccountId = accountId,
+                    Date = transaction.Date,
+                    Amount = transaction.Amount,
+                    IsCredit = transaction.IsCredit,
+                    Description = transaction.Description,
+                    DescriptionDisplay = transaction.DescriptionDisplay
+                })
+                .ToList<IBankFeedTransactionLine>();
         }
 
         public IEnumerable<IBankFeedJournalLine> GetBankFeedJournalLines(IAdapterContext context, IBankFeedsMatchTransactionFilter filter)
@@ -185,6 +221,18 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
         public void DeleteBankFeedEvent(IAdapterContext context, int bankFeedEventId)
         {
             throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// The events of the feed accounts linked to the ledger account, or of every feed account when none is given.
+        /// </summary>
+        private static IEnumerable<BankFeedEventEntity> EventsOfAccount(IAdapterContext context, int? accountId)
+        {
+            var bankFeedAccountIds = context.Fetch<BankFeedAccountEntity>()
+                .Where(account => !accountId.HasValue || account.AccountId == accountId)
+                .Select(account => account.Id)
+                .ToHashSet();
+            return context.Fetch<BankFeedEventEntity>().Where(bankFeedEvent => bankFeedAccountIds.Contains(bankFeedEvent.BankFeedAccountId)).ToList();
         }
     }
 }
