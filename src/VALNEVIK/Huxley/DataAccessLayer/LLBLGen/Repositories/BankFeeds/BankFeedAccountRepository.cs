@@ -53,32 +53,75 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
 
         public Tuple<DateTime?, decimal?> GetLatestClosingBalance(IAdapterContext context, int accountId)
         {
-            throw new NotImplementedException();
+            var bankFeedAccountIds = BankFeedAccounts(context).Where(account => account.AccountId == accountId).Select(account => account.Id).ToList();
+            var latest = context.Fetch<BankFeedEventEntity>()
+                .Where(bankFeedEvent => bankFeedAccountIds.Contains(bankFeedEvent.BankFeedAccountId) && bankFeedEvent.ClosingBalanceAmount.HasValue)
+                .OrderBy(bankFeedEvent => bankFeedEvent.BalanceDate)
+                .ThenBy(bankFeedEvent => bankFeedEvent.Id)
+                .LastOrDefault();
+
+            return new Tuple<DateTime?, decimal?>(latest?.BalanceDate, latest?.ClosingBalanceAmount);
         }
 
         public bool HasUnassociatedAccountWithBankFeedTransaction(IAdapterContext context)
         {
-            throw new NotImplementedException();
+            var unassociatedIds = BankFeedAccounts(context).Where(account => account.AccountId == null).Select(account => account.Id).ToList();
+            var eventIds = context.Fetch<BankFeedEventEntity>().Where(bankFeedEvent => unassociatedIds.Contains(bankFeedEvent.BankFeedAccountId)).Select(bankFeedEvent => bankFeedEvent.Id).ToList();
+            return context.Fetch<BankFeedTransactionEntity>().Any(transaction => eventIds.Contains(transaction.BankFeedEventId));
         }
 
         public bool HasBankFeedAccount(IAdapterContext context, int accountId)
         {
-            throw new NotImplementedException();
+            return BankFeedAccounts(context).Any(account => account.AccountId == accountId);
         }
 
         public void AssociateBankFeedWithAccount(IAdapterContext context, IEnumerable<IBankFeedAccount> bankFeedAccounts)
         {
-            throw new NotImplementedException();
+            var items = bankFeedAccounts.ToList();
+            context.Write(database => items.ForEach(item =>
+            {
+                var stored = database.Find<BankFeedAccountEntity>(item.Id);
+                stored.AccountId = item.AccountId;
+                stored.IsLinkedAccountAutoCreated = item.IsLinkedAccountAutoCreated;
+                database.Save(stored);
+            }));
         }
 
         public void MergeAccountsCreatedOnImportAndOnOnboarding(IAdapterContext context, IBankFeedAccount actualBankFeedAccount, IBankFeedAccount bankFeedAccountFromFeed)
         {
-            throw new NotImplementedException();
+            var actualId = actualBankFeedAccount.Id;
+            var importedId = bankFeedAccountFromFeed.Id;
+            context.Write(database =>
+            {
+                foreach (var bankFeedEvent in database.Rows<BankFeedEventEntity>().Where(bankFeedEvent => bankFeedEvent.BankFeedAccountId == importedId))
+                {
+                    bankFeedEvent.BankFeedAccountId = actualId;
+                    database.Save(bankFeedEvent);
+                }
+
+                var imported = database.Find<BankFeedAccountEntity>(importedId);
+                var actual = database.Find<BankFeedAccountEntity>(actualId);
+                actual.AccountId = imported.AccountId;
+                actual.IsLinkedAccountAutoCreated = imported.IsLinkedAccountAutoCreated;
+                database.Save(actual);
+                database.Delete<BankFeedAccountEntity>(importedId);
+            });
         }
 
         public void DeleteBankFeedWithAccount(IAdapterContext context, int[] bankFeedAccountIds)
         {
-            throw new NotImplementedException();
+            context.Write(database =>
+            {
+                foreach (var bankFeedEvent in database.Rows<BankFeedEventEntity>().Where(bankFeedEvent => bankFeedAccountIds.Contains(bankFeedEvent.BankFeedAccountId)))
+                {
+                    database.Delete<BankFeedEventEntity>(bankFeedEvent.Id);
+                }
+
+                foreach (var bankFeedAccountId in bankFeedAccountIds)
+                {
+                    database.Delete<BankFeedAccountEntity>(bankFeedAccountId);
+                }
+            });
         }
     }
 }

@@ -61,7 +61,15 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
 
         public int[] HasBankAccount(IAdapterContext context, int[] bankFeedAccountIds)
         {
-            throw new NotImplementedException();
+            var ruleIds = context.Fetch<BankFeedRuleEntity>().Select(rule => rule.Id).ToList();
+            var ruleAccountIds = context.Fetch<BankFeedRuleAccountEntity>()
+                .Where(ruleAccount => ruleIds.Contains(ruleAccount.BankFeedRuleId))
+                .Select(ruleAccount => ruleAccount.AccountId)
+                .ToList();
+            return context.Fetch<BankFeedAccountEntity>()
+                .Where(account => bankFeedAccountIds.Contains(account.Id) && account.AccountId.HasValue && ruleAccountIds.Contains(account.AccountId.Value))
+                .Select(account => account.Id)
+                .ToArray();
         }
     }
 }
