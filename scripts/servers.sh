@@ -1,5 +1,6 @@
 # Starts and stops on 127.0.0.1 the outside servers the services talk to: azurite's queue service (the auto-match
 # queue, port 10001, as UseDevelopmentStorage=true expects) and moto_server (the auto-category SQS queue, port 5005).
+# start_servers also creates the queues the settings name.
 # Sourced from the repository root by run-tests.sh and start-host.sh: start_servers, then stop_servers on exit.
 # azurite is installed with npm into .tools/ (git-ignored) the first time.
 
@@ -36,10 +37,18 @@ start_servers()
     wait_for_port 5005 $!
 
     python3 - examples/BankFeedsHost/settings.json <<'PY'
-import json, sys, boto3
-sqs = json.load(open(sys.argv[1]))["BankFeedsAutoCategorySqsSettings"]
+import base64, datetime, hashlib, hmac, json, sys, urllib.request, boto3
+settings = json.load(open(sys.argv[1]))
+sqs = settings["BankFeedsAutoCategorySqsSettings"]
 boto3.client("sqs", endpoint_url=sqs["ServiceUrl"], region_name=sqs["Region"], aws_access_key_id=sqs["AccessKey"],
              aws_secret_access_key=sqs["SecretKey"]).create_queue(QueueName=sqs["QueueUrl"].rsplit("/", 1)[1])
+# The auto-match queue, created with azurite's well-known development account and key (Shared Key signature).
+account, queue = "devstoreaccount1", settings["BankFeedsAutoMatchQueueName"]
+key = base64.b64decode("Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==")
+headers = {"x-ms-date": datetime.datetime.now(datetime.timezone.utc).strftime("%a, %d %b %Y %H:%M:%S GMT"), "x-ms-version": "2018-03-28"}
+signed = "PUT\n" + "\n" * 11 + "".join(k + ":" + v + "\n" for k, v in sorted(headers.items())) + "/%s/%s/%s" % (account, account, queue)
+headers["Authorization"] = "SharedKey %s:%s" % (account, base64.b64encode(hmac.new(key, signed.encode(), hashlib.sha256).digest()).decode())
+urllib.request.urlopen(urllib.request.Request("http://127.0.0.1:10001/%s/%s" % (account, queue), method="PUT", headers=headers))
 PY
 }
 
