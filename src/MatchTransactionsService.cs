@@ -215,9 +215,8 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             var matchedTransactionIds = new HashSet<int>(matchTransactions.MatchBankTransactionsWithJournalLines.Select(x => x.BankFeedTransactionId));
             matchedTransactionIds.UnionWith(matchTransactions.MatchBankTransactionsProposedFromRule.Select(x => x.BankFeedTransactionId));
             // MatchBankTransactionsWithAllocatableBusinessEvents is only set when
-            // filter.GetAllocatableBusinessEvents is true. It may also be null when
-            // BankTransactionLines is null, and UnionWith throws on a null sequence.
-            matchedTransactionIds.UnionWith(matchTransactions.MatchBankTransactionsWithAllocatableBusinessEvents.Select(x => x.BankFeedTransactionId));
+            // filter.GetAllocatableBusinessEvents is true, and may be null; then it adds nothing.
+            matchedTransactionIds.UnionWith(matchTransactions.MatchBankTransactionsWithAllocatableBusinessEvents?.Select(x => x.BankFeedTransactionId) ?? Enumerable.Empty<int>());
 
             // On the auto-match path the caller passes true, so only the filter's date range is
             // searched. Otherwise every unmatched line is searched.

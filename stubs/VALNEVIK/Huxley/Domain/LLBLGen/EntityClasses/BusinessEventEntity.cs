@@ -1,6 +1,7 @@
 // Stand-in for the accounting engine's business event row: invoices, bills, payments, spend and receive money,
 // transfers.
 using System;
+using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.Data.InMemory;
@@ -25,6 +26,11 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public decimal TotalAmount { get; set; }
         public decimal BalanceDue { get; set; }
         public int? BfcreationRuleId { get; set; }
+
+        /// <summary>
+        /// For a payment or refund, the invoices and bills it settles.
+        /// </summary>
+        public List<int> SettledEventIds { get; set; } = new List<int>();
 
         int IRow.RowId { get => Id; set => Id = value; }
     }

@@ -84,7 +84,12 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
 
         public IEnumerable<IBankFeedJournalLine> GetBankFeedJournalLines(IAdapterContext context, IBankFeedsMatchTransactionFilter filter)
         {
-            throw new NotImplementedException();
+            var matchTransactionRepository = new MatchTransactionRepository();
+            var transactionIds = matchTransactionRepository.GetBankTransactionLines(context, filter, FeedTransactionStatus.Approved).Select(line => line.BankFeedTransactionId).ToHashSet();
+            var links = context.Fetch<BankFeedJournalLineEntity>().Where(link => transactionIds.Contains(link.BankFeedTransactionId)).ToList();
+            var journalLines = matchTransactionRepository.GetMatchedJournalLines(context, links.Select(link => link.JournalLineId).ToArray()).Cast<JournalLineEntity>().ToDictionary(journalLine => journalLine.Id);
+            links.ForEach(link => link.JournalLine = journalLines.TryGetValue(link.JournalLineId, out var journalLine) ? journalLine : null);
+            return links;
         }
 
         public IEnumerable<IBankFeedJournalLine> GetApprovedBankTransactionLines(IAdapterContext context, int accountId, Tuple<int, int>[] bankTransactions)
