@@ -1,29 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VALNEVIK.Huxley.Domain.LLBLGen;
-using VALNEVIK.Huxley.API.Configuration;
-using VALNEVIK.Huxley.API.Services.Core;
-using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.Services.API.Core;
 using VALNEVIK.Huxley.Services.API.EntityServices;
-using VALNEVIK.Huxley.Services.Core;
 using VALNEVIK.Huxley.VersionIndependent.Utilities.Logging;
 using VALNEVIK.Huxley.Utilities.EventEmitter;
-using VALNEVIK.Huxley.API.Services.BankFeeds;
-using Newtonsoft.Json;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
-using System.Data.Common;
-using VALNEVIK.Huxley.Utilities;
-using System.Collections;
-using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.Domain.LLBLGen.API;
-using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.BankFeeds;
-using System.Transactions;
-using VALNEVIK.Huxley.LiveServices.Services.BankFeeds;
-using System.Collections.Concurrent;
 
 namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 {
