@@ -38,7 +38,7 @@ namespace LiveServices.BankFeeds.Tests
                 {
                     BusinessEventType = "PaySalesPrepayment",
                     DateOccurred = "2026-11-03",
-                    PaymentTransactions = new[] { new { Id = 60, EventId = "INV-2001", CardId = 60, Amount = amount, DiscountAmount = discount, MatchingType = "CreateBusinessEvent" } }
+                    PaymentTransactions = new[] { new { Id = 801, EventId = "INV-2001", CardId = 801, Amount = amount, DiscountAmount = discount, MatchingType = "CreateBusinessEvent" } }
                 },
                 Adjustments = adjustment == null ? new object[0] : new[] { adjustment }
             };
@@ -51,7 +51,7 @@ namespace LiveServices.BankFeeds.Tests
 
         private static decimal InvoiceBalance(TestHost host)
         {
-            return host.CompanyFile.Connection.Database.Find<BusinessEventEntity>(60).BalanceDue;
+            return host.CompanyFile.Connection.Database.Find<BusinessEventEntity>(801).BalanceDue;
         }
 
         [Fact]
@@ -95,7 +95,7 @@ namespace LiveServices.BankFeeds.Tests
         }
 
         [Theory]
-        [InlineData(60, 61, "NotImplemented")]
+        [InlineData(801, 61, "NotImplemented")]
         [InlineData(0, 99, "TaxCodeNotFound")]
         [InlineData(0, 62, "TaxCodeNotValidType")]
         public void ReallocatingRefusesAnEventOfAnotherKindOrABadTaxCode(int businessEventId, int taxCodeId, string code)

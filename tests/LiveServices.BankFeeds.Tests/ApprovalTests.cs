@@ -3,6 +3,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using VALNEVIK.Huxley.API.BankFeeds;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.BusinessLayer.Entities;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.LiveServices.Services.BankFeeds;
 using VALNEVIK.Huxley.Utilities.DataPlatformTelemetry;
@@ -56,23 +57,23 @@ namespace LiveServices.BankFeeds.Tests
         {
             var host = Imported();
 
-            var approved = host.Send(Service, "ApproveTransaction", 1, Line(1, businessEventId: 61));
+            var approved = host.Send(Service, "ApproveTransaction", 1, Line(1, businessEventId: 802));
 
-            Assert.Equal(60, (int)approved.Single()["JournalLineId"]);
+            Assert.Equal(801, (int)approved.Single()["JournalLineId"]);
             Assert.Equal(new[] { 1 }, host.Send(Service, "HasBankTransactionApproved", new[] { 1 }).ToObject<int[]>());
-            Assert.Equal(1, (int)host.Send(Service, "GetBankFeedJournalLineByJournalLineIds", new[] { 60 }).Single()["BankFeedTransactionId"]);
-            Assert.Equal(60, (int)host.Send(Service, "GetBankFeedJournalLineByBankFeedTransactionIds", new[] { 1 }).Single()["JournalLineId"]);
+            Assert.Equal(1, (int)host.Send(Service, "GetBankFeedJournalLineByJournalLineIds", new[] { 801 }).Single()["BankFeedTransactionId"]);
+            Assert.Equal(801, (int)host.Send(Service, "GetBankFeedJournalLineByBankFeedTransactionIds", new[] { 1 }).Single()["JournalLineId"]);
             Assert.Equal(FeedTransactionStatus.Approved, Status(host, 1));
-            Assert.True(host.CompanyFile.Connection.Database.Find<JournalLineEntity>(60).Cleared);
+            Assert.True(host.CompanyFile.Connection.Database.Find<JournalLineEntity>(801).Cleared);
             Assert.Equal(new[] { -1 }, UncodedDeltas(host));
             var telemetry = ((DataPlatformTelemetryPublisher)host.CompanyFile.Container.Resolve<IDataPlatformTelemetryPublisher>()).Events.Single();
             Assert.Equal("Match", ((BankFeedAutoMatchTelemetryPayload)telemetry.Item3).MatchingType);
         }
 
         [Theory]
-        [InlineData(2, 60, false, "BankFeedsTransactionAmountMismatch")]
-        [InlineData(1, 61, false, "BankFeedsJournalLineIdRequired")]
-        [InlineData(1, 60, true, "JournalLineAlreadyReconciled")]
+        [InlineData(2, 801, false, "BankFeedsTransactionAmountMismatch")]
+        [InlineData(1, 802, false, "BankFeedsJournalLineIdRequired")]
+        [InlineData(1, 801, true, "JournalLineAlreadyReconciled")]
         public void ApproveRefusesALineThatDoesNotMatchItsJournalLineOrIsApproved(int transactionId, int journalLineId, bool approvedBefore, string code)
         {
             var host = Imported();
@@ -88,6 +89,36 @@ namespace LiveServices.BankFeeds.Tests
         }
 
         [Theory]
+        [InlineData(true, false, false, null)]
+        [InlineData(true, true, false, "BankFeedsDateLocked")]
+        [InlineData(true, true, true, null)]
+        [InlineData(false, false, true, "BankFeedMatchRuleNotFound")]
+        public void ARuleLineIsApprovedAgainstTheSpendMoneyItsRuleCreatesOrSkippedWhenIgnoringTheEnginesRefusal(bool knownRule, bool locked, bool ignoreErrors, string refusal)
+        {
+            var host = Imported();
+            var rule = RuleTests.Rule("Fuel", "office", (64, 100m, null));
+            rule["BankFeedRuleAllocations"][0]["TaxInclusive"] = true;
+            var ruleId = (int)host.Send("IBankFeedRuleService", "SaveChanges", rule);
+            var preferences = ((CompanyFile)host.CompanyFile).Preferences;
+            (preferences.LockPeriods, preferences.LockDate) = (locked, new DateTime(2026, 11, 3));
+
+            var answer = host.Send(Service, "ApproveTransaction", 1,
+                new[] { new { BankFeedTransactionId = 1, BankFeedRuleId = knownRule ? ruleId : 99, MatchingType = BankFeedMatchingType.AutoCreateEventMatching } }, ignoreErrors);
+
+            Assert.Equal(refusal, answer is JObject error ? (string)error["validationResults"][0]["Code"] : null);
+            var spendMoney = host.CompanyFile.Connection.Database.Rows<CashPaymentEvent>().SingleOrDefault();
+            Assert.Equal(refusal == null && !locked, spendMoney != null);
+            if (spendMoney != null)
+            {
+                Assert.Equal(("EFT", ruleId, 10.00m), (spendMoney.EventId, spendMoney.BFCreationRuleId, ((CashPaymentEventLine)spendMoney.Lines.Single()).TaxAmount));
+                Assert.Equal(spendMoney.Id, (int)answer.Single()["JournalLine"]["JournalParent"]["BusinessEventId"]);
+                Assert.Equal(1, ((EventEmitter)host.CompanyFile.Container.Resolve<IEventEmitter>()).Events.Cast<IEvent<BankfeedEventPayload>>().Single().Payload.TransactionStatistics.Single().AutoCodedDelta);
+            }
+
+            Assert.Equal(spendMoney != null ? FeedTransactionStatus.Approved : FeedTransactionStatus.New, Status(host, 1));
+        }
+
+        [Theory]
         [InlineData("UnapproveTransaction", false, null)]
         [InlineData("UnapproveTransactionByJournalLineIds", false, null)]
         [InlineData("UnapproveTransaction", true, "JournalLineAlreadyReconciled")]
@@ -95,21 +126,21 @@ namespace LiveServices.BankFeeds.Tests
         public void UnapproveRemovesTheLinkUnlessAReconciledLineRefusesTheBatch(string method, bool reconciled, string refusal)
         {
             var host = Imported();
-            host.Send(Service, "ApproveTransaction", 1, Line(1, businessEventId: 61));
+            host.Send(Service, "ApproveTransaction", 1, Line(1, businessEventId: 802));
             if (reconciled)
             {
-                Reconcile(host, 60);
+                Reconcile(host, 801);
             }
 
             var error = method == "UnapproveTransaction"
-                ? host.Send(Service, method, (object)new[] { new { Id = 1, BankFeedTransactionId = 1, JournalLineId = 60 } })
-                : host.Send(Service, method, new[] { 60 });
+                ? host.Send(Service, method, (object)new[] { new { Id = 1, BankFeedTransactionId = 1, JournalLineId = 801 } })
+                : host.Send(Service, method, new[] { 801 });
 
             Assert.Equal(refusal, (string)error?["validationResults"][0]["Code"]);
             var unapproved = refusal == null;
             Assert.Equal(unapproved ? FeedTransactionStatus.New : FeedTransactionStatus.Approved, Status(host, 1));
             Assert.Equal(unapproved, host.Send(Service, "GetBankFeedJournalLineByBankFeedTransactionIds", new[] { 1 }).Count() == 0);
-            Assert.Equal(!unapproved, host.CompanyFile.Connection.Database.Find<JournalLineEntity>(60).Cleared);
+            Assert.Equal(!unapproved, host.CompanyFile.Connection.Database.Find<JournalLineEntity>(801).Cleared);
             Assert.Equal(unapproved ? new[] { -1, 1 } : new[] { -1 }, UncodedDeltas(host));
         }
 
@@ -135,27 +166,27 @@ namespace LiveServices.BankFeeds.Tests
             var host = Imported();
             ((HuxleyConfigurationSettings)host.Application.ConfigurationSettings).IsRecordSuggestionDismissalFilterEnabled = filterOn;
 
-            host.Send(Service, "DismissRecordSuggestions", (object)new[] { new { BankFeedTransactionId = 2, BusinessEventId = 60 }, new { BankFeedTransactionId = 2, BusinessEventId = 60 } });
+            host.Send(Service, "DismissRecordSuggestions", (object)new[] { new { BankFeedTransactionId = 2, BusinessEventId = 801 }, new { BankFeedTransactionId = 2, BusinessEventId = 801 } });
             host.Send(Service, "DismissCategorySuggestion", new { BankFeedTransactionId = 2, AccountId = 63 });
             host.Send(Service, "DismissCategorySuggestion", new { BankFeedTransactionId = 2, AccountId = 63 });
 
-            var candidates = host.Send(Service, "FilterRecordDismissals", (object)new[] { new { BankFeedTransactionId = 2, BusinessEventId = 60 }, new { BankFeedTransactionId = 2, BusinessEventId = 61 } });
+            var candidates = host.Send(Service, "FilterRecordDismissals", (object)new[] { new { BankFeedTransactionId = 2, BusinessEventId = 801 }, new { BankFeedTransactionId = 2, BusinessEventId = 802 } });
             Assert.Equal(kept, candidates.Count());
-            Assert.Equal(61, (int)candidates.Last()["BusinessEventId"]);
+            Assert.Equal(802, (int)candidates.Last()["BusinessEventId"]);
             Assert.Equal(63, (int)host.Send(Service, "GetCategorySuggestionDismissals", new[] { 2 }).Single()["AccountId"]);
             Assert.Single(host.CompanyFile.Connection.Database.Rows<RecordSuggestionDismissalEntity>());
         }
 
         [Theory]
         [InlineData(0, 0, "System.ArgumentException")]
-        [InlineData(0, 60, "System.ArgumentOutOfRangeException")]
+        [InlineData(0, 801, "System.ArgumentOutOfRangeException")]
         [InlineData(2, -1, "System.ArgumentOutOfRangeException")]
         public void DismissingRecordSuggestionsRefusesAnEmptyBatchOrANonPositiveId(int transactionId, int businessEventId, string type)
         {
             var host = Imported();
             var pairs = transactionId == 0 && businessEventId == 0
                 ? new object[0]
-                : new object[] { new { BankFeedTransactionId = 2, BusinessEventId = 60 }, new { BankFeedTransactionId = transactionId, BusinessEventId = businessEventId } };
+                : new object[] { new { BankFeedTransactionId = 2, BusinessEventId = 801 }, new { BankFeedTransactionId = transactionId, BusinessEventId = businessEventId } };
 
             Assert.Equal(type, (string)host.Send(Service, "DismissRecordSuggestions", new object[] { pairs })["type"]);
             Assert.Empty(host.CompanyFile.Connection.Database.Rows<RecordSuggestionDismissalEntity>());
@@ -190,10 +221,10 @@ namespace LiveServices.BankFeeds.Tests
             var host = Imported();
             var preferences = ((CompanyFile)host.CompanyFile).Preferences;
             (preferences.LockPeriods, preferences.LockDate) = (locked, new DateTime(2026, 11, 3));
-            host.Send(Service, "ApproveTransaction", 1, Line(1, businessEventId: 61));
+            host.Send(Service, "ApproveTransaction", 1, Line(1, businessEventId: 802));
             if (reconciled)
             {
-                Reconcile(host, 60);
+                Reconcile(host, 801);
             }
 
             var error = host.Send(Service, "DeleteImportInformationAndTransactions", bankFeedEventId);

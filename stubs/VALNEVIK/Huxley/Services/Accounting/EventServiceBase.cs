@@ -8,6 +8,7 @@ using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Accounting;
+using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.Data.InMemory;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Services.Core;
@@ -58,6 +59,14 @@ namespace VALNEVIK.Huxley.Services.Accounting
         {
         }
 
+        /// <summary>
+        /// The invoices or bills a payment settles.
+        /// </summary>
+        protected virtual List<int> SettledEventIds(T item)
+        {
+            return new List<int>();
+        }
+
         public T GetItemById(int id)
         {
             var item = Database.Find<T>(id);
@@ -85,7 +94,8 @@ namespace VALNEVIK.Huxley.Services.Accounting
         }
 
         /// <summary>
-        /// Stores a new or changed event unless one of its lines names no account; the item gets its id and event number.
+        /// Stores a new or changed event unless one of its lines names no account or it falls in a locked period; the item
+        /// gets its id and event number.
         /// </summary>
         public IList<IValidationResult> Process(T item)
         {
@@ -93,6 +103,12 @@ namespace VALNEVIK.Huxley.Services.Accounting
                 .Where(allocation => Database.Find<AccountEntity>(allocation.Item1.GetValueOrDefault()) == null)
                 .Select(allocation => (IValidationResult)new ValidationResult(ValidationCodes.ObjectDoesntExist, Severity.Error) { BusinessObject = item, PropertyName = "AccountId" })
                 .ToList();
+            var preferences = (IIntCompanyPreferences)Application.CreateService<ICompanyPreferencesService>(CompanyFile).GetPreferences();
+            if (preferences.LockPeriods && item.DateOccurred < preferences.LockDate)
+            {
+                validationResults.Add(new ValidationResult(ValidationCodes.BankFeedsDateLocked, Severity.Error) { BusinessObject = item, PropertyName = "DateOccurred" });
+            }
+
             if (validationResults.Count > 0)
             {
                 return validationResults;
@@ -113,6 +129,7 @@ namespace VALNEVIK.Huxley.Services.Accounting
             header.Memo = item.Memo;
             header.BfcreationRuleId = item.BFCreationRuleId;
             header.TotalAmount = Allocations(item).Sum(allocation => allocation.Item2);
+            header.SettledEventIds = SettledEventIds(item);
             Database.Save(header);
 
             item.RowId = header.Id;

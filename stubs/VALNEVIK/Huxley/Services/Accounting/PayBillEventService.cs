@@ -88,6 +88,11 @@ namespace VALNEVIK.Huxley.Services.Accounting
             item.Lines.Where(line => line.PurchaseEventId > 0).ToList().ForEach(line => Ledger.Settle(Database, line.PurchaseEventId, sign * line.Amount.Value));
         }
 
+        protected override List<int> SettledEventIds(PayBillEvent item)
+        {
+            return item.Lines.Where(line => line.PurchaseEventId > 0).Select(line => line.PurchaseEventId).Distinct().ToList();
+        }
+
         protected override PayBillEvent Copy(PayBillEvent item)
         {
             var copy = Ledger.Clone(item);

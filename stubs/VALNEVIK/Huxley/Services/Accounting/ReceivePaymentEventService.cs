@@ -76,6 +76,11 @@ namespace VALNEVIK.Huxley.Services.Accounting
             item.Lines.ForEach(line => Ledger.Settle(Database, line.SaleEventId, sign * line.Amount.GetValueOrDefault()));
         }
 
+        protected override List<int> SettledEventIds(ReceivePaymentEvent item)
+        {
+            return item.Lines.Where(line => line.SaleEventId.HasValue).Select(line => line.SaleEventId.Value).Distinct().ToList();
+        }
+
         protected override ReceivePaymentEvent Copy(ReceivePaymentEvent item)
         {
             var copy = Ledger.Clone(item);
