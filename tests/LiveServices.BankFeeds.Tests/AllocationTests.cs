@@ -95,29 +95,21 @@ namespace LiveServices.BankFeeds.Tests
         }
 
         [Theory]
-        [InlineData(801, 61, "NotImplemented")]
-        [InlineData(0, 99, "TaxCodeNotFound")]
-        [InlineData(0, 62, "TaxCodeNotValidType")]
-        public void ReallocatingRefusesAnEventOfAnotherKindOrABadTaxCode(int businessEventId, int taxCodeId, string code)
+        [InlineData("ReceiveMoney", 801, 61, "NotImplemented")]
+        [InlineData("ReceiveMoney", 0, 99, "TaxCodeNotFound")]
+        [InlineData("ReceiveMoney", 0, 62, "TaxCodeNotValidType")]
+        [InlineData("SpendMoney", 0, 99, "CashTransactionWrongTaxCode")]
+        public void ReallocatingRefusesAnEventOfAnotherKindOrABadTaxCodeAndKeepsTheEvent(string businessEventType, int businessEventId, int taxCodeId, string code)
         {
             var host = Imported();
-            var allocated = (int)host.Send(Service, "AllocateBankTransaction", Allocation(2, "ReceiveMoney", (63, 60, 55.00m)))["BusinessEventId"];
+            var (transactionId, amount) = businessEventType == "SpendMoney" ? (1, 110.00m) : (2, 55.00m);
+            var allocated = (int)host.Send(Service, "AllocateBankTransaction", Allocation(transactionId, businessEventType, (63, 60, amount)))["BusinessEventId"];
 
-            var response = host.Send(Service, "ReallocateBankTransaction", Allocation(2, "ReceiveMoney", (11, taxCodeId, 55.00m)), businessEventId == 0 ? allocated : businessEventId);
+            var response = host.Send(Service, "ReallocateBankTransaction", Allocation(transactionId, businessEventType, (11, taxCodeId, amount)), businessEventId == 0 ? allocated : businessEventId);
 
             Assert.Equal(code, (string)response["Error"]["Code"]);
-            Assert.Equal(63, host.CompanyFile.Connection.Database.Find<CashReceiptEvent>(allocated).Lines.Single().AccountId);
-        }
-
-        [Fact]
-        public void ReallocatingASpendMoneyRefusesATaxCodeItCannotFind()
-        {
-            var host = Imported();
-            var allocated = (int)host.Send(Service, "AllocateBankTransaction", Allocation(1, "SpendMoney", (64, 60, 110.00m)))["BusinessEventId"];
-
-            var response = host.Send(Service, "ReallocateBankTransaction", Allocation(1, "SpendMoney", (10, 99, 110.00m)), allocated);
-
-            Assert.Equal("CashTransactionWrongTaxCode", (string)response["Error"]["Code"]);
+            var database = host.CompanyFile.Connection.Database;
+            Assert.Equal(63, businessEventType == "SpendMoney" ? database.Find<CashPaymentEvent>(allocated).Lines.Single().AccountId : database.Find<CashReceiptEvent>(allocated).Lines.Single().AccountId);
         }
 
         [Theory]
