@@ -116,7 +116,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                 var bankFeedRules = _repository.GetRuleByIdWithAccountsAllocationsConditions(adapterContext, new[] { itemId });
                 // ToArray runs the validation once, so the two Any checks below and the caller all
                 // see the same results without querying again.
-                validationResults = PerformDeleteValidation(bankFeedRules.ElementAt(0)).ToArray();
+                validationResults = PerformDeleteValidation(bankFeedRules.ElementAtOrDefault(0)).ToArray();
                 // Errors stop the delete by throwing, and the results travel inside the exception
                 // rather than through the out parameter.
                 if (validationResults.Any(x => x.Severity == Severity.Error))

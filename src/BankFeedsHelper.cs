@@ -200,7 +200,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             var sameDateAndAmountTransactionDictionary = existingTransactionEvents.GroupBy(a => new Tuple<DateTime, decimal, bool, string>(a.Date, a.Amount, a.IsCredit, a.Description)).ToDictionary(a => a.Key, a => a);
 
             //Filter out the duplicated TransactionIds
-            return importTransactions.Where(a => !duplicatedIds.Contains(a.TransactionId)).Where(a => !sameDateAndAmountTransactionDictionary.ContainsKey(new Tuple<DateTime, decimal, bool, string>(a.Date, a.Amount, a.IsCredit, a.Description))).ToList();
+            return importTransactions.Where(a => !duplicatedIds.Contains(a.TransactionId)).Where(a => !sameDateAndAmountTransactionDictionary.ContainsKey(new Tuple<DateTime, decimal, bool, string>(a.Date, Math.Abs(a.Amount), a.IsCredit, a.Description))).ToList();
         }
 
         //Enable the Distinct() check to work with objects instead of default references

@@ -169,12 +169,12 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Import
             List<ISAPIBankFeedTransaction> existingTransactions)
         {
             // A line counts as existing when date, amount, credit flag and description all match;
-            // reference and payee are ignored. Stored amounts are absolute, so a negative import
-            // amount never matches here. Each line is checked against every existing transaction,
+            // reference and payee are ignored. Stored amounts are absolute, so the import amount is
+            // compared without its sign. Each line is checked against every existing transaction,
             // so cost grows with the product of the two counts.
             return importTransactions
                 .Where(i => !existingTransactions.Any(e => e.Date == i.Date &&
-                                                           e.Amount == i.Amount &&
+                                                           e.Amount == Math.Abs(i.Amount) &&
                                                            e.IsCredit == i.IsCredit &&
                                                            e.Description == i.Description))
                 .ToList();

@@ -1,8 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using VALNEVIK.Huxley.API.BankFeeds;
-using VALNEVIK.Huxley.Data.InMemory;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using Xunit;
 
@@ -38,21 +38,25 @@ namespace LiveServices.BankFeeds.Tests
             Assert.False((bool)host.Send(Service, "IsBankFeedsSetup"));
         }
 
+        /// <summary>
+        /// The feed's first account has balances 101 (2 Nov, closing 4877.50) and 103 (4 Nov, closing 7377.50).
+        /// </summary>
         [Theory]
-        [InlineData(1, 250.00)]
-        [InlineData(3, -250.00)]
+        [InlineData(1, 7377.50)]
+        [InlineData(3, -7377.50)]
         public void TheLatestClosingBalanceIsTheLastDatedOneADayEarlierAndNegatedForACreditCard(int accountId, double expected)
         {
             var host = new TestHost();
-            Store(host, new BankFeedAccountEntity { AccountId = accountId, TranslatorAccountId = "FEED-1" });
-            Store(host,
-                new BankFeedEventEntity { BankFeedAccountId = 1, BalanceDate = new DateTime(2026, 11, 2), ClosingBalanceAmount = 250m },
-                new BankFeedEventEntity { BankFeedAccountId = 1, BalanceDate = new DateTime(2026, 10, 2), ClosingBalanceAmount = 90m },
-                new BankFeedEventEntity { BankFeedAccountId = 1, BalanceDate = new DateTime(2026, 11, 9) });
+            using (RetrieveTests.Translate(host, Path.Combine(AppContext.BaseDirectory, "feed.json")))
+            {
+                RetrieveTests.Retrieve(host);
+            }
+
+            Link(host, 1, accountId);
 
             var balance = host.Send(Service, "GetLatestClosingBalance", accountId);
 
-            Assert.Equal(new DateTime(2026, 11, 1), (DateTime)balance["Item1"]);
+            Assert.Equal(new DateTime(2026, 11, 3), (DateTime)balance["Item1"]);
             Assert.Equal((decimal)expected, (decimal)balance["Item2"]);
         }
 
@@ -88,8 +92,7 @@ namespace LiveServices.BankFeeds.Tests
         {
             var host = new TestHost();
             var fromFeed = (int)host.Send(Service, "GetExistingOrCreateNewBankFeedAccount", new { FeedId = "FEED-1", InstitutionName = "Harbour Bank" })["Id"];
-            Store(host, new BankFeedAccountEntity { AccountId = 1, TranslatorAccountId = "IMP1" });
-            Store(host, new BankFeedEventEntity { BankFeedAccountId = 2 });
+            ImportFile(host, 1);
 
             Assert.Null(host.Send(Service, "MergeBankFeedAccounts", 2, fromFeed));
 
@@ -106,9 +109,18 @@ namespace LiveServices.BankFeeds.Tests
         public void AFeedAccountWithoutTransactionsIsDeletedWithItsEventsWhileOnlyAnAllAccountsRuleExists()
         {
             var host = new TestHost();
-            Store(host, new BankFeedAccountEntity { AccountId = 2, TranslatorAccountId = "FEED-1" });
-            Store(host, new BankFeedEventEntity { BankFeedAccountId = 1, BalanceDate = new DateTime(2026, 11, 2), ClosingBalanceAmount = 10m });
-            Store(host, new BankFeedRuleEntity { Name = "Every account", ApplyToAllAccounts = true }, new BankFeedRuleAccountEntity { BankFeedRuleId = 1, AccountId = 1 });
+            var feedFile = Path.GetTempFileName();
+            File.WriteAllText(feedFile, RetrieveTests.Feed("0", RetrieveTests.Account("A", RetrieveTests.Balance(5))));
+            using (RetrieveTests.Translate(host, feedFile))
+            {
+                RetrieveTests.Retrieve(host);
+            }
+
+            File.Delete(feedFile);
+            Link(host, 1, 2);
+            var rule = RuleTests.Rule("Every account", "rent", (10, 100m, null));
+            rule["ApplyToAllAccounts"] = true;
+            host.Send("IBankFeedRuleService", "SaveChanges", rule);
 
             Assert.Null(host.Send(Service, "DeleteBankFeedWithAccount", new[] { 1 }));
 
@@ -120,8 +132,8 @@ namespace LiveServices.BankFeeds.Tests
         }
 
         /// <summary>
-        /// Feed account 1 (EDU20000058, account 1) holds approved transactions, 2 (FEED-1, account 2) is named by a
-        /// rule, and 3 (IMP3) came from an import.
+        /// Feed account 1 (EDU20000058, account 1) holds approved transactions, 2 (FEED-1, account 3) is named by a
+        /// rule, and 3 (IMP2) came from an import.
         /// </summary>
         [Theory]
         [InlineData("GetExistingOrCreateNewBankFeedAccount", "[{ FeedId: 'NEW', InstitutionName: '  ' }]", "BankFeedsInstitutionNameRequired")]
@@ -132,18 +144,14 @@ namespace LiveServices.BankFeeds.Tests
         [InlineData("DeleteBankFeedWithAccount", "[[2]]", "BankFeedGlobalConnectorUsedByLocalRule")]
         public void RefusalsChangeNothing(string method, string args, string code)
         {
-            var host = new TestHost();
-            host.Send(EducationImport, "Import", 1, "Date,Amount,IsCredit,Description\n2026-11-02,110.00,False,Office Depot");
-            using (var context = host.Context())
-            {
-                var transactions = context.Fetch<BankFeedTransactionEntity>();
-                transactions.ForEach(transaction => transaction.FeedTransactionStatus = FeedTransactionStatus.Added);
-                context.Write(database => transactions.ForEach(database.Save));
-                context.Commit();
-            }
-
-            Store(host, new BankFeedAccountEntity { AccountId = 2, TranslatorAccountId = "FEED-1" }, new BankFeedAccountEntity { TranslatorAccountId = "IMP3" });
-            Store(host, new BankFeedRuleEntity { Name = "Rent" }, new BankFeedRuleAccountEntity { BankFeedRuleId = 1, AccountId = 2 });
+            var host = ApprovalTests.Imported("2026-11-02,110.00,False,Office Depot");
+            host.Send(ApprovalTests.Service, "ApproveTransaction", 1, new[] { new { BankFeedTransactionId = 1, BusinessEventId = 802, MatchingType = BankFeedMatchingType.Match } });
+            host.Send(Service, "GetExistingOrCreateNewBankFeedAccount", new { FeedId = "FEED-1", InstitutionName = "Harbour Bank" });
+            Link(host, 2, 3);
+            ImportFile(host, 2);
+            var rule = RuleTests.Rule("Rent", "rent", (10, 100m, null));
+            rule["BankFeedRuleAccounts"][0]["AccountId"] = 3;
+            host.Send("IBankFeedRuleService", "SaveChanges", rule);
             var before = host.Send(Service, "GetBankFeedAccounts").ToString();
 
             var error = host.Send(Service, method, JArray.Parse(args).ToArray<object>());
@@ -152,13 +160,17 @@ namespace LiveServices.BankFeeds.Tests
             Assert.Equal(before, host.Send(Service, "GetBankFeedAccounts").ToString());
         }
 
-        private static void Store(TestHost host, params IRow[] rows)
+        private static void Link(TestHost host, int bankFeedAccountId, int accountId)
         {
-            using (var context = host.Context())
-            {
-                context.Write(database => rows.ToList().ForEach(database.Save));
-                context.Commit();
-            }
+            var bankFeedAccount = host.Send(Service, "GetBankFeedAccounts").Single(account => (int)account["Id"] == bankFeedAccountId);
+            bankFeedAccount["AccountId"] = accountId;
+            host.Send(Service, "AssociateBankFeedWithAccount", new JArray(bankFeedAccount));
+        }
+
+        private static void ImportFile(TestHost host, int accountId)
+        {
+            ImportTests.AutoMatchQueue();
+            host.Send(ImportTests.Service, "Import", accountId, "statement.csv", ImportTests.Statement(ImportTests.Line("2026-11-05", 40, true, "Sale")), "DayMonthYear");
         }
     }
 }

@@ -95,21 +95,25 @@ namespace LiveServices.BankFeeds.Tests
         }
 
         [Theory]
-        [InlineData("ReceiveMoney", 801, 61, "NotImplemented")]
-        [InlineData("ReceiveMoney", 0, 99, "TaxCodeNotFound")]
-        [InlineData("ReceiveMoney", 0, 62, "TaxCodeNotValidType")]
-        [InlineData("SpendMoney", 0, 99, "CashTransactionWrongTaxCode")]
-        public void ReallocatingRefusesAnEventOfAnotherKindOrABadTaxCodeAndKeepsTheEvent(string businessEventType, int businessEventId, int taxCodeId, string code)
+        [InlineData("ReceiveMoney", 801, 11, 61, "NotImplemented")]
+        [InlineData("ReceiveMoney", 0, 11, 99, "TaxCodeNotFound")]
+        [InlineData("ReceiveMoney", 0, 11, 62, "TaxCodeNotValidType")]
+        [InlineData("SpendMoney", 0, 11, 99, "CashTransactionWrongTaxCode")]
+        [InlineData("SpendMoney", 0, 99, 61, "ObjectDoesntExist")]
+        public void ReallocatingRefusesAnEventOfAnotherKindABadTaxCodeOrTheEnginesRefusalAndKeepsTheEventAndMatchingType(string businessEventType, int businessEventId, int accountId, int taxCodeId, string code)
         {
             var host = Imported();
             var (transactionId, amount) = businessEventType == "SpendMoney" ? (1, 110.00m) : (2, 55.00m);
             var allocated = (int)host.Send(Service, "AllocateBankTransaction", Allocation(transactionId, businessEventType, (63, 60, amount)))["BusinessEventId"];
+            var reallocation = JObject.FromObject(Allocation(transactionId, businessEventType, (accountId, taxCodeId, amount)));
+            reallocation["MatchingType"] = "AutoCreateEventMatching";
 
-            var response = host.Send(Service, "ReallocateBankTransaction", Allocation(transactionId, businessEventType, (11, taxCodeId, amount)), businessEventId == 0 ? allocated : businessEventId);
+            var response = host.Send(Service, "ReallocateBankTransaction", reallocation, businessEventId == 0 ? allocated : businessEventId, true);
 
-            Assert.Equal(code, (string)response["Error"]["Code"]);
+            Assert.Equal(code, (string)(response["Error"] ?? response["validationResults"][0])["Code"]);
             var database = host.CompanyFile.Connection.Database;
             Assert.Equal(63, businessEventType == "SpendMoney" ? database.Find<CashPaymentEvent>(allocated).Lines.Single().AccountId : database.Find<CashReceiptEvent>(allocated).Lines.Single().AccountId);
+            Assert.Equal((int)BankFeedMatchingType.CreateBusinessEvent, database.Rows<BankFeedJournalLineEntity>().Single().MatchingType);
         }
 
         [Theory]

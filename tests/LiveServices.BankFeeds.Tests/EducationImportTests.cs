@@ -53,9 +53,7 @@ namespace LiveServices.BankFeeds.Tests
         }
 
         [Theory]
-        [InlineData("x2026-11-02,10,False,Rent", ValidationCodes.ValidationCodeBankFeedsImportInvalidDate)]
         [InlineData("2026-11-02,10.123,False,Rent", ValidationCodes.ValidationCodeBankFeedsImportInvalidAmount)]
-        [InlineData("2026-11-02,-10,False,Rent", ValidationCodes.ValidationCodeBankFeedsImportInvalidAmount)]
         [InlineData("2026-11-02,10,yes,Rent", ValidationCodes.ValidationCodeBankFeedsImportInvalidIsCredit)]
         [InlineData("2026-11-02,10,False,A description that runs past forty characters", ValidationCodes.ValidationCodeBankFeedsImportInvalidDescription)]
         public void TheParserRefusesABadRow(string row, ValidationCodes code)

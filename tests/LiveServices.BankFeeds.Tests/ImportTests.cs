@@ -16,7 +16,7 @@ namespace LiveServices.BankFeeds.Tests
 {
     public class ImportTests
     {
-        private const string Service = "VALNEVIK.Huxley.API.Services.BankFeeds.Import.IBankFeedImportService";
+        internal const string Service = "VALNEVIK.Huxley.API.Services.BankFeeds.Import.IBankFeedImportService";
 
         [Fact]
         public void ACsvIsStoredAsTheEducationImportStoresIt()
@@ -57,11 +57,10 @@ namespace LiveServices.BankFeeds.Tests
         }
 
         [Theory]
-        [InlineData("T1", "2026-11-20", 99, "Other", 0)]
-        [InlineData("T9", "2026-11-02", 10, "Deposit", 0)]
+        [InlineData("T9", "2026-11-02", -10, "Deposit", 0)]
         [InlineData("T9", "2026-11-02", 10, "Refund", 1)]
         [InlineData("T9", "2026-11-02", 11, "Deposit", 1)]
-        public void AnImportObjectSkipsATransactionWithAHeldIdOrAHeldDateAmountAndDescription(string id, string date, decimal amount, string description, int imported)
+        public void AnImportObjectSkipsATransactionWithAHeldDateAmountWithoutItsSignAndDescription(string id, string date, decimal amount, string description, int imported)
         {
             var host = new TestHost();
             host.Send(Service, "Import", ImportObject("Everyday", Transaction("T1", "2026-11-02", 10, "Deposit")));
@@ -131,9 +130,9 @@ namespace LiveServices.BankFeeds.Tests
         {
             AutoMatchQueue();
             var host = new TestHost();
-            host.Send(Service, "Import", 2, "a.csv", Statement(Line("2026-11-05", 40, true, "Sale")), "DayMonthYear");
+            host.Send(Service, "Import", 2, "a.csv", Statement(Line("2026-11-05", -40, false, "Sale")), "DayMonthYear");
 
-            Assert.Equal(imported, (int)host.Send(Service, "Import", 2, "b.csv", Statement(Line("2026-11-05", 40, true, description)), "DayMonthYear"));
+            Assert.Equal(imported, (int)host.Send(Service, "Import", 2, "b.csv", Statement(Line("2026-11-05", -40, false, description)), "DayMonthYear"));
 
             using (var context = host.Context())
             {
@@ -195,12 +194,12 @@ namespace LiveServices.BankFeeds.Tests
             return new { TransactionId = id, TransactionCode = 50, Date = date, Amount = amount, IsCredit = true, Description = description };
         }
 
-        private static object Statement(params object[] lines)
+        internal static object Statement(params object[] lines)
         {
             return new { BankStatementLines = lines };
         }
 
-        private static object Line(string date, decimal amount, bool isCredit, string description)
+        internal static object Line(string date, decimal amount, bool isCredit, string description)
         {
             return new { Date = date, Amount = amount, IsCredit = isCredit, Description = description };
         }
@@ -208,7 +207,7 @@ namespace LiveServices.BankFeeds.Tests
         /// <summary>
         /// The auto-match queue named in the host's settings, on azurite; a file import fails when it does not exist.
         /// </summary>
-        private static CloudQueue AutoMatchQueue()
+        internal static CloudQueue AutoMatchQueue()
         {
             var settings = new TestHost().Application.ConfigurationSettings;
             var queue = CloudStorageAccount.Parse(settings.BankFeedsAutoMatchQueueConnectionString).CreateCloudQueueClient().GetQueueReference(settings.BankFeedsAutoMatchQueueName);

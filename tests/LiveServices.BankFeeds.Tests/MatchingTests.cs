@@ -98,8 +98,7 @@ namespace LiveServices.BankFeeds.Tests
             Assert.Empty(host.Send(Service, "GetMatchTransactions", Filter("Record"))["ApprovedBankFeedJournalLines"]);
 
             var database = host.CompanyFile.Connection.Database;
-            SetStatus(database, ids["EFTPOS Harbour Hardware"], FeedTransactionStatus.Approved);
-            database.Save(new BankFeedJournalLineEntity { BankFeedTransactionId = ids["EFTPOS Harbour Hardware"], JournalLineId = 701 });
+            host.Send(ApprovalTests.Service, "ApproveTransaction", 1, new[] { new { BankFeedTransactionId = ids["EFTPOS Harbour Hardware"], JournalLineId = 701, MatchingType = BankFeedMatchingType.Match } });
             SetStatus(database, ids["Rent November"], FeedTransactionStatus.Exchange);
 
             var record = host.Send(Service, "GetMatchTransactions", Filter("Record"));

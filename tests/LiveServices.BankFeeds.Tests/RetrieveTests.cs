@@ -152,27 +152,27 @@ namespace LiveServices.BankFeeds.Tests
             Assert.Equal(ExceptionCodes.RetrievingFeedFailed, error.Code);
         }
 
-        private static TranslatorServer Translate(TestHost host, string feedFile)
+        internal static TranslatorServer Translate(TestHost host, string feedFile)
         {
             var translator = new TranslatorServer(feedFile);
             ((HuxleyConfigurationSettings)host.Application.ConfigurationSettings).BankFeedsUrl = translator.Start();
             return translator;
         }
 
-        private static IBankFeedRequestResult Retrieve(TestHost host)
+        internal static IBankFeedRequestResult Retrieve(TestHost host)
         {
             var service = (BankFeedsService)host.Application.CreateService<IBankFeedsService>(host.CompanyFile);
             return service.RetrieveFeed("token", host.CompanyFile.Licence.DataFileGuid.Value);
         }
 
-        private static string Feed(string code, string accounts) =>
+        internal static string Feed(string code, string accounts) =>
             "{\"cdfGuid\":\"6f1d2c3b-8a4e-4c1f-9b2d-3e5f7a9c1d20\",\"translatorId\":\"T1\",\"feedError\":{\"code\":\"" + code
             + "\"},\"entitlementStatus\":\"Entitled\",\"moreDataAvailable\":true,\"accounts\":[" + accounts + "]}";
 
-        private static string Account(string id, params string[] balances) =>
+        internal static string Account(string id, params string[] balances) =>
             "{\"acctRegNumber\":\"" + id + "\",\"bankCode\":\"B" + id + "\",\"balances\":[" + string.Join(",", balances) + "]}";
 
-        private static string Balance(long id, params string[] transactions) =>
+        internal static string Balance(long id, params string[] transactions) =>
             "{\"balanceId\":" + id + ",\"asOfDate\":\"2/11/2026\",\"transactions\":[" + string.Join(",", transactions) + "]}";
 
         private static string Tx(string id, long cents) =>

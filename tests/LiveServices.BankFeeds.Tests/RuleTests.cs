@@ -1,6 +1,6 @@
 using System.Linq;
 using Newtonsoft.Json.Linq;
-using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.BankFeeds;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using Xunit;
 
@@ -84,9 +84,11 @@ namespace LiveServices.BankFeeds.Tests
         [Fact]
         public void ARuleThatCreatedAnEventIsKeptWithAWarningUntilDeletedWithoutValidation()
         {
-            var host = new TestHost();
-            var id = (int)host.Send(Service, "SaveChanges", Rule("Rent", "rent", (10, 100m, null)));
-            host.CompanyFile.Connection.Database.Save(new BusinessEventEntity { EventOfType = BusinessEventOfType.SpendMoney, BfcreationRuleId = id });
+            var host = ApprovalTests.Imported();
+            var rule = Rule("Office", "office", (64, 100m, null));
+            rule["BankFeedRuleAllocations"][0]["TaxInclusive"] = true;
+            var id = (int)host.Send(Service, "SaveChanges", rule);
+            host.Send(ApprovalTests.Service, "ApproveTransaction", 1, new[] { new { BankFeedTransactionId = 1, BankFeedRuleId = id, MatchingType = BankFeedMatchingType.AutoCreateEventMatching } });
 
             var answer = DeleteWithValidation(host, id);
 
@@ -100,11 +102,11 @@ namespace LiveServices.BankFeeds.Tests
         }
 
         [Fact]
-        public void ValidatingTheDeleteOfNoRuleThrowsObjectDoesntExist()
+        public void DeletingARuleThatDoesNotExistThrowsObjectDoesntExist()
         {
-            var error = new TestHost().Send(Service, "PerformDeleteValidation", (object)null);
+            var error = DeleteWithValidation(new TestHost(), 42);
 
-            Assert.Equal("ObjectDoesntExist", (string)error["validationResults"].Single()["Code"]);
+            Assert.Equal("ObjectDoesntExist", (string)error["error"]["validationResults"].Single()["Code"]);
         }
     }
 }

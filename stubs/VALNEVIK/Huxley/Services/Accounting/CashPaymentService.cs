@@ -74,6 +74,11 @@ namespace VALNEVIK.Huxley.Services.Accounting
         {
             var item = (CashPaymentEvent)container.CashPaymentEvent;
             validationResults = Process(item);
+            if (validationResults.Any(result => result.Severity == Severity.Error))
+            {
+                throw new HuxleyValidationException(validationResults);
+            }
+
             updatedId = item.IsNew ? (int?)null : item.Id;
             eventId = item.EventId;
             uid = item.UID;

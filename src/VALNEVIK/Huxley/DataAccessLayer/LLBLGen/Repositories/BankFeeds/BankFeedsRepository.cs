@@ -61,7 +61,7 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
         public IEnumerable<IExistingBankFeedTransaction> GetExistingBankFeedTransactions(IAdapterContext context, Tuple<string, DateTime, decimal>[] transactions, int? accountId)
         {
             var translatorIds = transactions.Select(transaction => transaction.Item1).ToHashSet();
-            var datesAndAmounts = transactions.Select(transaction => Tuple.Create(transaction.Item2, transaction.Item3)).ToHashSet();
+            var datesAndAmounts = transactions.Select(transaction => Tuple.Create(transaction.Item2, Math.Abs(transaction.Item3))).ToHashSet();
             var eventTypes = EventsOfAccount(context, accountId).ToDictionary(bankFeedEvent => bankFeedEvent.Id, bankFeedEvent => bankFeedEvent.Type);
             return context.Fetch<BankFeedTransactionEntity>()
                 .Where(transaction => eventTypes.ContainsKey(transaction.BankFeedEventId))
