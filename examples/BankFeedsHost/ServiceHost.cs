@@ -99,11 +99,19 @@ namespace BankFeedsHost
                 ?? throw new ArgumentException("Unknown contract " + name);
         }
 
-        internal static IEnumerable<Type> LoadedTypes()
+        private static readonly Lazy<List<Type>> PublicTypes = new Lazy<List<Type>>(() =>
         {
             typeof(RepositoryFactoryManager).Assembly.GetTypes();
             return AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name.StartsWith("LiveServices") || a.GetName().Name.StartsWith("Huxley"))
-                .SelectMany(a => a.GetTypes()).Where(t => t.IsPublic);
+                .SelectMany(a => a.GetTypes()).Where(t => t.IsPublic).ToList();
+        });
+
+        /// <summary>
+        /// The public types of the services' and stand-ins' assemblies, read once.
+        /// </summary>
+        internal static IEnumerable<Type> LoadedTypes()
+        {
+            return PublicTypes.Value;
         }
 
         private static JToken ToJson(object value)

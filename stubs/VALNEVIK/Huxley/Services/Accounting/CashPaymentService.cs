@@ -72,21 +72,16 @@ namespace VALNEVIK.Huxley.Services.Accounting
 
         public void ProcessContainer(SpendMoneyContainer container, out int? updatedId, out string eventId, out Guid? uid, out IEnumerable<IValidationResult> validationResults)
         {
-            var item = (CashPaymentEvent)container.CashPaymentEvent;
-            validationResults = Process(item);
-            if (validationResults.Any(result => result.Severity == Severity.Error))
-            {
-                throw new HuxleyValidationException(validationResults);
-            }
-
-            updatedId = item.IsNew ? (int?)null : item.Id;
+            var item = InsertItem((CashPaymentEvent)container.CashPaymentEvent);
+            validationResults = new List<IValidationResult>();
+            updatedId = item.Id;
             eventId = item.EventId;
             uid = item.UID;
         }
 
         public void ProcessContainer(SpendMoneyContainer container, ref int? businessEventId, ref string eventIdentifier, ref Guid? eventHash, ref Guid eventKey)
         {
-            var item = (CashPaymentEvent)InsertItem((CashPaymentEvent)container.CashPaymentEvent);
+            var item = InsertItem((CashPaymentEvent)container.CashPaymentEvent);
             businessEventId = item.Id;
             eventIdentifier = item.EventId;
             eventKey = item.UID;

@@ -105,27 +105,14 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
             var accountId = context.Fetch<BankFeedAccountEntity>().Where(account => account.Id == bankFeedAccountId).Select(account => account.AccountId).SingleOrDefault();
             return context.Fetch<BankFeedTransactionEntity>()
                 .Where(transaction => transaction.BankFeedEventId == bankFeedEventId)
-                .Select(transaction => new BankFeedTransactionLine
-                {
-                    BankFeedTransactionId = transaction.Id,
-                    AccountId = accountId,
-                    Date = transaction.Date,
-                    Amount = transaction.Amount,
-                    IsCredit = transaction.IsCredit,
-                    Description = transaction.Description,
-                    DescriptionDisplay = transaction.DescriptionDisplay
-                })
+                .Select(transaction => MatchTransactionRepository.ToBankTransactionLine(transaction, accountId))
                 .ToList<IBankFeedTransactionLine>();
         }
 
         public IEnumerable<IBankFeedJournalLine> GetBankFeedJournalLines(IAdapterContext context, IBankFeedsMatchTransactionFilter filter)
         {
-            var matchTransactionRepository = new MatchTransactionRepository();
-            var transactionIds = matchTransactionRepository.GetBankTransactionLines(context, filter, FeedTransactionStatus.Approved).Select(line => line.BankFeedTransactionId).ToHashSet();
-            var links = context.Fetch<BankFeedJournalLineEntity>().Where(link => transactionIds.Contains(link.BankFeedTransactionId)).ToList();
-            var journalLines = matchTransactionRepository.GetMatchedJournalLines(context, links.Select(link => link.JournalLineId).ToArray()).Cast<JournalLineEntity>().ToDictionary(journalLine => journalLine.Id);
-            links.ForEach(link => link.JournalLine = journalLines.TryGetValue(link.JournalLineId, out var journalLine) ? journalLine : null);
-            return links;
+            var transactionIds = new MatchTransactionRepository().GetBankTransactionLines(context, filter, FeedTransactionStatus.Approved).Select(line => line.BankFeedTransactionId).ToHashSet();
+            return JournalLineLoader.LoadBankFeedJournalLines(context, link => transactionIds.Contains(link.BankFeedTransactionId));
         }
 
         public IEnumerable<IBankFeedJournalLine> GetApprovedBankTransactionLines(IAdapterContext context, int accountId, Tuple<int, int>[] bankTransactions)

@@ -67,15 +67,7 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
 
         public IEnumerable<IJournalLine> GetMatchedJournalLines(IAdapterContext context, int[] journalLineIds)
         {
-            var journalTransactions = context.Fetch<JournalTransactionEntity>().ToDictionary(journalTransaction => journalTransaction.Id);
-            return context.Fetch<JournalLineEntity>()
-                .Where(journalLine => journalLineIds.Contains(journalLine.Id))
-                .Select(journalLine =>
-                {
-                    journalLine.JournalParent = Find(journalTransactions, journalLine.JournalTransactionId);
-                    return journalLine;
-                })
-                .ToList<IJournalLine>();
+            return JournalLineLoader.Load(context, journalLine => journalLineIds.Contains(journalLine.Id)).ToList<IJournalLine>();
         }
 
         /// <summary>
@@ -218,16 +210,21 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
             return context.Fetch<BankFeedTransactionEntity>()
                 .Where(transaction => transaction.FeedTransactionStatus == status && eventAccountIds.ContainsKey(transaction.BankFeedEventId))
                 .Where(transaction => (startDate == null || transaction.Date.Date >= startDate.Value.Date) && (endDate == null || transaction.Date.Date <= endDate.Value.Date))
-                .Select(transaction => new BankFeedTransactionLine
-                {
-                    BankFeedTransactionId = transaction.Id,
-                    AccountId = eventAccountIds[transaction.BankFeedEventId],
-                    Date = transaction.Date,
-                    Amount = transaction.Amount,
-                    IsCredit = transaction.IsCredit,
-                    Description = transaction.Description,
-                    DescriptionDisplay = transaction.DescriptionDisplay
-                });
+                .Select(transaction => ToBankTransactionLine(transaction, eventAccountIds[transaction.BankFeedEventId]));
+        }
+
+        internal static BankFeedTransactionLine ToBankTransactionLine(BankFeedTransactionEntity transaction, int? accountId)
+        {
+            return new BankFeedTransactionLine
+            {
+                BankFeedTransactionId = transaction.Id,
+                AccountId = accountId,
+                Date = transaction.Date,
+                Amount = transaction.Amount,
+                IsCredit = transaction.IsCredit,
+                Description = transaction.Description,
+                DescriptionDisplay = transaction.DescriptionDisplay
+            };
         }
 
         /// <summary>
