@@ -231,6 +231,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                 AccountId = allocation.BankAccountId,
                 Description = businessEvent.EventId,
                 DateOccurred = businessEvent.DateOccurred,
+                OriginalReceiveMoneyId = businessEvent.ConnectedBusinessEventId,
                 IsTaxInclusive = businessEvent.Properties.ContainsKey(EventPropertyKeys.IsTaxInclusiveOnScreen) &&
                                  Convert.ToBoolean(businessEvent.Properties[EventPropertyKeys.IsTaxInclusiveOnScreen]
                                      .Value),
@@ -277,9 +278,8 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             cashReceiptEvent.DateOccurred = receiveMoneyPatch.DateOccurred.GetValueOrDefault();
             cashReceiptEvent.Description = receiveMoneyPatch.Description?.Trim();
             cashReceiptEvent.Memo = receiveMoneyPatch.Memo;
-            // OriginalReceiveMoneyId is never set on the patch built in UpdateReceiveMoney. This
-            // assignment therefore writes whatever the patch type defaults to over the event's
-            // connected id.
+            // UpdateReceiveMoney copies the event's connected id into OriginalReceiveMoneyId, so
+            // the link is kept.
             cashReceiptEvent.ConnectedBusinessEventId = receiveMoneyPatch.OriginalReceiveMoneyId;
 
             MapReceiveMoneyIsTaxInclusiveProperties(receiveMoneyPatch, cashReceiptEvent);

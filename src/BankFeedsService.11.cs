@@ -67,6 +67,8 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                 AccountId = allocation.BankAccountId,
                 Description = businessEvent.EventId,
                 DateOccurred = businessEvent.DateOccurred,
+                OriginalSpendMoneyId = businessEvent.ConnectedBusinessEventId,
+                StatementText = businessEvent.Text01,
                 IsTaxInclusive = businessEvent.Properties.ContainsKey(EventPropertyKeys.IsTaxInclusiveOnScreen) &&
                                  Convert.ToBoolean(businessEvent.Properties[EventPropertyKeys.IsTaxInclusiveOnScreen].Value),
                 Lines = allocation.JournalLines.Select(jl => new SpendMoneyLinePatch

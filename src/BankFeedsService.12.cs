@@ -189,7 +189,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                                 switch (journalLine.JournalLine.JournalParent.JournalType)
                                 {
                                     case SourceJournalType.SaleJournalType:
-                                        service = CompanyFile.Application.CreateService<IReceivePaymentEventService>(CompanyFile);
+                                        service = CompanyFile.Application.CreateService<ISaleEventService>(CompanyFile);
                                         break;
                                     case SourceJournalType.PurchaseJournalType:
                                         service = CompanyFile.Application.CreateService<IPurchaseEventService>(CompanyFile);

@@ -186,10 +186,9 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                         ruleApplied = GetRuleAppliedFromBusinessEvent(businessEventId.Value).HasValue;
                     };
 
-                    // Every journal line emits one event per transaction in the whole list, not
-                    // only for its own transaction. For example, 2 lines and 3 transactions give 6
-                    // events, all with that line's ruleApplied value.
-                    foreach (var bankFeedTransaction in allBankFeedTransactions)
+                    // Each journal line emits one event for its own transaction, with that line's
+                    // ruleApplied value.
+                    foreach (var bankFeedTransaction in allBankFeedTransactions.Where(t => t.Id == bankFeedJournalLine.BankFeedTransactionId))
                     {
                         var date = bankFeedTransaction.Date;
                         var eventResult = TransactionEventFactory.CreateTransactionUnapproveEvent(companyFile.Licence.DataFileGuid.GetValueOrDefault(), date, ruleApplied);

@@ -87,13 +87,13 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                 }
 
                 // Any status other than the default value counts as already reconciled, and its
-                // journal line is dropped with an error.
+                // journal line, if one is left, is dropped with an error.
                 var bankTransactionAlreadyReconciled = bankFeedTransactions.Where(a => a.FeedTransactionStatus != default(FeedTransactionStatus)).ToList();
                 if (bankTransactionAlreadyReconciled.Count > 0)
                 {
                     foreach (var bankTran in bankTransactionAlreadyReconciled)
                     {
-                        var js = validationResult.BankFeedJournalLine.First(a => a.BankFeedTransactionId == bankTran.Id);
+                        var js = validationResult.BankFeedJournalLine.FirstOrDefault(a => a.BankFeedTransactionId == bankTran.Id);
                         var result = new ValidationResult((ValidationCodes)EnumValCodesBank.AlreadyReconciled, Severity.Error) { BusinessObject = js, PropertyName = "BankFeedTransactionId", Severity = Severity.Error };
                         validationResult.ValidationResults.Add(result);
                         validationResult.BankFeedJournalLine.Remove(js);

@@ -73,12 +73,11 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                 events = BusinessEventRepository.GetBusinessEventsByIds(unitOfWork, autocreatedBusinessEventIds).ToDictionary(x => x.Id, x => x);
             }
 
-            // Events are looked up by key, so every id in toBeDeleteLines must come back from the
-            // repository, or the indexer throws KeyNotFoundException. Only lines whose matching
-            // type is CreateBusinessEvent are deleted; lines with any other matching type keep
-            // their events.
-            foreach (var item in toBeDeleteLines.Select(x => new { BusinessEventId = x.Key, MatchingType = x.Value, BusinessEvent = events[x.Key] })
-                .Where(x => x.MatchingType == (int)BankFeedMatchingType.CreateBusinessEvent)
+            // Only lines whose matching type is CreateBusinessEvent are deleted, and only when
+            // their event still exists; lines with any other matching type, or with no event
+            // (key 0), keep what they have.
+            foreach (var item in toBeDeleteLines.Where(x => x.Value == (int)BankFeedMatchingType.CreateBusinessEvent && events.ContainsKey(x.Key))
+                .Select(x => new { BusinessEventId = x.Key, MatchingType = x.Value, BusinessEvent = events[x.Key] })
                 .GroupBy(x => x.BusinessEvent.BusinessEventType, x => x.BusinessEventId))
             {
                 var businessEventType = item.Key;

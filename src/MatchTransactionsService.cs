@@ -575,9 +575,8 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                 }
 
                 // A rule whose conditions were all skipped proposes every remaining candidate that
-                // passes GetRuleConstrains; for invoice and bill rules, those checks only run if
-                // at least one condition is applied.
-                proposals.AddRange(CreateProposalsFromCandidates(rule, matchCandidates));
+                // passes GetRuleConstrains.
+                proposals.AddRange(CreateProposalsFromCandidates(rule, matchCandidates.Where(line => GetRuleConstrains(rule, line))));
             }
         }
 

@@ -185,9 +185,8 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                 new DataContractJsonSerializer(typeof(BankFeedsResultModel.BankFeedsDataObject));
             try
             {
-                // ASCII encoding replaces any non-ASCII character with '?', so accented names in
-                // the feed are not preserved.
-                using (MemoryStream ms = new MemoryStream(Encoding.ASCII.GetBytes(feedData)))
+                // UTF-8, which the serializer reads, keeps accented names in the feed.
+                using (MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(feedData)))
                 {
                     return (BankFeedsResultModel.BankFeedsDataObject)ser.ReadObject(ms);
                 }

@@ -265,10 +265,10 @@ internal class ImportBankFeedDataRowValidator : IImportBankFeedDataRowValidator
 
     public IValidationResult ValidateAmount(DataRow row)
     {
-        // Trailing zeros and dots are removed first so "12.500" becomes "12.5" and passes the
-        // two-decimal check; "100" becomes "1" too, which only affects validation, not the parsed
-        // value.
-        var amountAsString = row[ImportBankFeedDataRowParser.AmountField].ToString().TrimEnd(new[] { '0', '.' });
+        // Trailing zeros after a dot, and then the dot, are removed first so "12.500" becomes
+        // "12.5" and passes the two-decimal check; "100" and "0" stay as they are.
+        var amountText = row[ImportBankFeedDataRowParser.AmountField].ToString();
+        var amountAsString = amountText.Contains('.') ? amountText.TrimEnd('0').TrimEnd('.') : amountText;
         decimal amountAsDecimal;
         if (!decimal.TryParse(amountAsString, out amountAsDecimal))
         {

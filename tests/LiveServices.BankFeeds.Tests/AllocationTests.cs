@@ -2,7 +2,9 @@ using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using VALNEVIK.Huxley.API.BankFeeds;
+using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.BusinessLayer.Entities;
+using VALNEVIK.Huxley.Data.InMemory;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using Xunit;
 using static LiveServices.BankFeeds.Tests.ApprovalTests;
@@ -54,6 +56,25 @@ namespace LiveServices.BankFeeds.Tests
             return host.CompanyFile.Connection.Database.Find<BusinessEventEntity>(801).BalanceDue;
         }
 
+        /// <summary>
+        /// Links the event to business event 802, as the engine does a spend or receive money made from another.
+        /// </summary>
+        private static void Connect(InMemoryDatabase database, int eventId, string businessEventType)
+        {
+            if (businessEventType == "SpendMoney")
+            {
+                var spendMoney = database.Find<CashPaymentEvent>(eventId);
+                spendMoney.ConnectedBusinessEventId = 802;
+                database.Save(spendMoney);
+            }
+            else
+            {
+                var receiveMoney = database.Find<CashReceiptEvent>(eventId);
+                receiveMoney.ConnectedBusinessEventId = 802;
+                database.Save(receiveMoney);
+            }
+        }
+
         [Fact]
         public void AllocatingADebitCreatesATaxedSpendMoneyAndApprovesTheTransactionAgainstItsBankLine()
         {
@@ -78,17 +99,19 @@ namespace LiveServices.BankFeeds.Tests
             var host = Imported();
             var allocated = host.Send(Service, "AllocateBankTransaction", Allocation(transactionId, businessEventType, (64, 60, amount)));
             var eventId = (int)allocated["BusinessEventId"];
+            var database = host.CompanyFile.Connection.Database;
+            Connect(database, eventId, businessEventType);
             var reallocation = JObject.FromObject(Allocation(transactionId, businessEventType, (64, 60, amount * 0.6m), (10, 61, amount * 0.4m)));
             reallocation["MatchingType"] = "AutoCreateEventMatching";
 
             var response = host.Send(Service, "ReallocateBankTransaction", reallocation, eventId, true);
 
             Assert.Equal(("Split across accounts", (int)allocated["JournalLineId"]), ((string)response["AllocateOrMatch"], (int)response["JournalLineId"]));
-            var database = host.CompanyFile.Connection.Database;
             var taxes = businessEventType == "SpendMoney"
                 ? database.Find<CashPaymentEvent>(eventId).Lines.Cast<CashPaymentEventLine>().Select(line => line.TaxAmount)
                 : database.Find<CashReceiptEvent>(eventId).Lines.Cast<CashReceiptEventLine>().Select(line => line.TaxAmount);
             Assert.Equal(new[] { splitTax, 0m }, taxes);
+            Assert.Equal(802, businessEventType == "SpendMoney" ? database.Find<CashPaymentEvent>(eventId).ConnectedBusinessEventId : database.Find<CashReceiptEvent>(eventId).ConnectedBusinessEventId);
             var journalId = database.Find<JournalLineEntity>((int)response["JournalLineId"]).JournalTransactionId;
             Assert.Equal(new[] { amount, amount * 0.6m, amount * 0.4m }, database.Rows<JournalLineEntity>().Where(line => line.JournalTransactionId == journalId).Select(line => line.Amount.Value));
             Assert.Equal((int)BankFeedMatchingType.AutoCreateEventMatching, database.Rows<BankFeedJournalLineEntity>().Single().MatchingType);
@@ -117,12 +140,22 @@ namespace LiveServices.BankFeeds.Tests
         }
 
         [Theory]
-        [InlineData(null)]
-        [InlineData("AdjustInvoice")]
-        public void ApprovingWithAnInvoicePaymentAndAdjustmentsPaysTheInvoiceAndApprovesEveryEvent(string adjustmentType)
+        [InlineData(null, false)]
+        [InlineData("AdjustInvoice", false)]
+        [InlineData(null, true)]
+        public void ApprovingWithAnInvoicePaymentAndAdjustmentsPaysTheInvoiceAndApprovesEveryEvent(string adjustmentType, bool matchedToAJournalWithoutEvent)
         {
             var host = Imported("2026-11-03,55.00,True,INV-2001 Harbour Cafe\n2026-11-03,60.00,True,Harbour Cafe");
             var transactionId = adjustmentType == null ? 1 : 2;
+            if (matchedToAJournalWithoutEvent)
+            {
+                var database = host.CompanyFile.Connection.Database;
+                var journal = new JournalTransactionEntity { DateOccurred = new System.DateTime(2026, 11, 3), JournalType = SourceJournalType.GeneralJournal };
+                database.Save(journal);
+                var journalLine = new JournalLineEntity { JournalTransactionId = journal.Id, AccountId = 1, IsCredit = false, Amount = 55.00m };
+                database.Save(journalLine);
+                host.Send(Service, "ApproveTransaction", 1, new[] { new { BankFeedTransactionId = transactionId, JournalLineId = journalLine.Id, MatchingType = BankFeedMatchingType.Match } });
+            }
 
             var response = host.Send(Service, "ApproveBankTransaction", Payment(transactionId, 55.00m, adjustment: adjustmentType == null ? null : Adjustment(adjustmentType, 61)));
 

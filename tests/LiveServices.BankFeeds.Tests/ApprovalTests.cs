@@ -3,6 +3,8 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using VALNEVIK.Huxley.API.BankFeeds;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.BusinessLayer.Entities;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.LiveServices.Services.BankFeeds;
@@ -74,15 +76,23 @@ namespace LiveServices.BankFeeds.Tests
         [InlineData(2, 801, false, "BankFeedsTransactionAmountMismatch")]
         [InlineData(1, 802, false, "BankFeedsJournalLineIdRequired")]
         [InlineData(1, 801, true, "JournalLineAlreadyReconciled")]
-        public void ApproveRefusesALineThatDoesNotMatchItsJournalLineOrIsApproved(int transactionId, int journalLineId, bool approvedBefore, string code)
+        [InlineData(1, null, true, "BankFeedsJournalLineIdRequired")]
+        public void ApproveRefusesALineThatDoesNotMatchItsJournalLineOrIsApproved(int transactionId, int? journalLineId, bool approvedBefore, string code)
         {
             var host = Imported();
             if (approvedBefore)
             {
-                host.Send(Service, "ApproveTransaction", 1, Line(transactionId, journalLineId));
+                host.Send(Service, "ApproveTransaction", 1, Line(transactionId, 801));
             }
 
-            var error = host.Send(Service, "ApproveTransaction", 1, Line(transactionId, journalLineId));
+            // A line without an id goes with a line of transaction 2, so the request still reaches the check of approved transactions.
+            var lines = JArray.FromObject(Line(transactionId, journalLineId));
+            if (journalLineId == null)
+            {
+                lines.Merge(JArray.FromObject(Line(2, 801)));
+            }
+
+            var error = host.Send(Service, "ApproveTransaction", 1, lines);
 
             Assert.Equal(code, (string)error["validationResults"][0]["Code"]);
             Assert.Equal(approvedBefore ? 1 : 0, host.Send(Service, "GetBankFeedJournalLineByBankFeedTransactionIds", new[] { transactionId }).Count());
@@ -192,14 +202,35 @@ namespace LiveServices.BankFeeds.Tests
             Assert.Empty(host.CompanyFile.Connection.Database.Rows<RecordSuggestionDismissalEntity>());
         }
 
+        /// <summary>
+        /// An invoice paid when it was made: its sale journal takes the 55.00 into account 1.
+        /// </summary>
+        private static int PaidInvoice(TestHost host)
+        {
+            var database = host.CompanyFile.Connection.Database;
+            var invoice = new BusinessEventEntity { EventOfType = BusinessEventOfType.CustomerInvoice, Status = BusinessEventStatus.Completed, EventId = "INV-3001", DateOccurred = new DateTime(2026, 11, 3), TotalAmount = 55.00m };
+            database.Save(invoice);
+            var journal = new JournalTransactionEntity { BusinessEventId = invoice.Id, DateOccurred = invoice.DateOccurred, JournalType = SourceJournalType.SaleJournalType };
+            database.Save(journal);
+            database.Save(new JournalLineEntity { JournalTransactionId = journal.Id, AccountId = 1, IsCredit = false, Amount = 55.00m });
+            database.Save(new JournalLineEntity { JournalTransactionId = journal.Id, AccountId = 11, IsCredit = true, Amount = 55.00m });
+            return invoice.Id;
+        }
+
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void DeletingAnImportRemovesItsTransactionsAndDeletesOrReversesTheEventsItsApprovalCreated(bool changeable)
+        [InlineData(true, false)]
+        [InlineData(false, false)]
+        [InlineData(true, true)]
+        [InlineData(false, true)]
+        public void DeletingAnImportRemovesItsTransactionsAndDeletesOrReversesTheEventsItsApprovalCreated(bool changeable, bool sale)
         {
             var host = Imported();
             ((CompanyFile)host.CompanyFile).Preferences.ChangeableTransactions = changeable;
-            var eventId = (int)host.Send(Service, "AllocateBankTransaction", AllocationTests.Allocation(1, "SpendMoney", (64, 60, 110.00m)))["BusinessEventId"];
+            var eventId = sale ? PaidInvoice(host) : (int)host.Send(Service, "AllocateBankTransaction", AllocationTests.Allocation(1, "SpendMoney", (64, 60, 110.00m)))["BusinessEventId"];
+            if (sale)
+            {
+                host.Send(Service, "ApproveTransaction", 1, new[] { new { BankFeedTransactionId = 2, BusinessEventId = eventId, MatchingType = BankFeedMatchingType.AutoCreateEventMatching } });
+            }
 
             Assert.Null(host.Send("VALNEVIK.Huxley.API.Services.BankFeeds.Import.IBankFeedImportService", "DeleteImportInformationAndTransactions", 1));
 
@@ -208,8 +239,8 @@ namespace LiveServices.BankFeeds.Tests
             Assert.Empty(database.Rows<BankFeedEventEntity>());
             Assert.Empty(database.Rows<BankFeedJournalLineEntity>());
             Assert.Equal(!changeable, database.Find<BusinessEventEntity>(eventId) != null);
-            Assert.Equal(!changeable, database.Rows<BusinessEventEntity>().Any(e => e.TotalAmount == -110.00m && e.Memo.StartsWith("Reversal of")));
-            Assert.Equal(new[] { -1, 1, 1 }, UncodedDeltas(host));
+            Assert.Equal(!changeable, database.Rows<BusinessEventEntity>().Any(e => e.TotalAmount == (sale ? -55.00m : -110.00m) && e.Memo.StartsWith("Reversal of")));
+            Assert.Equal(new[] { -1, 1 }, UncodedDeltas(host));
         }
 
         [Theory]

@@ -152,6 +152,18 @@ namespace LiveServices.BankFeeds.Tests
             Assert.Equal(paired ? 1 : 0, transfers.Count());
         }
 
+        [Fact]
+        public void ARuleWithOnlyBlankConditionsProposesTheLinesOfItsDirection()
+        {
+            var host = new TestHost();
+            host.Send(Import, "Import", 1, Header + "2026-11-05,1200.00,False,Rent November\n2026-11-06,40.00,True,Refund");
+            host.Send("IBankFeedRuleService", "SaveChanges", RuleTests.Rule("Anything", " ", (10, 100m, null)));
+
+            var proposals = host.Send(Service, "GetMatchTransactions", Filter("Match"))["MatchBankTransactionsProposedFromRule"];
+
+            Assert.Equal(new[] { Ids(host)["Rent November"] }, proposals.Select(p => (int)p["BankFeedTransactionId"]));
+        }
+
         [Theory]
         [InlineData("CustomerInvoice:INV-7:701:500", "300.00,True,Paid INV-7", "INV-7:300")]
         [InlineData("CustomerInvoice:INV-8:701:100|CustomerInvoice:INV-9:701:200", "300.00,True,INV-8 and INV-9", "INV-8:100|INV-9:200")]
@@ -204,6 +216,30 @@ namespace LiveServices.BankFeeds.Tests
             var matches = host.Send(Service, "GetMatchTransactions", Filter("Match"))["MatchBankTransactionsWithJournalLines"];
 
             Assert.Equal(matched, Pairs(matches, "BankFeedTransactionId", "JournalLineId").Contains((Ids(host)[fields[2]], journalLine.Id)));
+        }
+
+        [Theory]
+        [InlineData(1, 2)]
+        [InlineData(2, 0)]
+        public void RefundLinesOfOneInvoiceAreMatchedWholeToTheOneRefundTheySumTo(int refunds, int matched)
+        {
+            var host = new TestHost();
+            var database = host.CompanyFile.Connection.Database;
+            var invoice = new BusinessEventEntity { EventOfType = BusinessEventOfType.CustomerInvoice, Status = BusinessEventStatus.Completed, EventId = "INV-12", CardId = 703 };
+            database.Save(invoice);
+            foreach (var amount in new[] { 20.00m, 40.00m })
+            {
+                var refund = new BusinessEventEntity { EventOfType = BusinessEventOfType.SpendMoney, CardId = 703, SettledEventIds = { invoice.Id } };
+                database.Save(refund);
+                var journalTransaction = new JournalTransactionEntity { BusinessEventId = refund.Id, DateOccurred = new DateTime(2026, 9, 5) };
+                database.Save(journalTransaction);
+                database.Save(new JournalLineEntity { JournalTransactionId = journalTransaction.Id, AccountId = 1, Amount = amount, IsCredit = true });
+            }
+
+            host.Send(Import, "Import", 1, Header + string.Concat(Enumerable.Repeat("2026-09-10,60.00,False,Refund INV-12\n", refunds)));
+            var matches = host.Send(Service, "GetMatchTransactions", Filter("Match"))["MatchBankTransactionsWithJournalLines"];
+
+            Assert.Equal(matched, matches.Count());
         }
     }
 }

@@ -41,6 +41,7 @@ namespace LiveServices.BankFeeds.Tests
                 var transactions = context.Fetch<BankFeedTransactionEntity>();
                 Assert.Equal(new[] { 110.00m, 12.50m, 2500.00m, 89.90m }, transactions.Select(t => t.Amount));
                 Assert.Equal(new[] { false, false, true, false }, transactions.Select(t => t.IsCredit));
+                Assert.Equal("BLUE GUM CAFÉ", transactions[2].OtherParty);
                 Assert.Equal(events[2].Id, transactions[3].BankFeedEventId);
             }
 

@@ -1,18 +1,11 @@
-// Stand-in for the accounting engine's sale event: an invoice, or a discount given on one.
-using System;
+// Stand-in for the accounting engine's sale event: an invoice, a discount given on one, or the reversal of one.
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Entities;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Entities
 {
-    public class SaleEvent : ISaleEvent
+    public class SaleEvent : DocumentEvent, ISaleEvent
     {
-        public int Id { get; set; }
-        public string EventId { get; set; }
-        public int? CardId { get; set; }
-        public string Memo { get; set; }
-        public DateTime DateOccurred { get; set; }
-
         /// <summary>
         /// The amount a discount takes off its invoice's balance.
         /// </summary>

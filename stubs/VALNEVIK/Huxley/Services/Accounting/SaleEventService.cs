@@ -5,24 +5,21 @@ using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.BusinessLayer.Entities;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
-using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
-using VALNEVIK.Huxley.Services.Core;
 
 namespace VALNEVIK.Huxley.Services.Accounting
 {
     [RegisterProfiledType(typeof(ISaleEventService))]
-    public class SaleEventService : Service, ISaleEventService
+    public class SaleEventService : DocumentEventService<SaleEvent>, ISaleEventService
     {
         public SaleEventService(ICompanyFile companyFile) : base(companyFile)
         {
         }
 
-        public ISaleEvent GetItemById(int id)
+        protected override BusinessEventOfType EventOfType => BusinessEventOfType.CustomerInvoice;
+
+        ISaleEvent ISaleEventService.GetItemById(int id)
         {
-            var invoice = CompanyFile.Connection.Database.Find<BusinessEventEntity>(id);
-            return invoice?.EventOfType != BusinessEventOfType.CustomerInvoice
-                ? null
-                : new SaleEvent { Id = invoice.Id, EventId = invoice.EventId, CardId = invoice.CardId, Memo = invoice.Memo, DateOccurred = invoice.DateOccurred };
+            return GetItemById(id);
         }
 
         public ISaleEvent GetNewDiscount(ISaleEvent saleEvent, decimal discount)

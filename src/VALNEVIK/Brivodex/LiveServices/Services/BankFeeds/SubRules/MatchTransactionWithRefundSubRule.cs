@@ -94,6 +94,14 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.SubRules
                 .SelectMany(group => group)
                 .ToList();
 
+            // A journal line that more than one qualifying bank transaction sums to is left out
+            // with every group that holds it, as the one-to-one pass leaves out shared partners.
+            var uniqueGroupJournalLineIds = duplicateInvoiceNumbersPaymentLines.SelectUniqueKeys(item => item.JournalLineId);
+            duplicateInvoiceNumbersPaymentLines = duplicateInvoiceNumbersPaymentLines.GroupBy(item => item.BankFeedTransactionId)
+                .Where(group => group.All(item => uniqueGroupJournalLineIds.Contains(item.JournalLineId)))
+                .SelectMany(group => group)
+                .ToList();
+
             // The two passes cannot share a bank transaction or journal line, since the second
             // excludes every id the first used.
             return resultPotentialMatchedLines.Concat(duplicateInvoiceNumbersPaymentLines).ToList();
