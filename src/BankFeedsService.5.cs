@@ -77,7 +77,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             // their event still exists; lines with any other matching type, or with no event
             // (key 0), keep what they have.
             foreach (var item in toBeDeleteLines.Where(x => x.Value == (int)BankFeedMatchingType.CreateBusinessEvent && events.ContainsKey(x.Key))
-                .Select(x => new { BusinessEventId = x.Key, MatchingType = x.Value, BusinessEvent = events[x.Key] })
+                .Select(x => new { BusinessEventId = x.Key, BusinessEvent = events[x.Key] })
                 .GroupBy(x => x.BusinessEvent.BusinessEventType, x => x.BusinessEventId))
             {
                 var businessEventType = item.Key;
