@@ -94,7 +94,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                     BusinessEventOfType = BusinessEventOfType.SpendMoney,
                     BusinessEventId = created.UpdatedId,
                     EventId = created.EventId,
-                    BankFeedRuleId = default(int?)
+                    BankFeedRuleId = null
                 }
             };
 
@@ -174,7 +174,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                     BusinessEventOfType = BusinessEventOfType.ReceiveMoney,
                     BusinessEventId = created.UpdatedId,
                     EventId = created.EventId,
-                    BankFeedRuleId = default(int?)
+                    BankFeedRuleId = null
                 }
             };
 

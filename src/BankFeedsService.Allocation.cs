@@ -231,9 +231,9 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
         {
             // Only the first journal transaction recorded for the event is used in the response
             // and the approval.
-            var tranRecord = JournalService.GetTransactionsByEvent(businessEventId).First();
-            var bankFeedApproveJournalLines = NewBankFeedJournalLine(allocationLine.BankFeedTransactionId, businessEventId, eventId, tranRecord, accountId, allocationLine.BusinessEventType, allocationLine.MatchingType);
-            var approveTransaction = ApproveTransaction(accountId, bankFeedApproveJournalLines, false).First(jl => jl.BankFeedTransactionId == allocationLine.BankFeedTransactionId);
+            var journalTransaction = JournalService.GetTransactionsByEvent(businessEventId).First();
+            var bankFeedApproveJournalLines = NewBankFeedJournalLine(allocationLine.BankFeedTransactionId, businessEventId, eventId, journalTransaction, accountId, allocationLine.BusinessEventType, allocationLine.MatchingType);
+            var approvedLine = ApproveTransaction(accountId, bankFeedApproveJournalLines, false).First(jl => jl.BankFeedTransactionId == allocationLine.BankFeedTransactionId);
             var isReportable = allocationLine.IsReportable;
             // A line counts as having a quantity only when UnitCount is set and not zero.
             var hasQuantity = allocationLine.JournalLines.Any(x => x.UnitCount != null && x.UnitCount != 0);
@@ -257,8 +257,8 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                 BankFeedTransactionId = allocationLine.BankFeedTransactionId,
                 BusinessEventId = businessEventId,
                 BusinessEventType = allocationLine.BusinessEventType,
-                EventIdentifier = tranRecord.EventIdentifier,
-                JournalLineId = approveTransaction.JournalLineId,
+                EventIdentifier = journalTransaction.EventIdentifier,
+                JournalLineId = approvedLine.JournalLineId,
                 AllocateOrMatch = allocateOrMatch,
                 IsReportable = isReportable,
                 AccountId = singleAccountId,

@@ -67,8 +67,8 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             for (int i = jnlLinesWithoutId.Count - 1; i >= 0; i--)
             {
                 IBankFeedApproveJournalLine jnlLine = jnlLinesWithoutId[i];
-                var validationResult1 = new ValidationResult((ValidationCodes)EnumValCodesBank.JournalLineId, Severity.Error) { BusinessObject = jnlLine, PropertyName = "JournalLineId", Severity = Severity.Error };
-                validationResult.ValidationResults.Add(validationResult1);
+                var missingJournalLineError = new ValidationResult((ValidationCodes)EnumValCodesBank.JournalLineId, Severity.Error) { BusinessObject = jnlLine, PropertyName = "JournalLineId", Severity = Severity.Error };
+                validationResult.ValidationResults.Add(missingJournalLineError);
                 bankFeedApproveJournalLines.Remove(jnlLine);
             }
             if (bankFeedApproveJournalLines.Count > 0)
@@ -86,17 +86,17 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                     validationResult.BankFeedJournalLine.Add(jnl);
                 }
 
-                // Any status other than the default value counts as already reconciled, and its
+                // Any status other than New counts as already reconciled, and its
                 // journal line, if one is left, is dropped with an error.
-                var bankTransactionAlreadyReconciled = bankFeedTransactions.Where(a => a.FeedTransactionStatus != default(FeedTransactionStatus)).ToList();
+                var bankTransactionAlreadyReconciled = bankFeedTransactions.Where(a => a.FeedTransactionStatus != FeedTransactionStatus.New).ToList();
                 if (bankTransactionAlreadyReconciled.Count > 0)
                 {
                     foreach (var bankTran in bankTransactionAlreadyReconciled)
                     {
-                        var js = validationResult.BankFeedJournalLine.FirstOrDefault(a => a.BankFeedTransactionId == bankTran.Id);
-                        var result = new ValidationResult((ValidationCodes)EnumValCodesBank.AlreadyReconciled, Severity.Error) { BusinessObject = js, PropertyName = "BankFeedTransactionId", Severity = Severity.Error };
+                        var bankFeedJournalLine = validationResult.BankFeedJournalLine.FirstOrDefault(a => a.BankFeedTransactionId == bankTran.Id);
+                        var result = new ValidationResult((ValidationCodes)EnumValCodesBank.AlreadyReconciled, Severity.Error) { BusinessObject = bankFeedJournalLine, PropertyName = "BankFeedTransactionId", Severity = Severity.Error };
                         validationResult.ValidationResults.Add(result);
-                        validationResult.BankFeedJournalLine.Remove(js);
+                        validationResult.BankFeedJournalLine.Remove(bankFeedJournalLine);
                     }
                 }
 
@@ -109,10 +109,10 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                     {
                         foreach (var jnl in clearedJournalLine)
                         {
-                            var js = validationResult.BankFeedJournalLine.FirstOrDefault(a => a.JournalLineId == jnl.Id);
-                            var result = new ValidationResult((ValidationCodes)EnumValCodesBank.JournalAlreadyCleared, Severity.Error) { BusinessObject = js, PropertyName = "JournalLineId", Severity = Severity.Error };
+                            var bankFeedJournalLine = validationResult.BankFeedJournalLine.FirstOrDefault(a => a.JournalLineId == jnl.Id);
+                            var result = new ValidationResult((ValidationCodes)EnumValCodesBank.JournalAlreadyCleared, Severity.Error) { BusinessObject = bankFeedJournalLine, PropertyName = "JournalLineId", Severity = Severity.Error };
                             validationResult.ValidationResults.Add(result);
-                            validationResult.BankFeedJournalLine.Remove(js);
+                            validationResult.BankFeedJournalLine.Remove(bankFeedJournalLine);
                         }
                     }
                 }
@@ -274,14 +274,14 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             var approvedJournalLines = ApproveTransaction(request.BankFeedAccountId.GetValueOrDefault(), toBeApprovedJournalLines, false);
 
             // Update the response with new journal line ids for Business Event transactions
-            approvedJournalLines.ForEach(_ =>
+            approvedJournalLines.ForEach(approvedLine =>
             {
                 // Response lines created from business events are linked by business event id, so
                 // they receive the journal line id found during approval.
-                var jurnalLine = journalLines.FirstOrDefault(res => res.BusinessEventId == _.JournalLine.JournalParent.BusinessEventId);
-                if (jurnalLine != null)
+                var responseLine = journalLines.FirstOrDefault(res => res.BusinessEventId == approvedLine.JournalLine.JournalParent.BusinessEventId);
+                if (responseLine != null)
                 {
-                    jurnalLine.JournalLineId = _.JournalLineId;
+                    responseLine.JournalLineId = approvedLine.JournalLineId;
                 }
             });
 

@@ -31,7 +31,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
         {
             InitPurchaseDiscountLookup(request);
 
-            var payBill = PayBillEventService.GetNewItem() as PayBillEvent;
+            var payBill = PayBillEventService.GetNewItem();
             payBill.AccountId = request.AccountId;
             payBill.CardId = request.CardId;
             // A null request date becomes DateTime.MinValue here and on the container.
@@ -85,14 +85,14 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             payBillContainer.IsTaxInclusiveOnScreen = new KeyValuePair<string, PropertyObject>(EventPropertyKeys.IsTaxInclusiveOnScreen, new PropertyObject(true));
             // Discounts are tagged with a different screen id from the payment itself, set above
             // from CommandCenterWindowId.
-            payBillContainer.DiscountCreatedByScreen = new KeyValuePair<string, PropertyObject>(EventPropertyKeys.CreatedByScreen, new PropertyObject(SettleReturnsandDebitsWindowId));
+            payBillContainer.DiscountCreatedByScreen = new KeyValuePair<string, PropertyObject>(EventPropertyKeys.CreatedByScreen, new PropertyObject(SettleReturnsAndDebitsWindowId));
             payBillContainer.TransactionsAutoIncrement = TransactionsAutoIncrement;
             var card = CardService.GetItemById(payBill.CardId ?? 0);
             // Individuals show as Name2 then Name, companies as CompanyName; with no card the name
             // is empty.
             var cardName = card == null ? string.Empty : card.IsIndividual ? $"{card.Name2} {card.Name}" : card.CompanyName;
             payBillContainer.CardName = cardName;
-            return payBillContainer as IPayBillContainer;
+            return payBillContainer;
         }
 
         /// <summary>
@@ -117,12 +117,11 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
         private Dictionary<int, KeyValuePair<decimal, PurchaseRegisterType>> GetDiscountListBillLines(BankTransactionPaymentRequest request,
             IDictionary<int, IPurchaseDiscountSummary> purchaseDiscountLookupBillLines)
         {
-            var discountBilLines = request.PaymentLines.Where(line => (line.SourceEventId ?? 0) > 0)
+            return request.PaymentLines.Where(line => (line.SourceEventId ?? 0) > 0)
                 .GroupBy((line) => line.SourceEventId ?? 0)
                 .Where(lines => lines.Sum(line => line.DiscountAmount ?? 0M) > decimal.Zero)
                 .Where(lines => IsDiscountRequired(lines.Sum(line => line.Amount ?? 0M), lines.Sum(line => line.DiscountAmount ?? 0M), purchaseDiscountLookupBillLines[lines.Key].BalanceDue))
                 .ToDictionary(lines => lines.Key, lines => new KeyValuePair<decimal, PurchaseRegisterType>(lines.Sum(line => line.DiscountAmount ?? 0M), PurchaseRegisterType.Bill));
-            return discountBilLines;
         }
     }
 }

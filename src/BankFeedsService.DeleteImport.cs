@@ -135,7 +135,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
         /// </summary>
         public void DeleteImportInformationAndTransactions(int bankFeedEventId)
         {
-            IList<IValidationResult> releatedtransactionReversalValidationResults = new List<IValidationResult>();
+            IList<IValidationResult> relatedTransactionReversalValidationResults = new List<IValidationResult>();
             using (var scope = new HuxleyTransactionScope(CompanyFile.Connection as ISAPIConnection)) 
             {
                 using (var context = _repositoryFactoryManager.CreateAdapterContext(CompanyFile.Connection))
@@ -148,10 +148,10 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                     var bankFeedTransactions = repo.GetBankFeedImportTransactionIdAndDateByBankFeedEventId(context, bankFeedEventId).ToList();
                     if (bankFeedTransactions.Count > 0 )
                     {
-                        var prefer = (IIntCompanyPreferences)CompanyFile.Application.CreateService<ICompanyPreferencesService>(CompanyFile).GetPreferences();
+                        var preferences = (IIntCompanyPreferences)CompanyFile.Application.CreateService<ICompanyPreferencesService>(CompanyFile).GetPreferences();
                         // The lock date applies only when period locking is on. A null lock date
                         // makes every date comparison false, so no date is rejected.
-                        DateTime? lockDate = prefer.LockPeriods ? prefer.LockDate : (DateTime?)null;
+                        DateTime? lockDate = preferences.LockPeriods ? preferences.LockDate : null;
                         // Statement lines dated before the lock date abort the whole delete with
                         // an error before anything is changed.
                         HandleValidationResults(ValidateTransactionDates(bankFeedTransactions.Select(x => x.Date), lockDate));
@@ -174,11 +174,12 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                             // Validation runs before unapproving so that its results describe the
                             // matches as they were. Its results are held back and reported only at
                             // the end.
-                            releatedtransactionReversalValidationResults = ValidateUnapproveTransactionForDeleteImportTransaction(context,bankFeedJournalLines).ValidationResults;
+                            relatedTransactionReversalValidationResults = ValidateUnapproveTransactionForDeleteImportTransaction(context,bankFeedJournalLines).ValidationResults;
                             UnapproveBankFeedTransaction(context,bankFeedJournalLines,bankFeedTransactions, true);
-                            // Only journals tied to a business event with matching type 2 or 3 are
-                            // reversed or deleted. Other matches are just unapproved.
-                            foreach (var journalLine in bankFeedJournalLines.Where(x=>x.JournalLine.JournalParent.BusinessEventId != null && (x.MatchingType == 2 || x.MatchingType == 3)))
+                            // Only journals tied to a business event with matching type CreateBusinessEvent
+                            // or AutoCreateEventMatching are reversed or deleted. Other matches are just
+                            // unapproved.
+                            foreach (var journalLine in bankFeedJournalLines.Where(x=>x.JournalLine.JournalParent.BusinessEventId != null && (x.MatchingType == (int)BankFeedMatchingType.CreateBusinessEvent || x.MatchingType == (int)BankFeedMatchingType.AutoCreateEventMatching)))
                             {
                                 dynamic service = null;
                                 // The service is picked by journal type. Cash payment and cash
@@ -226,7 +227,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                                 // service is dynamic, so ProcessBusinessEvent is bound at run time
                                 // to the service's own event type.
                                 if( service != null )
-                                    ProcessBusinessEvent(service, journalLine.JournalLine.JournalParent.BusinessEventId.Value, prefer.ChangeableTransactions,
+                                    ProcessBusinessEvent(service, journalLine.JournalLine.JournalParent.BusinessEventId.Value, preferences.ChangeableTransactions,
                                         journalLine.JournalLine.JournalParent.JournalType == SourceJournalType.CashPaymentJournal ? service.GetNextReversalEventId() : service.GetNextEventId());
                             }
                         }
@@ -245,10 +246,10 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             // Reversal problems found before unapproving do not stop the delete. They are raised
             // only after the scope has completed, downgraded to warnings, so the caller is told
             // about them while the deletion stays committed.
-            if (releatedtransactionReversalValidationResults.Count > 0)
+            if (relatedTransactionReversalValidationResults.Count > 0)
             {
-                releatedtransactionReversalValidationResults.ForEach(x => x.Severity = Severity.Warning);
-                throw new HuxleyValidationException(releatedtransactionReversalValidationResults);
+                relatedTransactionReversalValidationResults.ForEach(x => x.Severity = Severity.Warning);
+                throw new HuxleyValidationException(relatedTransactionReversalValidationResults);
             }
         }
 
@@ -272,8 +273,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             }
             else
             {
-                IEnumerable<IValidationResult> validationResults = new List<IValidationResult>();
-                if (!service.DeleteItem(businessEventId, out validationResults)) {
+                if (!service.DeleteItem(businessEventId, out var validationResults)) {
                     HandleValidationResults(validationResults);
                 }
             }
@@ -316,14 +316,14 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
         /// <summary>
         /// Runs the receive-money service through RunNewStack, which invokes it by name.
         /// </summary>
-        public static VALNEVIK.Huxley.Services.Accounting.EventManagement.CashReceiptService.ReceiveMoneyProcessReturn  RunInNewStack(ICompanyFile companyFile, ICashReceiptEvent cashReceiptEvent)
+        public static ReceiveMoneyProcessReturn  RunInNewStack(ICompanyFile companyFile, ICashReceiptEvent cashReceiptEvent)
         {
-            return RunNewStack.Execute<VALNEVIK.Huxley.Services.Accounting.EventManagement.CashReceiptService.ReceiveMoneyProcessReturn>("InvokeReceiveMoneyService", companyFile, cashReceiptEvent, true);
+            return RunNewStack.Execute<ReceiveMoneyProcessReturn>("InvokeReceiveMoneyService", companyFile, cashReceiptEvent, true);
         }
 
-        public static VALNEVIK.Huxley.Services.Accounting.EventManagement.CashPaymentService.SpendMoneyProcessReturn RunInNewStack(ICompanyFile companyFile, ICashPaymentEvent cashPaymentEvent)
+        public static SpendMoneyProcessReturn RunInNewStack(ICompanyFile companyFile, ICashPaymentEvent cashPaymentEvent)
         {
-            return RunNewStack.Execute<VALNEVIK.Huxley.Services.Accounting.EventManagement.CashPaymentService.SpendMoneyProcessReturn>("InvokeSpendMoneyService", companyFile, cashPaymentEvent, true);
+            return RunNewStack.Execute<SpendMoneyProcessReturn>("InvokeSpendMoneyService", companyFile, cashPaymentEvent, true);
         }
 
         #endregion

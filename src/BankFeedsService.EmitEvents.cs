@@ -32,10 +32,10 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             public IList<IBankFeedJournalLine> BankFeedJournalLine { get; private set; }
         }
 
-        private static readonly ILogger _logger = VALNEVIK.Huxley.VersionIndependent.Utilities.Logging.LogManager.GetCurrentClassLogger();
+        private static readonly ILogger _logger = LogManager.GetCurrentClassLogger();
         private static readonly int CommandCenterWindowId = 0;
         private static readonly int EnterSalesWindowId = 26;
-        private static readonly int SettleReturnsandDebitsWindowId = 33;
+        private static readonly int SettleReturnsAndDebitsWindowId = 33;
         private static readonly int MatchBankFeedTransactionsWindowId = 251;
         private static readonly string TransactionsAutoIncrement = "Auto #";
         private static readonly string SplitAccountsAllocationText = "Split across accounts";
@@ -79,12 +79,12 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                         // carries a BusinessEventId must exist exactly once, or Single throws and
                         // the event for this transaction is skipped. The HasValue check below is
                         // then always true.
-                        var bfj = approved.Single(t => t.BankFeedTransactionId == bankFeedTransaction.Id && t.BusinessEventId.HasValue);
-                        if (bfj.BusinessEventId.HasValue)
+                        var businessEventLine = approved.Single(t => t.BankFeedTransactionId == bankFeedTransaction.Id && t.BusinessEventId.HasValue);
+                        if (businessEventLine.BusinessEventId.HasValue)
                         {
                             // A rule counts as applied when the transfer business event has a
                             // BFCreationRuleId. A missing business event counts as no rule.
-                            ruleApplied = GetRuleAppliedFromBusinessEvent(bfj.BusinessEventId.Value).HasValue;
+                            ruleApplied = GetRuleAppliedFromBusinessEvent(businessEventLine.BusinessEventId.Value).HasValue;
                         }
                     }
                     // A missing DataFileGuid becomes Guid.Empty and does not skip the event,
@@ -143,7 +143,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
         }
         #endregion
 
-        #region BankFeed Unapprove Recipiate: Platform Analytics Events
+        #region BankFeed Unapprove : Platform Analytics Events
         private void EmitBankFeedUnapproveEvents(ISAPICompanyFile companyFile, IEnumerable<IBankFeedJournalLine> bankFeedJournalLines, IEnumerable<ISAPIBankFeedTransaction> bankFeedTransactions, bool isForDeleteImports = false)
         {
             if (bankFeedJournalLines == null)
@@ -179,12 +179,12 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                     // service.
                     if (isForDeleteImports)
                     {
-                        ruleApplied = GetRuleAppliedFromBusinessEventByJournalineEntity(bankFeedJournalLine).HasValue;
+                        ruleApplied = GetRuleAppliedFromBusinessEventByJournalLineEntity(bankFeedJournalLine).HasValue;
                     }
                     else
                     {
                         ruleApplied = GetRuleAppliedFromBusinessEvent(businessEventId.Value).HasValue;
-                    };
+                    }
 
                     // Each journal line emits one event for its own transaction, with that line's
                     // ruleApplied value.
@@ -229,10 +229,10 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
         private int? GetRuleAppliedFromBusinessEvent(int businessEventId)
         {
             var businessEvent = _businessEventService.GetTransferEventById(businessEventId);
-            return businessEvent == null ? (int?)null : businessEvent.BFCreationRuleId;
+            return businessEvent?.BFCreationRuleId;
         }
 
-        private int? GetRuleAppliedFromBusinessEventByJournalineEntity(IBankFeedJournalLine bankFeedJournalLine)
+        private int? GetRuleAppliedFromBusinessEventByJournalLineEntity(IBankFeedJournalLine bankFeedJournalLine)
         {
             if (bankFeedJournalLine.JournalLine == null)
             {

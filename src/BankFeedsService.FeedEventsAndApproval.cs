@@ -50,7 +50,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                 throw new ArgumentNullException("feedResult");
             }
 
-            long? latestBalanceChunkId = default(long?);
+            long? latestBalanceChunkId = null;
             newFeedsInfo = new Dictionary<int, int>();
             BankTransactionAggregator transactionAggregator = new BankTransactionAggregator();
 
@@ -215,10 +215,10 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             {
                 var bankFeedApprovalLines = bankFeedApproveJournalLines.ToList();
 
-                List<IBankFeedApproveJournalLine> approvedOrIgnoredLines;
+                List<IBankFeedApproveJournalLine> ignoredLines;
                 // This must run first. It fills BusinessEventId on rule-matched lines, and the
                 // query below relies on those IDs to find the journal lines it created.
-                ApproveForRule(adapterContext, accountId, bankFeedApprovalLines, ignoreErrors, out approvedOrIgnoredLines);
+                ApproveForRule(adapterContext, accountId, bankFeedApprovalLines, ignoreErrors, out ignoredLines);
 
                 var approvedBankTransactions = bankFeedApprovalLines
                                        .Where(a => a.BusinessEventId.HasValue)
@@ -231,7 +231,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                 // already exist, plus those ApproveForRule handed back. Only the lines it ignored
                 // after a validation error are handed back.
                 var alreadyApprovedIds = new HashSet<int>(bankFeedApprovedJournalLines.Select(x => x.BankFeedTransactionId));
-                alreadyApprovedIds.UnionWith(approvedOrIgnoredLines.Select(x => x.BankFeedTransactionId));
+                alreadyApprovedIds.UnionWith(ignoredLines.Select(x => x.BankFeedTransactionId));
 
                 List<IBankFeedApproveJournalLine> bankFeedApproveJournalLinesList =
                     bankFeedApprovalLines

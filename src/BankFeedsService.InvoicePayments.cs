@@ -46,15 +46,15 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             // Returns true when at least one adjustment has lines and its business event type is
             // neither AdjustBill nor AdjustInvoice. A null or empty adjustment list, or
             // adjustments without lines, give false.
-            var hasValidAdjustment = request.Adjustments != null
-                                     && request.Adjustments.Any()
-                                     && request.Adjustments.Any(x =>
-                                         x.Lines != null
-                                         && x.Lines.Any()
-                                         && !validAdjustmentBusinessEventTypes
-                                             .Any(type => x.BusinessEventType == type));
+            var hasInvalidAdjustment = request.Adjustments != null
+                                       && request.Adjustments.Any()
+                                       && request.Adjustments.Any(x =>
+                                           x.Lines != null
+                                           && x.Lines.Any()
+                                           && !validAdjustmentBusinessEventTypes
+                                               .Any(type => x.BusinessEventType == type));
 
-            return hasValidAdjustment;
+            return hasInvalidAdjustment;
         }
 
         private IEnumerable<IBankFeedApproveJournalLine> PaymentAllocationProcess(int bankFeedTransactionId,
@@ -126,10 +126,10 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             // be null.
             request.Memo = string.IsNullOrEmpty(request.EventId) ? bankTransactionTextField : ("Payment for " + request.EventId);
             var receivePaymentContainer = BuildInvoicePaymentContainer(request);
-            return ProcessorInvoicePaymentContainer(receivePaymentContainer);
+            return ProcessInvoicePaymentContainer(receivePaymentContainer);
         }
 
-        private BankFeedApproveJournalLine ProcessorInvoicePaymentContainer(
+        private BankFeedApproveJournalLine ProcessInvoicePaymentContainer(
             IReceivePaymentContainer container)
         {
             ReceivePaymentContainerService.ProcessContainerRecPayment(container, out var receivePaymentResult);
@@ -139,7 +139,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             {
                 return new BankFeedApproveJournalLine
                 {
-                    BusinessEventId = receivePaymentResult.SavedReceivePaymentId ?? default,
+                    BusinessEventId = receivePaymentResult.SavedReceivePaymentId.Value,
                     EventId = receivePaymentResult.SavedReceivePaymentEventId
                 };
             }
@@ -171,8 +171,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
         private IReceivePaymentContainer BuildInvoicePaymentContainer(
             BankFeedsResultModel.BankTransactionPaymentRequest request)
         {
-            var receivePayment = ReceivePaymentEventService.GetNewItem()
-                                as ReceivePaymentEvent ??
+            var receivePayment = ReceivePaymentEventService.GetNewItem() ??
                                 new ReceivePaymentEvent();
 
             receivePayment.AccountId = request.AccountId;

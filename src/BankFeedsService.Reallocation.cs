@@ -254,10 +254,10 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 
         private BusinessResult<CashReceiptEvent> GetReceiveMoneyById(int id)
         {
-            var businessObject = (CashReceiptEvent)CashReceiptService.GetItemById(id);
-            if (businessObject != null)
+            var existingReceiveMoney = (CashReceiptEvent)CashReceiptService.GetItemById(id);
+            if (existingReceiveMoney != null)
             {
-                return BusinessResult.Success(businessObject);
+                return BusinessResult.Success(existingReceiveMoney);
             }
 
             return BusinessResult.Failure<CashReceiptEvent>(new BankTransactionOperationError()
@@ -345,15 +345,15 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             // keeps ProcessReceiveMoney from running.
             for (var i = 0; i < cashReceiptEvent.Lines.Count; i++)
             {
-                var allocationLine = receiveMoneyPatch.Lines[i];
+                var line = receiveMoneyPatch.Lines[i];
 
                 // Tax codes are looked up by list position, so the patch lines and the event lines
                 // must stay in the same order and count. MapReceiveMoneyLines builds the event
                 // lines from the patch in patch order, which keeps index i aligned. A missing
                 // TaxCodeId becomes 0, and that key is treated as an unknown code only if the
                 // dictionary lacks it.
-                var taxCode = taxCodes.ContainsKey(allocationLine.TaxCodeId.GetValueOrDefault())
-                    ? taxCodes[allocationLine.TaxCodeId.GetValueOrDefault()]
+                var taxCode = taxCodes.ContainsKey(line.TaxCodeId.GetValueOrDefault())
+                    ? taxCodes[line.TaxCodeId.GetValueOrDefault()]
                     : null;
 
                 if (taxCode == null)
@@ -381,7 +381,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                         cashReceiptEvent,
                         i,
                         taxCode,
-                        allocationLine.Amount.GetValueOrDefault(),
+                        line.Amount.GetValueOrDefault(),
                         taxCodes,
                         false);
                 }

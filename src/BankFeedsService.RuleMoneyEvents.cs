@@ -34,13 +34,13 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 	/// </summary>
 	public partial class BankFeedsService : Service, ISAPIBankFeedsService
 	{
-		private int? CreateReceiveMoney(int accountId, string eventId, ISAPIBankFeedTransaction bankFeedProposedLine, BankFeedRuleEntity rule, IEnumerable<BankFeedRuleAllocationEntity> allocations, List<ICard> cards, ref string insertedEventId)
+		private int? CreateReceiveMoney(int accountId, string eventId, ISAPIBankFeedTransaction bankFeedTransaction, BankFeedRuleEntity rule, IEnumerable<BankFeedRuleAllocationEntity> allocations, List<ICard> cards, ref string insertedEventId)
 		{
 			var cashReceiptEvent = this.CashReceiptService.GetNewItem();
 
 			cashReceiptEvent.AccountId = accountId;
 			cashReceiptEvent.EventId = eventId;
-			cashReceiptEvent.DateOccurred = bankFeedProposedLine.Date;
+			cashReceiptEvent.DateOccurred = bankFeedTransaction.Date;
 			cashReceiptEvent.CardId = rule.CardId;
 			if (rule.CardId.HasValue)
 			{
@@ -58,7 +58,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 
 			// A blank or whitespace-only rule memo falls back to the transaction's display
 			// description.
-			cashReceiptEvent.Memo = string.IsNullOrWhiteSpace(rule.Memo) ? bankFeedProposedLine.DescriptionDisplay : rule.Memo;
+			cashReceiptEvent.Memo = string.IsNullOrWhiteSpace(rule.Memo) ? bankFeedTransaction.DescriptionDisplay : rule.Memo;
 			cashReceiptEvent.CategoryId = rule.CategoryId;
 			cashReceiptEvent.BFCreationRuleId = rule.RecordId;
 
@@ -71,7 +71,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 				var defaultTaxCodeId = bankFeedRuleAllocationEntity.TaxCodeId ?? account.TaxCodeRecordId;
 				// When neither the allocation nor its account names a tax code, the lookup uses 0,
 				// which matches the id that GetTaxCodeListByIds requested for that case.
-				var taxCode = taxCodes.FirstOrDefault(x => x.Id == (defaultTaxCodeId ?? default(int)));
+				var taxCode = taxCodes.FirstOrDefault(x => x.Id == (defaultTaxCodeId ?? 0));
 				var line = this.CashReceiptService.GetNewLine();
 				line.Amount.Value = ((IBankFeedRuleAllocation)bankFeedRuleAllocationEntity).Amount;
 				line.AccountId = bankFeedRuleAllocationEntity.AccountId;
@@ -94,7 +94,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 				{
 					// If allocations is empty, this property is never set and the event is saved
 					// with no lines.
-					cashReceiptEvent.Properties.Add(VALNEVIK.Huxley.API.Entities.EventPropertyKeys.IsTaxInclusiveOnScreen, new PropertyObject(bankFeedRuleAllocationEntity.TaxInclusive));
+					cashReceiptEvent.Properties.Add(EventPropertyKeys.IsTaxInclusiveOnScreen, new PropertyObject(bankFeedRuleAllocationEntity.TaxInclusive));
 				}
 			}
 
@@ -139,7 +139,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 			// Uses the same precedence as the per-line lookup (the allocation's tax code first,
 			// then the account's), so every code a line needs is fetched in one call. Distinct
 			// removes repeats, so three allocations sharing one code request it only once.
-			var taxCodeIds = allocations.Select(x => x.TaxCodeId.HasValue ? x.TaxCodeId.Value : x.Account.TaxCodeRecordId.GetValueOrDefault()).Distinct();
+			var taxCodeIds = allocations.Select(x => x.TaxCodeId ?? x.Account.TaxCodeRecordId.GetValueOrDefault()).Distinct();
 			return this.TaxCodeService.GetMultipleItemsById(taxCodeIds);
 		}
 
@@ -147,13 +147,13 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 		/// Mirrors CreateReceiveMoney, but the reference is fixed to "EFT" and the payee address is
 		/// filled from the rule's card.
 		/// </summary>
-		private int? CreateSpendMoney(int accountId, ISAPIBankFeedTransaction bankFeedProposedLine, BankFeedRuleEntity rule, IEnumerable<BankFeedRuleAllocationEntity> allocations, List<ICard> cards, ref string insertedEventId)
+		private int? CreateSpendMoney(int accountId, ISAPIBankFeedTransaction bankFeedTransaction, BankFeedRuleEntity rule, IEnumerable<BankFeedRuleAllocationEntity> allocations, List<ICard> cards, ref string insertedEventId)
 		{
 			var cashPaymentEvent = this.CashPaymentService.GetNewItem();
 
 			cashPaymentEvent.AccountId = accountId;
 			cashPaymentEvent.EventId = "EFT";
-			cashPaymentEvent.DateOccurred = bankFeedProposedLine.Date;
+			cashPaymentEvent.DateOccurred = bankFeedTransaction.Date;
 			cashPaymentEvent.CardId = rule.CardId;
 
 			if (rule.CardId.HasValue)
@@ -165,10 +165,10 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 				cashPaymentEvent.Address = $"{cardName}{Environment.NewLine}{matchingCard.ShippingAddress}";
 				// The rule's taxable payments flag is kept only while the company preference is
 				// on. A null preference counts as off.
-				cashPaymentEvent.TaxablePaymentsReporting = this.Preferences.TaxablePaymentsReporting.GetValueOrDefault() ? rule.TaxablePaymentsReporting : false;
+				cashPaymentEvent.TaxablePaymentsReporting = this.Preferences.TaxablePaymentsReporting.GetValueOrDefault() && rule.TaxablePaymentsReporting;
 			}
 
-			cashPaymentEvent.Memo = string.IsNullOrWhiteSpace(rule.Memo) ? bankFeedProposedLine.DescriptionDisplay : rule.Memo;
+			cashPaymentEvent.Memo = string.IsNullOrWhiteSpace(rule.Memo) ? bankFeedTransaction.DescriptionDisplay : rule.Memo;
 			cashPaymentEvent.CategoryId = rule.CategoryId;
 			cashPaymentEvent.BFCreationRuleId = rule.RecordId;
 
@@ -179,7 +179,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 				lineCount++;
 				var account = bankFeedRuleAllocationEntity.Account;
 				var defaultTaxCodeId = bankFeedRuleAllocationEntity.TaxCodeId ?? account.TaxCodeRecordId;
-				var taxCode = taxCodes.FirstOrDefault(x => x.Id == (defaultTaxCodeId ?? default(int)));
+				var taxCode = taxCodes.FirstOrDefault(x => x.Id == (defaultTaxCodeId ?? 0));
 				var line = this.CashPaymentService.GetNewLine();
 				line.Amount.Value = ((IBankFeedRuleAllocation)bankFeedRuleAllocationEntity).Amount;
 				line.AccountId = bankFeedRuleAllocationEntity.AccountId;
@@ -193,7 +193,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 
 				if (lineCount == 1)
 				{
-					cashPaymentEvent.Properties.Add(VALNEVIK.Huxley.API.Entities.EventPropertyKeys.IsTaxInclusiveOnScreen, new PropertyObject(bankFeedRuleAllocationEntity.TaxInclusive));
+					cashPaymentEvent.Properties.Add(EventPropertyKeys.IsTaxInclusiveOnScreen, new PropertyObject(bankFeedRuleAllocationEntity.TaxInclusive));
 				}
 			}
 
@@ -233,19 +233,19 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 		/// reference from digits in the description, and the result is null when the description is
 		/// blank, has no three-digit run, or the number is too long.
 		/// </summary>
-		private string GetEventId(IBankFeedAccount bankFeedAccount, ISAPIBankFeedTransaction bankFeedProposedlLine)
+		private string GetEventId(IBankFeedAccount bankFeedAccount, ISAPIBankFeedTransaction bankFeedTransaction)
 		{
 			string finalEventId = null;
-			var bankFeedTransactionType = new BankFeedTransactionTypeHelper().GetTransactionType(bankFeedProposedlLine.TransactionCode, bankFeedAccount);
+			var bankFeedTransactionType = new BankFeedTransactionTypeHelper().GetTransactionType(bankFeedTransaction.TransactionCode, bankFeedAccount);
 			if (bankFeedTransactionType != BankFeedTransactionType.DepositTransaction)
 			{
 				finalEventId = Core.Languages.ElectronicFundsTransferAbbreviation;
 			}
 			else
 			{
-				if (!string.IsNullOrWhiteSpace(bankFeedProposedlLine.DescriptionDisplay))
+				if (!string.IsNullOrWhiteSpace(bankFeedTransaction.DescriptionDisplay))
 				{
-					var numberMatch = Regex.Match(bankFeedProposedlLine.DescriptionDisplay, @"\d{3,}");
+					var numberMatch = Regex.Match(bankFeedTransaction.DescriptionDisplay, @"\d{3,}");
 					if (numberMatch.Success)
 					{
 						// Takes the first run of three or more digits and strips leading zeros.

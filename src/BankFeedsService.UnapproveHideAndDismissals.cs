@@ -155,7 +155,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             if (bankFeedTransactionsPreUnapprove == null)
             {
                 bankFeedTransactionsPreUnapprove = bankFeedsRepository
-                    .GetBankFeedTransactionsOnlyWithDateByJournaline(context, bankFeedJournalLinesWithKeys.Select(a => a.BankFeedTransactionId).ToArray());
+                    .GetBankFeedTransactionsOnlyWithDateByJournalLine(context, bankFeedJournalLinesWithKeys.Select(a => a.BankFeedTransactionId).ToArray());
             }
 
             // Removes the links, returns the transactions to New so they can be matched again, and
@@ -197,7 +197,6 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             IEnumerable<IBankFeedJournalLine> bankFeedJournalLines
         )
         {
-            var journalRepository = _repositoryFactoryManager.CreateRepository<IJournalRepository>();
             IEnumerable<IJournalLine> reconciledJournalLines = bankFeedJournalLines
                 .Where(x => x.JournalLine.ReconciledDate.HasValue &&
                             x.JournalLine.JournalParent.BusinessEventId.HasValue &&

@@ -52,14 +52,14 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             // line id and unapproved.
             DeleteAutoCreatedEvents(autocreatedBusinessEventLines);
             // Journal lines are fetched again by their ids rather than reusing linesToBeUnmatched.
-            var to_be_unapproved_journal_line = GetBankFeedJournalLineByJournalLineIds(linesToBeUnmatched.Select(a => a.JournalLineId).ToArray());
-            UnapproveTransaction(to_be_unapproved_journal_line);
+            var linesToBeUnapproved = GetBankFeedJournalLineByJournalLineIds(linesToBeUnmatched.Select(a => a.JournalLineId).ToArray());
+            UnapproveTransaction(linesToBeUnapproved);
         }
 
-        private void DeleteAutoCreatedEvents(IDictionary<int, int> toBeDeleteLines)
+        private void DeleteAutoCreatedEvents(IDictionary<int, int> matchingTypeByBusinessEventId)
         {
             // An empty dictionary returns early, so the repository is never queried with no ids.
-            var autocreatedBusinessEventIds = toBeDeleteLines.Keys.ToArray();
+            var autocreatedBusinessEventIds = matchingTypeByBusinessEventId.Keys.ToArray();
             if(!autocreatedBusinessEventIds.Any())
             {
                 return;
@@ -76,7 +76,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             // Only lines whose matching type is CreateBusinessEvent are deleted, and only when
             // their event still exists; lines with any other matching type, or with no event
             // (key 0), keep what they have.
-            foreach (var item in toBeDeleteLines.Where(x => x.Value == (int)BankFeedMatchingType.CreateBusinessEvent && events.ContainsKey(x.Key))
+            foreach (var item in matchingTypeByBusinessEventId.Where(x => x.Value == (int)BankFeedMatchingType.CreateBusinessEvent && events.ContainsKey(x.Key))
                 .Select(x => new { BusinessEventId = x.Key, BusinessEvent = events[x.Key] })
                 .GroupBy(x => x.BusinessEvent.BusinessEventType, x => x.BusinessEventId))
             {
@@ -167,14 +167,14 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             });
             toBeApprovedJournalLines.AddRange(transactionLines);
 
-            var transactionLines2 = adjustmentsResult.Success.Select(a => new BankTransactionApprovalLine
+            var approvalLines = adjustmentsResult.Success.Select(a => new BankTransactionApprovalLine
             {
                 BusinessEventType = a.BusinessEventOfType.GetValueOrDefault(),
                 BankFeedTransactionId = a.BankFeedTransactionId,
                 BusinessEventId = a.BusinessEventId,
                 EventId = a.EventId
             });
-            journalLines.AddRange(transactionLines2);
+            journalLines.AddRange(approvalLines);
 
             return BusinessResult.Success();
         }
@@ -186,15 +186,15 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
         private BusinessResult<IList<AdjustmentResponse>> CreateAdjustmentEvents(int bankFeedTransactionId, IAdjustment[] adjustments)
         {
             ISAPIBankFeedTransaction transaction;
-            using (var scope = _repositoryFactoryManager.CreateAdapterContext(CompanyFile.Connection))
+            using (var context = _repositoryFactoryManager.CreateAdapterContext(CompanyFile.Connection))
             {
                 // The transaction must exist. FirstOrDefault returns null when it is not found,
                 // and reading Note then throws.
-                transaction = BankFeedsRepository.GetBankFeedTransactions(scope, new[] { bankFeedTransactionId }).FirstOrDefault();
+                transaction = BankFeedsRepository.GetBankFeedTransactions(context, new[] { bankFeedTransactionId }).FirstOrDefault();
             }
-            // The transaction's Note is used as the assigned user name. When the Note is null or
+            // The transaction's Note is used as the bank transaction note. When the Note is null or
             // empty, the Description is used instead.
-            var assignedUsername = string.IsNullOrEmpty(transaction.Note) ? transaction.Description : transaction.Note;
+            var bankTransactionNote = string.IsNullOrEmpty(transaction.Note) ? transaction.Description : transaction.Note;
             var adjustmentsResponse = new List<AdjustmentResponse>();
             // Tax codes are loaded once and shared by every adjustment, so no adjustment has to
             // look them up again.
@@ -208,10 +208,10 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                 switch(adjustmentEvent.BusinessEventType)
                 {
                     case BusinessEventOfType.CashPayment:
-                        response = CreateSpendMoneyToAllocateCashPaymentAdjustment(adjustmentEvent, bankFeedTransactionId, adjustmentEvent.BusinessEventType, assignedUsername, taxCodesById);
+                        response = CreateSpendMoneyToAllocateCashPaymentAdjustment(adjustmentEvent, bankFeedTransactionId, adjustmentEvent.BusinessEventType, bankTransactionNote, taxCodesById);
                         break;
                     default:
-                        response = CreateReceiveMoneyToAllocateCashReceiptAdjustment(adjustmentEvent, bankFeedTransactionId, adjustmentEvent.BusinessEventType, assignedUsername, taxCodesById);
+                        response = CreateReceiveMoneyToAllocateCashReceiptAdjustment(adjustmentEvent, bankFeedTransactionId, adjustmentEvent.BusinessEventType, bankTransactionNote, taxCodesById);
                         break;
                 }
 

@@ -32,14 +32,13 @@ using VALNEVIK.Huxley.Utilities;
 using VALNEVIK.Huxley.Utilities.EventEmitter;
 using VALNEVIK.Huxley.VersionIndependent.Utilities.Logging;
 using IBankFeedsDataObject = VALNEVIK.Huxley.LiveServices.Services.BankFeeds.BankFeedsResultModel.IBankFeedsDataObject;
-using IBankFeedAccount = VALNEVIK.Huxley.API.BankFeeds.IBankFeedAccount;
 
 namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 {
     [RegisterProfiledType(typeof(IBankFeedsService))]
     [RegisterProfiledType(typeof(ISAPIBankFeedsService))]
     [EndpointContractAttribute(typeof(IBankFeedsService))]
-    public partial class BankFeedsService : VALNEVIK.Huxley.Services.Core.Service, ISAPIBankFeedsService
+    public partial class BankFeedsService : Service, ISAPIBankFeedsService
     {
         private readonly IRepositoryFactoryManager _repositoryFactoryManager;
         private readonly ITranslatorClient _translatorClient;
@@ -340,7 +339,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                 }
                 if (feedRequestResult.BankAccountFieldPartiallyHeld)
                 {
-                    _logger.Information(string.Format("Bank feeds partially held by VALNEVIK"));
+                    _logger.Information("Bank feeds partially held by VALNEVIK");
                 }
 
                 // Completing the scope is the last step after every write. Any exception before
@@ -485,7 +484,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                 // grab accounts that already exist in the database for the accounts in the transaction feed
                 var feedResultBankFeedAccounts = bankFeedAccountService.GetBankFeedAccountsByTranslatorAccountId(feedResultTranslatorAccountIds);
 
-                var bankFeedsRepo = _repositoryFactoryManager.CreateRepository<IBankFeedAccountRepository>();
+                var bankFeedAccountRepository = _repositoryFactoryManager.CreateRepository<IBankFeedAccountRepository>();
 
                 var commit = false;
 
@@ -508,7 +507,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 
                         // Don't link a feed account to a company file account until the user has confirmed that it's correct. 
                         // Belt and braces...
-                        ((IBankFeedAccount)feedResultBankFeedAccount).AccountId = null;
+                        feedResultBankFeedAccount.AccountId = null;
                         feedResultBankFeedAccount.BankId = bank.Id;
                     }
 
@@ -524,7 +523,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                     feedResultBankFeedAccount.RegistrationStatusLastUpdate = feedAccount.RegistrationStatusLastUpdateUTC;
 
                     // Update the bank feed account in the database. 
-                    bankFeedsRepo.AddBankFeedAccount(adapterContext, feedResultBankFeedAccount);
+                    bankFeedAccountRepository.AddBankFeedAccount(adapterContext, feedResultBankFeedAccount);
                     // commit is set to true on every iteration, so the accounts are re-read
                     // whenever the feed contains at least one account.
                     commit = true;

@@ -164,7 +164,7 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
             return JournalLineLoader.LoadBankFeedJournalLines(context, line => bankFeedTransactionIds.Contains(line.BankFeedTransactionId));
         }
 
-        public IEnumerable<ISAPIBankFeedTransaction> GetBankFeedTransactionsOnlyWithDateByJournaline(IAdapterContext context, int[] bankFeedTransactionIds)
+        public IEnumerable<ISAPIBankFeedTransaction> GetBankFeedTransactionsOnlyWithDateByJournalLine(IAdapterContext context, int[] bankFeedTransactionIds)
         {
             return GetBankFeedTransactions(context, bankFeedTransactionIds);
         }

@@ -56,7 +56,7 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
         /// <summary>
         /// The transactions with only their ids and dates.
         /// </summary>
-        IEnumerable<ISAPIBankFeedTransaction> GetBankFeedTransactionsOnlyWithDateByJournaline(IAdapterContext context, int[] bankFeedTransactionIds);
+        IEnumerable<ISAPIBankFeedTransaction> GetBankFeedTransactionsOnlyWithDateByJournalLine(IAdapterContext context, int[] bankFeedTransactionIds);
 
         void DeleteBankFeedJournalLines(IAdapterContext context, IEnumerable<IBankFeedJournalLine> bankFeedJournalLines);
         void UpdateBankFeedTransactionNote(IAdapterContext context, int bankFeedTransactionId, string note);
