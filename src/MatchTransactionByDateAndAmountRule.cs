@@ -19,9 +19,9 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 
         public void Execute(IAdapterContext context, IBankFeedsMatchTransactionFilter filter, ref System.Collections.Generic.IList<IMatchBankTransactionsWithJournalLines> matchedResult)
         {
-            foreach(var IMatchBankTransactionWithLines in repository.GetMatchTransactionByDateAndAmountRule(context, filter, matchedResult))
+            foreach(var matchedLine in repository.GetMatchTransactionByDateAndAmountRule(context, filter, matchedResult))
             {
-                matchedResult.Add(IMatchBankTransactionWithLines);
+                matchedResult.Add(matchedLine);
             }
         }
 	}

@@ -35,7 +35,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             if (undepositedReceiptAccount == null)
                 return false;
 
-            return undepositedReceiptAccount?.AccountId == filter.AccountId;
+            return undepositedReceiptAccount.AccountId == filter.AccountId;
         }
 
         public void Execute(IAdapterContext context, IBankFeedsMatchTransactionFilter filter, ref System.Collections.Generic.IList<IMatchBankTransactionsWithJournalLines> matchedResult)
@@ -44,9 +44,9 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             {
                 // The current matches are passed to the repository, and the new matches it returns
                 // are appended.
-                foreach (var IMatchBankTransactionWithLines in repository.GetMatchTransactionBySettlementIdRule(context, filter, matchedResult, shouldFilterByDateRange))
+                foreach (var matchedLine in repository.GetMatchTransactionBySettlementIdRule(context, filter, matchedResult, shouldFilterByDateRange))
                 {
-                    matchedResult.Add(IMatchBankTransactionWithLines);
+                    matchedResult.Add(matchedLine);
                 }
             }
         }

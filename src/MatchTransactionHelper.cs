@@ -47,23 +47,23 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
         /// </summary>
         public static bool IsInvoiceNumberMatchedWithDescription(string description, List<string> invoiceNumbers)
         {
-            string trimedDescription = description?.Trim();
-            if (invoiceNumbers.IsEmpty() || string.IsNullOrEmpty(trimedDescription))
+            string trimmedDescription = description?.Trim();
+            if (invoiceNumbers.IsEmpty() || string.IsNullOrEmpty(trimmedDescription))
                 return false;
 
             // Null or blank invoice numbers are dropped rather than failing the whole match.
-            List<string> list = invoiceNumbers.Select(invoiceNumber => invoiceNumber?.Trim()).Where(invoiceNumber => !string.IsNullOrEmpty(invoiceNumber)).ToList();
-            if (list.IsEmpty())
+            List<string> validInvoiceNumbers = invoiceNumbers.Select(invoiceNumber => invoiceNumber?.Trim()).Where(invoiceNumber => !string.IsNullOrEmpty(invoiceNumber)).ToList();
+            if (validInvoiceNumbers.IsEmpty())
             {
                 return false;
             }
             // Tokens shorter than three characters are ignored, so a bare "7" in the description
             // never matches invoice "007", although "007" does.
-            List<string> potentialInvoiceNumbers = trimedDescription.Split(DelimiterChars).Where(word => word.Length >= 3).Select(PrepareInvoiceNumber).ToList();
+            List<string> potentialInvoiceNumbers = trimmedDescription.Split(DelimiterChars).Where(word => word.Length >= 3).Select(PrepareInvoiceNumber).ToList();
 
             // Every remaining invoice number must appear; one missing number makes the whole
             // result false.
-            return list.All(invoiceNumber => potentialInvoiceNumbers.Contains(PrepareInvoiceNumber(invoiceNumber)));
+            return validInvoiceNumbers.All(invoiceNumber => potentialInvoiceNumbers.Contains(PrepareInvoiceNumber(invoiceNumber)));
         }
 
         /// <summary>
@@ -106,10 +106,10 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
         /// </summary>
         public static bool IsNameMatchedWithDescription(string description, List<string> allUniqueSurnames, bool isIndividual, string companyName, string surname, string firstName)
         {
-            /// Get valid Name
+            // Get valid Name
             string name = GetValidNameToMatch(allUniqueSurnames, isIndividual, companyName, surname, firstName);
 
-            /// Match name with description
+            // Match name with description
             return IsNameMatched(description, name);
         }
 

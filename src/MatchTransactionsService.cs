@@ -453,16 +453,16 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 
             // The order matters because each rule skips lines already proposed. Invoice rules
             // claim lines first, then bill rules, then the remaining transaction rules.
-            MatchAgainstInvoiceRule(context, accountId, allRules, transactions, ref retVal);
-            MatchAgainstBillRule(context, accountId, allRules, transactions, ref retVal);
+            MatchAgainstInvoiceRule(context, accountId, allRules, transactions, retVal);
+            MatchAgainstBillRule(context, accountId, allRules, transactions, retVal);
 
-            MatchAgainstTransactionRule(allRules, transactions, ref retVal);
+            MatchAgainstTransactionRule(allRules, transactions, retVal);
 
             return retVal;
         }
 
         private void MatchAgainstInvoiceRule(IAdapterContext context, int accountId, IEnumerable<BankFeedRuleEntity> allRules,
-            List<IBankFeedTransactionLine> bankFeedTransactionLines, ref List<IBankFeedMatchProposedLine> proposals)
+            List<IBankFeedTransactionLine> bankFeedTransactionLines, List<IBankFeedMatchProposedLine> proposals)
         {
             var invoiceRules = allRules.Where(a => a.RuleType == (int)BankFeedRuleType.Invoice).ToList();
 
@@ -488,7 +488,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
         }
 
         private void MatchAgainstBillRule(IAdapterContext context, int accountId, IEnumerable<BankFeedRuleEntity> allRules,
-            List<IBankFeedTransactionLine> bankFeedTransactionLines, ref List<IBankFeedMatchProposedLine> proposals)
+            List<IBankFeedTransactionLine> bankFeedTransactionLines, List<IBankFeedMatchProposedLine> proposals)
         {
             var billRules = allRules.Where(a => a.RuleType == (int)BankFeedRuleType.Bill).ToList();
 
@@ -516,7 +516,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
         }
 
         private void MatchAgainstTransactionRule(IEnumerable<IBankFeedRule> allRules,
-            IList<IBankFeedTransactionLine> bankFeedTransactionLines, ref List<IBankFeedMatchProposedLine> proposals)
+            IList<IBankFeedTransactionLine> bankFeedTransactionLines, List<IBankFeedMatchProposedLine> proposals)
         {
             var transactionRules = allRules.Where(a => a.BankFeedRuleType != BankFeedRuleType.Invoice
                                                        && a.BankFeedRuleType != BankFeedRuleType.Bill);
@@ -532,7 +532,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             {
                 // The candidates are recomputed for each rule against the proposals so far. A line
                 // proposed by an earlier rule is never proposed again.
-                var matchCandidates = GetInitialMatchCadidate(bankFeedTransactionLines, proposals);
+                var matchCandidates = GetInitialMatchCandidates(bankFeedTransactionLines, proposals);
 
                 // Conditions are combined with AND: each one narrows the candidates left by the
                 // one before. A condition that is null, blank, or of an unhandled kind leaves the
@@ -575,12 +575,12 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                 }
 
                 // A rule whose conditions were all skipped proposes every remaining candidate that
-                // passes GetRuleConstrains.
-                proposals.AddRange(CreateProposalsFromCandidates(rule, matchCandidates.Where(line => GetRuleConstrains(rule, line))));
+                // passes MeetsRuleConstraints.
+                proposals.AddRange(CreateProposalsFromCandidates(rule, matchCandidates.Where(line => MeetsRuleConstraints(rule, line))));
             }
         }
 
-        private static IEnumerable<IBankFeedTransactionLine> GetInitialMatchCadidate(IEnumerable<IBankFeedTransactionLine> bankFeedTransactionLines,
+        private static IEnumerable<IBankFeedTransactionLine> GetInitialMatchCandidates(IEnumerable<IBankFeedTransactionLine> bankFeedTransactionLines,
             IEnumerable<IBankFeedMatchProposedLine> proposals)
         {
             var alreadyMatchedProposals = proposals.Select(a => a.BankFeedTransactionId).ToList();
@@ -593,7 +593,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
         {
             foreach (var line in matchCandidates)
             {
-                var proposedLine = new MatchBankTransactionsProposedFromRule
+                yield return new MatchBankTransactionsProposedFromRule
                 {
                     BankFeedTransactionId = line.BankFeedTransactionId,
                     BankFeedRuleId = rule.Id,
@@ -603,7 +603,6 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                     Amount = line.Amount,
                     CardId = rule.CardId
                 };
-                yield return proposedLine;
             }
         }
 
@@ -614,8 +613,8 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             foreach (var row in matchCandidates)
             {
                 // The description filters below return only lines whose direction passes
-                // GetRuleConstrains, so a rule type with no direction here matches nothing.
-                if (GetRuleConstrains(rule, row)
+                // MeetsRuleConstraints, so a rule type with no direction here matches nothing.
+                if (MeetsRuleConstraints(rule, row)
                     && row.DescriptionDisplay != null
                     && row.DescriptionDisplay.IndexOf(criteria, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
@@ -630,11 +629,11 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
         {
             var result = new List<IBankFeedTransactionLine>();
 
-            var splitCriteria = StringUtility.GetWordsFromCommerDelimited(criteria).ToList();
+            var splitCriteria = StringUtility.GetWordsFromCommaDelimited(criteria).ToList();
 
             foreach (var row in matchCandidates)
             {
-                if (GetRuleConstrains(rule, row)
+                if (MeetsRuleConstraints(rule, row)
                     && row.DescriptionDisplay != null
                     && row.DescriptionDisplay.MatchAny(splitCriteria, StringComparison.OrdinalIgnoreCase))
                 {
@@ -649,13 +648,13 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
         {
             var result = new List<IBankFeedTransactionLine>();
 
-            var splitCriteria = StringUtility.GetWordsFromCommerDelimited(criteria).ToList();
+            var splitCriteria = StringUtility.GetWordsFromCommaDelimited(criteria).ToList();
 
             foreach (var row in matchCandidates)
             {
                 // Starts-with and ends-with are checked against Description, while the contains
                 // checks use DescriptionDisplay.
-                if (GetRuleConstrains(rule, row)
+                if (MeetsRuleConstraints(rule, row)
                     && row.Description != null
                     && row.Description.StartsWithAny(splitCriteria, StringComparison.OrdinalIgnoreCase))
                 {
@@ -670,11 +669,11 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
         {
             var result = new List<IBankFeedTransactionLine>();
 
-            var splitCriteria = StringUtility.GetWordsFromCommerDelimited(criteria).ToList();
+            var splitCriteria = StringUtility.GetWordsFromCommaDelimited(criteria).ToList();
 
             foreach (var row in matchCandidates)
             {
-                if (GetRuleConstrains(rule, row)
+                if (MeetsRuleConstraints(rule, row)
                     && row.Description != null
                     && row.Description.EndsWithAny(splitCriteria, StringComparison.OrdinalIgnoreCase))
                 {
@@ -689,7 +688,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
         {
             var result = new List<IBankFeedTransactionLine>();
 
-            var splitCriteria = StringUtility.GetWordsFromCommerDelimited(criteria).ToArray();
+            var splitCriteria = StringUtility.GetWordsFromCommaDelimited(criteria).ToArray();
 
             var validAmounts = new List<decimal>();
 
@@ -706,7 +705,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 
             foreach (var row in matchCandidates)
             {
-                if (GetRuleConstrains(rule, row)
+                if (MeetsRuleConstraints(rule, row)
                     && validAmounts.Contains(row.Amount))
                 {
                     result.Add(row);
@@ -723,7 +722,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
         /// <param name="rule">Transaction rule</param>
         /// <param name="bankTransactionLine">Transaction data</param>
         /// <returns></returns>
-        private static bool GetRuleConstrains(IBankFeedRule rule, IBankFeedTransactionLine bankTransactionLine)
+        private static bool MeetsRuleConstraints(IBankFeedRule rule, IBankFeedTransactionLine bankTransactionLine)
         {
             if (rule.BankFeedRuleType == BankFeedRuleType.Invoice)
             {

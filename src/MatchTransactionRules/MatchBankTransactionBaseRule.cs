@@ -153,17 +153,17 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.MatchTransactionRules
         {
             // The step to remove business event already matched or dishonoured
             RemoveMatchedBusinessEvents();
-            // how this is step of match transaction with business event. (only match transactions with business event after each rule)
+            // Match the unmatched bank transactions with the open business events
             List<IMatchBankTransactionWithAllocatableBusinessEvent> bankTransactionWithBusinessEvents = MatchTransactionsWithBusinessEvents();
             // We used to rely on match event to initial BalanceDue property
             // But now we rely on match transaction with open event rule to calculate how the largest allocation amount.
             // So need to calculate before updating balance due
             CalculateAmountToAllocate(bankTransactionWithBusinessEvents);
-            // how this is step of Update balance due
+            // Lower each matched event's balance due by the amount allocated to it
             UpdateBalanceDue(bankTransactionWithBusinessEvents);
-            // how this is step of remove bank transactions
+            // Remove the matched bank transactions from the unmatched list
             RemoveMatchedBankTransaction(bankTransactionWithBusinessEvents);
-            // The step to remove business event already matched or dishonoured
+            // Remove business events whose balance due is now zero
             RemoveClosedBusinessEvent();
             // This list holds only the matches made by this rule. It is never added to
             // MatchedTransactions, so merging results is left to the caller.
@@ -201,13 +201,13 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.MatchTransactionRules
             bankTransactionWithBusinessEvents.GroupBy(i => i.BusinessEventId).
             Select(g => new
             {
-                BussinessEventId = g.Key,
+                BusinessEventId = g.Key,
                 TotalAllocatedAmount = g.Sum(t => t.AmountToAllocate)
             }).ToList().ForEach(o =>
             {
                 // Events already taken out of OpenBusinessEvents are skipped, so their allocations
                 // never reduce any balance.
-                var businessEvent = OpenBusinessEvents.Find(abe => abe.BusinessEventId == o.BussinessEventId);
+                var businessEvent = OpenBusinessEvents.Find(abe => abe.BusinessEventId == o.BusinessEventId);
                 if (businessEvent != null)
                 {
                     // Balances are lowered in place on the shared event objects, so later rules

@@ -6,9 +6,6 @@ using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.Domain.LLBLGen.DTOs;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Utilities;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using OpenBusinessEvent = VALNEVIK.Huxley.Domain.LLBLGen.DTOs.OpenBusinessEvent;
 
 namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.MatchTransactionRules
 {
@@ -81,12 +78,12 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.MatchTransactionRules
         private List<IMatchBankTransactionWithAllocatableBusinessEvent> MatchBankTransactionWithInvoices()
         {
             // Invoices are money in, so only credit bank lines are considered.
-            var creditTransaction = UnmatchedBankTransactions.Where(t => t.IsCredit).ToList();
+            var creditTransactions = UnmatchedBankTransactions.Where(t => t.IsCredit).ToList();
             var allContactsForInvoice = _contacts.Where((c) => c.CardType == (int)CardType.Customer);
             var invoiceEvents = GetBusinessEventsWithContactByBusinessEventType(BusinessEventOfType.InvoiceFull);
             List<string> allUniqueSurnamesInInvoice = MatchTransactionHelper.GetAllUniqueSurnames(allContactsForInvoice);
             Dictionary<string, List<OpenBusinessEvent>> eventsByContactNamesInInvoice = GetBusinessEventsByContactName(invoiceEvents, allUniqueSurnamesInInvoice);
-            Dictionary<string, List<IBankFeedTransactionLine>> invoiceTransactionsByContactName = GetBankTransactionsByContactName(eventsByContactNamesInInvoice, creditTransaction);
+            Dictionary<string, List<IBankFeedTransactionLine>> invoiceTransactionsByContactName = GetBankTransactionsByContactName(eventsByContactNamesInInvoice, creditTransactions);
             return MatchBankTransactionWithBusinessEvents(eventsByContactNamesInInvoice, invoiceTransactionsByContactName);
         }
 
@@ -96,21 +93,21 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.MatchTransactionRules
         {
             var transactionWithEvents = new List<IMatchBankTransactionWithAllocatableBusinessEvent>();
 
-            foreach (string occurrenceCount in businessEventsByContactName.Keys)
+            foreach (string contactName in businessEventsByContactName.Keys)
             {
-                var noOfBusinessEvent = businessEventsByContactName[occurrenceCount].Count;
+                var noOfBusinessEvent = businessEventsByContactName[contactName].Count;
                 // A contact name with open events but no grouped transactions counts as zero
                 // transactions. No branch below accepts zero, so those events are skipped. Many
                 // events against many transactions is also never paired.
-                var noOfBankTransaction = bankTransactionsByContactName.TryGetValue(occurrenceCount, out var allEvents) ? allEvents.Count : 0;
+                var noOfBankTransaction = bankTransactionsByContactName.TryGetValue(contactName, out var contactTransactions) ? contactTransactions.Count : 0;
 
                 // A one-to-one pairing allows a partial payment: a balance of 500 accepts a 300
                 // transaction but rejects 600. The event must also be dated on or before the
                 // transaction.
                 if (noOfBusinessEvent == 1 && noOfBankTransaction == 1)
                 {
-                    var businessEvent = businessEventsByContactName[occurrenceCount][0];
-                    var bankTransaction = bankTransactionsByContactName[occurrenceCount][0];
+                    var businessEvent = businessEventsByContactName[contactName][0];
+                    var bankTransaction = bankTransactionsByContactName[contactName][0];
 
                     if (businessEvent.BalanceDue >= bankTransaction.Amount && businessEvent.DateOccurred <= bankTransaction.Date)
                     {
@@ -122,8 +119,8 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.MatchTransactionRules
                     // With one event and several transactions, the transactions must add up to the
                     // balance exactly, and none may predate the event. For example, a balance of
                     // 300 accepts 100 + 200 but rejects 100 + 150.
-                    var businessEvent = businessEventsByContactName[occurrenceCount][0];
-                    var transactions = bankTransactionsByContactName[occurrenceCount];
+                    var businessEvent = businessEventsByContactName[contactName][0];
+                    var transactions = bankTransactionsByContactName[contactName];
                     var totalAmountOfTransactions = transactions.Sum((t) => t.Amount);
                     if (businessEvent.BalanceDue == totalAmountOfTransactions && transactions.All((bankTransaction) => businessEvent.DateOccurred <= bankTransaction.Date))
                     {
@@ -138,8 +135,8 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.MatchTransactionRules
                     // With several events and one transaction, the balances must add up to the
                     // transaction amount exactly. For example, balances of 120 and 80 accept a 200
                     // transaction, and every event must be dated no later than it.
-                    var businessEvents = businessEventsByContactName[occurrenceCount];
-                    var bankTransaction = bankTransactionsByContactName[occurrenceCount][0];
+                    var businessEvents = businessEventsByContactName[contactName];
+                    var bankTransaction = bankTransactionsByContactName[contactName][0];
                     var totalAmountOfEvents = businessEvents.Sum((businessEvent) => businessEvent.BalanceDue);
                     if (totalAmountOfEvents == bankTransaction.Amount && businessEvents.All((businessEvent) => businessEvent.DateOccurred <= bankTransaction.Date))
                     {
@@ -186,34 +183,34 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.MatchTransactionRules
             var bankTransactionsByContactName = new Dictionary<string, List<IBankFeedTransactionLine>>();
             foreach (var bankTransaction in unMatchedBankTransactions)
             {
-                var occurrenceCount = "";
-                var nameOccurrence = 0;
+                var matchedContactName = "";
+                var matchedNameCount = 0;
                 foreach (var contactName in businessEventsByContactName.Keys)
                 {
                     // Stops scanning once a second contact name has matched. At that point the
                     // transaction is ambiguous and will not be kept, so further names cannot
                     // change the outcome.
-                    if (nameOccurrence > 1)
+                    if (matchedNameCount > 1)
                     {
                         break;
                     }
                     if (MatchTransactionHelper.IsNameMatched(bankTransaction.Description, contactName))
                     {
-                        occurrenceCount = contactName;
-                        nameOccurrence++;
+                        matchedContactName = contactName;
+                        matchedNameCount++;
                     }
                 }
 
                 // Only a description that names exactly one contact is grouped. Transactions
                 // naming no contact, or two or more, are left out and produce no match from this
                 // rule.
-                if (nameOccurrence == 1)
+                if (matchedNameCount == 1)
                 {
-                    if (!bankTransactionsByContactName.ContainsKey(occurrenceCount))
+                    if (!bankTransactionsByContactName.ContainsKey(matchedContactName))
                     {
-                        bankTransactionsByContactName[occurrenceCount] = new List<IBankFeedTransactionLine>();
+                        bankTransactionsByContactName[matchedContactName] = new List<IBankFeedTransactionLine>();
                     }
-                    bankTransactionsByContactName[occurrenceCount].Add(bankTransaction);
+                    bankTransactionsByContactName[matchedContactName].Add(bankTransaction);
                 }
             }
             return bankTransactionsByContactName;

@@ -20,11 +20,11 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.MatchTransactionRules
             Predicate = (businessEvent, bankTransaction) =>
                 businessEvent.EventType == BusinessEventOfType.CustomerInvoice &&
                 (businessEvent.BalanceDue == bankTransaction.Amount && bankTransaction.IsCredit ||
-                 decimal.MinusOne * businessEvent.BalanceDue == bankTransaction.Amount && !bankTransaction.IsCredit) &&
+                 -businessEvent.BalanceDue == bankTransaction.Amount && !bankTransaction.IsCredit) &&
                 businessEvent.DateOccurred <= bankTransaction.Date
                 ||
                 businessEvent.EventType == BusinessEventOfType.SupplierBill &&
-                (decimal.MinusOne * businessEvent.BalanceDue == bankTransaction.Amount && bankTransaction.IsCredit ||
+                (-businessEvent.BalanceDue == bankTransaction.Amount && bankTransaction.IsCredit ||
                  businessEvent.BalanceDue == bankTransaction.Amount && !bankTransaction.IsCredit) &&
                 businessEvent.DateOccurred <= bankTransaction.Date;
         }
@@ -41,21 +41,21 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.MatchTransactionRules
 
         public override List<IMatchBankTransactionWithAllocatableBusinessEvent> MatchTransactionsWithBusinessEvents()
         {
-            var doubleMatchedTransactions = GetTransactionEventsByPredicate();
+            var candidateMatches = GetTransactionEventsByPredicate();
 
             // A pairing survives only if its transaction and its event each occur exactly once;
             // two equal invoices of 250 against one credit of 250 leave both unmatched.
             var noMultiMatchedBankTransactionIds =
-                new HashSet<int>(doubleMatchedTransactions.GroupBy(x => x.BankFeedTransactionId)
+                new HashSet<int>(candidateMatches.GroupBy(x => x.BankFeedTransactionId)
                     .Where(x => x.Count() == 1)
                     .Select(x => x.Key));
 
             var noMultiMatchedEventIds =
-                new HashSet<int>(doubleMatchedTransactions.GroupBy(x => x.BusinessEventId)
+                new HashSet<int>(candidateMatches.GroupBy(x => x.BusinessEventId)
                     .Where(x => x.Count() == 1)
                     .Select(x => x.Key));
 
-            return doubleMatchedTransactions
+            return candidateMatches
                 .Where(x => noMultiMatchedBankTransactionIds.Contains(x.BankFeedTransactionId) &&
                             noMultiMatchedEventIds.Contains(x.BusinessEventId))
                 .ToList();

@@ -42,7 +42,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.SubRules
                 .Join(
                     journalLines,
                     bankFeedTransaction => new { Amount = (decimal?)bankFeedTransaction.Amount, IsCredit = (bool?)bankFeedTransaction.IsCredit },
-                    journalLine => new { journalLine.Amount, IsCredit = journalLine.IsCredit.HasValue ? !journalLine.IsCredit : (bool?)null },
+                    journalLine => new { journalLine.Amount, IsCredit = !journalLine.IsCredit },
                     (x, y) => new MatchBankTransactionsWithJournalLines
                     {
                         BankFeedTransactionId = x.BankFeedTransactionId,

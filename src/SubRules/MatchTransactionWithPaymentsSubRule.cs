@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.Huxley.API.BankFeeds;
-using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds;
@@ -63,11 +62,11 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.SubRules
         {
             var allowedBusinessEventTypes = new List<BusinessEventOfType>();
             // Each payment type is allowed only when its rule setting is on.
-            if (((ICompanyFile)_companyFile).Application.ConfigurationSettings.IsMatchTransactionByInvoiceNumberAndCustomerNameRuleEnabled)
+            if (_companyFile.Application.ConfigurationSettings.IsMatchTransactionByInvoiceNumberAndCustomerNameRuleEnabled)
             {
                 allowedBusinessEventTypes.Add(BusinessEventOfType.CustomerPayments);
             }
-            if (((ICompanyFile)_companyFile).Application.ConfigurationSettings.IsMatchTransactionByBillNumberAndSupplierNameRuleEnabled)
+            if (_companyFile.Application.ConfigurationSettings.IsMatchTransactionByBillNumberAndSupplierNameRuleEnabled)
             {
                 allowedBusinessEventTypes.Add(BusinessEventOfType.SupplierPayments);
             }
@@ -82,7 +81,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.SubRules
                 .Join(
                     journalLines,
                     bankFeedTransaction => new { Amount = (decimal?)bankFeedTransaction.Amount, IsCredit = (bool?)bankFeedTransaction.IsCredit },
-                    journalLine => new { journalLine.Amount, IsCredit = journalLine.IsCredit.HasValue ? !journalLine.IsCredit : (bool?)null },
+                    journalLine => new { journalLine.Amount, IsCredit = !journalLine.IsCredit },
                     (x, y) => new MatchBankTransactionsWithJournalLines
                     {
                         BankFeedTransactionId = x.BankFeedTransactionId,

@@ -62,7 +62,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.SubRules
                 .Where(item =>
                     MatchTransactionHelper.IsInvoiceNumberMatchedWithDescription(item.BankFeedTransactionDescription, item.InvoiceNumbers)
                     ||
-                    (MatchTransactionHelper.IsNameMatchedWithDescription(item.BankFeedTransactionDescription, (item.BankFeedTransactionIsCredit == true) ? allUniqueSupplierSurnames : allUniqueCustomerSurnames, item.IsIndividual, item.CompanyName, item.Surname, item.FirstName))
+                    (MatchTransactionHelper.IsNameMatchedWithDescription(item.BankFeedTransactionDescription, item.BankFeedTransactionIsCredit ? allUniqueSupplierSurnames : allUniqueCustomerSurnames, item.IsIndividual, item.CompanyName, item.Surname, item.FirstName))
                 ).ToList();
 
             // Only exact amount equality counts for a one-to-one match.
@@ -78,7 +78,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.SubRules
                 .ToList();
 
             var matchedBankTransactionIds = resultPotentialMatchedLines.Select(item => item.BankFeedTransactionId).ToHashSet();
-            var matchedJournalLIneIds = resultPotentialMatchedLines.Select(item => item.JournalLineId).ToHashSet();
+            var matchedJournalLineIds = resultPotentialMatchedLines.Select(item => item.JournalLineId).ToHashSet();
 
             // Second pass over pairs whose bank transaction and journal line both escaped the
             // one-to-one pass. A bank transaction qualifies when it has several lines, all
@@ -86,7 +86,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.SubRules
             // Example: a 150.00 refund against lines of 100.00 and 50.00 for one invoice is taken
             // whole.
             var duplicateInvoiceNumbersPaymentLines = filteredPotentialLines
-                .Where(item => !matchedBankTransactionIds.Contains(item.BankFeedTransactionId) && !matchedJournalLIneIds.Contains(item.JournalLineId))
+                .Where(item => !matchedBankTransactionIds.Contains(item.BankFeedTransactionId) && !matchedJournalLineIds.Contains(item.JournalLineId))
                 .GroupBy(item => item.BankFeedTransactionId)
                 .Where(group => group.Count() > 1)
                 .Where(group => group.SelectMany(t => t.InvoiceNumbers).Distinct().Count() == 1)

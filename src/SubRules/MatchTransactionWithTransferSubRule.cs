@@ -58,7 +58,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.SubRules
                     MatchTransactionHelper.IsDescriptionContainsTransferMoney(transaction.Description))
                 .Join(journalLines,
                     bankFeedTransaction => new {Amount = (decimal?) bankFeedTransaction.Amount, IsCredit = (bool?) bankFeedTransaction.IsCredit},
-                    journalLine => new {journalLine.Amount, IsCredit = journalLine.IsCredit == null ? null : !journalLine.IsCredit},
+                    journalLine => new {journalLine.Amount, IsCredit = !journalLine.IsCredit},
                     (x, y) => new MatchBankTransactionsWithJournalLines
                     {
                         BankFeedTransactionId = x.BankFeedTransactionId,

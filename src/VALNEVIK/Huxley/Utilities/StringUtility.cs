@@ -9,7 +9,7 @@ namespace VALNEVIK.Huxley.Utilities
         /// <summary>
         /// The comma-separated words of a text, trimmed, without empty ones.
         /// </summary>
-        public static IEnumerable<string> GetWordsFromCommerDelimited(string text)
+        public static IEnumerable<string> GetWordsFromCommaDelimited(string text)
         {
             return (text ?? string.Empty).Split(',').Select(word => word.Trim()).Where(word => word.Length > 0);
         }

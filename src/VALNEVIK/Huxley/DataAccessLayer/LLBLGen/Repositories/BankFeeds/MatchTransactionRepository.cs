@@ -297,7 +297,7 @@ namespace VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.BankFeeds
         private static bool MeetsCondition(IBankFeedTransactionLine line, IBankFeedRuleCondition condition)
         {
             var criteria = condition.CriteriaValue.Trim();
-            var words = StringUtility.GetWordsFromCommerDelimited(criteria).ToList();
+            var words = StringUtility.GetWordsFromCommaDelimited(criteria).ToList();
             switch ((BankFeedRuleMatchCriteria)condition.CriteriaMatch)
             {
                 case BankFeedRuleMatchCriteria.Contains:
