@@ -111,7 +111,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                     // date is moved back one day in both branches, so a stored 2 March becomes 1
                     // March. Nulls in either part of the tuple stay null, and no arithmetic is
                     // applied to them.
-                    return new Tuple<DateTime?, decimal?>(result.Item1 == null ? (DateTime?)null : result.Item1.Value.AddDays(-1), result.Item2 == null ? (decimal?)null : decimal.MinusOne * result.Item2);
+                    return new Tuple<DateTime?, decimal?>(result.Item1 == null ? (DateTime?)null : result.Item1.Value.AddDays(-1), result.Item2 == null ? (decimal?)null : -result.Item2);
                 }
 
                 return new Tuple<DateTime?, decimal?>(result.Item1 == null ? (DateTime?)null : result.Item1.Value.AddDays(-1), result.Item2);
@@ -220,12 +220,10 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
                     // null and the merge is rejected. A null TranslatorAccountId would throw here.
                     var bankFeedAccountFromFeed = bankFeedAccountsToMerge
                         .Where(x => x.TranslatorAccountId.Contains("IMP"))
-                        .Select(x => x)
                         .FirstOrDefault();
 
                     var actualBankFeedAccount = bankFeedAccountsToMerge
                         .Where(x => !x.TranslatorAccountId.Contains("IMP"))
-                        .Select(x => x)
                         .FirstOrDefault();
 
                     // This reports that a feed does not exist whenever the pair is not exactly one
@@ -352,10 +350,10 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
         /// </summary>
         private ISAPIBank GetExistingOrCreateNewBank(IAdapterContext context, string institutionName)
         {
-            var exist = this._bankRepository.GetBankByName(context, new[] { institutionName }).FirstOrDefault();
-            if (exist != null)
+            var existingBank = this._bankRepository.GetBankByName(context, new[] { institutionName }).FirstOrDefault();
+            if (existingBank != null)
             {
-                return exist;
+                return existingBank;
             }
 
             var bank = this._bankFeedsHelper.ToBank(institutionName);

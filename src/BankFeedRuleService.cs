@@ -171,17 +171,16 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
 
             // Being used in transactions is only a warning, so a user can still confirm the
             // delete.
-            var ruleUsed = RuleUsedInTransactions(rule.Id);
-            if (ruleUsed) 
+            if (RuleUsedInTransactions(rule.Id)) 
             {
-                IValidationResult errorObj = new ValidationResult
+                IValidationResult ruleInUseWarning = new ValidationResult
                 {
                     BusinessObject = rule,
                     Code = ValidationCodes.BankFeedRuleInUse,
                     Severity = Severity.Warning
                 };
 
-                validationResults.Add(errorObj);
+                validationResults.Add(ruleInUseWarning);
             }
             return validationResults;
         }

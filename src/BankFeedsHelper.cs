@@ -122,7 +122,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             var bankFeedEvent = _factory.CreateRepository<IBankFeedsRepository>().GetNewBankFeedEvent();
 
             // This value is applied to every event made here.
-            bankFeedEvent.Type = 2;
+            bankFeedEvent.Type = BankFeedEventType.EventTransaction;
             bankFeedEvent.BankFeedAccountId = bankFeedAccount.Id;
             bankFeedEvent.TranslatorBalanceId = null;
             bankFeedEvent.BalanceAmount = null;

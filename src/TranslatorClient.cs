@@ -55,7 +55,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds
             try
             {
                 // A missing id is sent as 0, so the query always carries lastRecvdBalanceId.
-                rawData = RetrieveFeedRawData(token, cdfGUID, lastRecvdBalanceId ?? default, startFromBalanceDate);
+                rawData = RetrieveFeedRawData(token, cdfGUID, lastRecvdBalanceId ?? 0, startFromBalanceDate);
             }
             finally
             {

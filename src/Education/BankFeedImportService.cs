@@ -55,13 +55,13 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Education
             // anything throws before Complete, the scope is disposed uncompleted.
             using (var scope = new HuxleyTransactionScope(CompanyFile.Connection as ISAPIConnection))
             {
-                using (var reader = _factory.CreateAdapterContext(CompanyFile.Connection))
+                using (var context = _factory.CreateAdapterContext(CompanyFile.Connection))
                 {
                     var accountRepo = _factory.CreateRepository<IBankFeedAccountRepository>();
                     // SingleOrDefault throws if the account has more than one bank feed account. A
                     // result that is not an ISAPIBankFeedAccount becomes null and takes the
                     // creation path.
-                    var bankFeedAccount = accountRepo.GetBankFeedAccountsByAccountIds(reader, new[] { accountId }).SingleOrDefault() as ISAPIBankFeedAccount;
+                    var bankFeedAccount = accountRepo.GetBankFeedAccountsByAccountIds(context, new[] { accountId }).SingleOrDefault() as ISAPIBankFeedAccount;
 
                     if (bankFeedAccount == null)
                     {
@@ -78,33 +78,33 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Education
                         var bank = _translator.ToBank(account);
                         // Banks are looked up by the code the translator derives from the account.
                         // SingleOrDefault throws if that code matches more than one bank.
-                        var dbBank = bankRepo.GetBankByCode(reader, new[] { bank.Code }).SingleOrDefault();
+                        var dbBank = bankRepo.GetBankByCode(context, new[] { bank.Code }).SingleOrDefault();
                         
                         if (dbBank == null)
                         {
-                            bankRepo.AddBank(reader, bank);
+                            bankRepo.AddBank(context, bank);
                             // The bank row is committed before the re-read so dbBank is the stored
                             // row, not the translated object.
-                            reader.Commit();
-                            dbBank = bankRepo.GetBankByCode(reader, new[] { bank.Code }).SingleOrDefault();
+                            context.Commit();
+                            dbBank = bankRepo.GetBankByCode(context, new[] { bank.Code }).SingleOrDefault();
                         }                        
 
                         bankFeedAccount = _translator.ToBankFeedAccount(dbBank, account);
 
                         //add bank feed account
-                        accountRepo.AddBankFeedAccount(reader, bankFeedAccount);
-                        reader.Commit();
+                        accountRepo.AddBankFeedAccount(context, bankFeedAccount);
+                        context.Commit();
                         // Re-read after commit because the bank feed account must be loaded back
                         // to be used for the event. Single throws if the account has no bank feed
                         // account or more than one.
-                        bankFeedAccount = (ISAPIBankFeedAccount)accountRepo.GetBankFeedAccountsByAccountIds(reader, new[] { accountId }).Single();
+                        bankFeedAccount = (ISAPIBankFeedAccount)accountRepo.GetBankFeedAccountsByAccountIds(context, new[] { accountId }).Single();
                     }
 
                     // All transactions go into one bank feed event for this account.
                     var bankFeedEvent = _translator.ToBankFeedEvent(bankFeedAccount, transactions);
 
-                    _factory.CreateRepository<IBankFeedsRepository>().AddBankFeedEventWithTransactions(reader, new[] { bankFeedEvent });
-                    reader.Commit();
+                    _factory.CreateRepository<IBankFeedsRepository>().AddBankFeedEventWithTransactions(context, new[] { bankFeedEvent });
+                    context.Commit();
                 }
                 scope.Complete();
             }

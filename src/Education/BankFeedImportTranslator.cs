@@ -80,41 +80,41 @@ public class BankFeedImportTranslator: IBankFeedImportTranslator
             throw new ArgumentException("BankFeedAccount.Id required for BankFeedEvent reference");
         }
         
-        var repository = (IBankFeedsRepository)_factory.CreateRepository<IBankFeedsRepository>();
+        var repository = _factory.CreateRepository<IBankFeedsRepository>();
         ISAPIBankFeedEvent bankFeedEvent = repository.GetNewBankFeedEvent();
         
         bankFeedEvent.Type = -1;
         bankFeedEvent.BankFeedAccountId = bankAccount.Id;
         bankFeedEvent.TranslatorBalanceId = 10002745;
         bankFeedEvent.BalanceDate = DateUtility.TodayForServices();
-        bankFeedEvent.BalanceAmount = default(decimal);
-        bankFeedEvent.AccruedCreditInterest = default(decimal);
-        bankFeedEvent.AccruedDebitInterest = default(decimal);
+        bankFeedEvent.BalanceAmount = 0m;
+        bankFeedEvent.AccruedCreditInterest = 0m;
+        bankFeedEvent.AccruedDebitInterest = 0m;
         
         foreach (IBankFeedImportTransaction transaction in transactions)
         {
-            ISAPIBankFeedTransaction saBankTransaction = repository.GetNewBankFeedTransaction();
+            ISAPIBankFeedTransaction bankFeedTransaction = repository.GetNewBankFeedTransaction();
 
             // Taken from an event that has not been saved yet, so this may still be the new-record
             // Id; AddBankFeedTransaction below links the transaction to the event as well.
-            saBankTransaction.BankFeedEventId = bankFeedEvent.Id;
-            saBankTransaction.TranslatorTransactionId = "3073-ghfhfjhgf-hkkkjk";
-            saBankTransaction.TransactionCode = 9;
-            saBankTransaction.OtherParty = "";
-            saBankTransaction.Reference = "";
-            saBankTransaction.Analysis = "analysis 113";
-            saBankTransaction.Particulars = "Particul 1373";
-            saBankTransaction.FeedTransactionStatus = FeedTransactionStatus.NotImported;
-            saBankTransaction.Note = null;
+            bankFeedTransaction.BankFeedEventId = bankFeedEvent.Id;
+            bankFeedTransaction.TranslatorTransactionId = "3073-ghfhfjhgf-hkkkjk";
+            bankFeedTransaction.TransactionCode = 9;
+            bankFeedTransaction.OtherParty = "";
+            bankFeedTransaction.Reference = "";
+            bankFeedTransaction.Analysis = "analysis 113";
+            bankFeedTransaction.Particulars = "Particul 1373";
+            bankFeedTransaction.FeedTransactionStatus = FeedTransactionStatus.NotImported;
+            bankFeedTransaction.Note = null;
             
             // Only date, amount, credit flag and description come from the import row; the fields
             // above are the same for every transaction.
-            saBankTransaction.Date = transaction.Date;
-            saBankTransaction.Amount = transaction.Amount;
-            saBankTransaction.IsCredit = transaction.IsCredit;
-            saBankTransaction.Description = transaction.Description;
-            saBankTransaction.TextField = transaction.Description;
-            bankFeedEvent.AddBankFeedTransaction(saBankTransaction);
+            bankFeedTransaction.Date = transaction.Date;
+            bankFeedTransaction.Amount = transaction.Amount;
+            bankFeedTransaction.IsCredit = transaction.IsCredit;
+            bankFeedTransaction.Description = transaction.Description;
+            bankFeedTransaction.TextField = transaction.Description;
+            bankFeedEvent.AddBankFeedTransaction(bankFeedTransaction);
         }
   
         return bankFeedEvent;

@@ -68,7 +68,7 @@ internal class ImportBankFeedDataRowParser : IImportBankFeedDataRowParser
             };
         }
 
-        ImportBankFeedParsedResult parsed = new ImportBankFeedParsedResult
+        return new ImportBankFeedParsedResult
         {
             ParsedTransaction = new BankFeedImportTransaction
             {
@@ -79,8 +79,6 @@ internal class ImportBankFeedDataRowParser : IImportBankFeedDataRowParser
             },
             ValidationResult = Enumerable.Empty<IValidationResult>()
         };
-
-        return parsed;
     }
     
     internal static string GetDescription(DataRow row)
@@ -209,8 +207,7 @@ internal class ImportBankFeedDataRowValidator : IImportBankFeedDataRowValidator
 
     public IValidationResult ValidateDate(DataRow row)
     {
-        DateTime dateTime;
-        if (!DateTime.TryParse(row[ImportBankFeedDataRowParser.DateField].ToString(), out dateTime))
+        if (!DateTime.TryParse(row[ImportBankFeedDataRowParser.DateField].ToString(), out _))
         {
             return new ValidationResult
             {
@@ -269,8 +266,7 @@ internal class ImportBankFeedDataRowValidator : IImportBankFeedDataRowValidator
         // "12.5" and passes the two-decimal check; "100" and "0" stay as they are.
         var amountText = row[ImportBankFeedDataRowParser.AmountField].ToString();
         var amountAsString = amountText.Contains('.') ? amountText.TrimEnd('0').TrimEnd('.') : amountText;
-        decimal amountAsDecimal;
-        if (!decimal.TryParse(amountAsString, out amountAsDecimal))
+        if (!decimal.TryParse(amountAsString, out _))
         {
             return new ValidationResult
             {
@@ -296,10 +292,9 @@ internal class ImportBankFeedDataRowValidator : IImportBankFeedDataRowValidator
 
     public IValidationResult ValidateIsCredit(DataRow row)
     {
-        bool result;
         // Accepts only "True" or "False" in any case, with surrounding whitespace; "1" or "yes"
         // fail.
-        if (!bool.TryParse(row[ImportBankFeedDataRowParser.IsCreditField].ToString(), out result))
+        if (!bool.TryParse(row[ImportBankFeedDataRowParser.IsCreditField].ToString(), out _))
         {
             return new ValidationResult
             {

@@ -20,7 +20,7 @@ public class AutoMatchQueueHelper : IAutoMatchQueueHelper
         {
             var settings = companyFile.Application.ConfigurationSettings;
             _queueConnectionString = settings.BankFeedsAutoMatchQueueConnectionString;
-            _queueName = settings?.BankFeedsAutoMatchQueueName;
+            _queueName = settings.BankFeedsAutoMatchQueueName;
 
             if (string.IsNullOrEmpty(_queueName) || string.IsNullOrEmpty(_queueConnectionString))
             {
@@ -40,7 +40,7 @@ public class AutoMatchQueueHelper : IAutoMatchQueueHelper
         try
         {
             CloudQueue queue = GetQueue();
-            CloudQueueMessage cloudMessage = new CloudQueueMessage(JsonConvert.SerializeObject(new AutoMatchRequest { CompanyFileId = companyFileId, FeedIds = new []{translatorAccountId}, MessageId = System.Guid.NewGuid().ToString()}));
+            CloudQueueMessage cloudMessage = new CloudQueueMessage(JsonConvert.SerializeObject(new AutoMatchRequest { CompanyFileId = companyFileId, FeedIds = new []{translatorAccountId}, MessageId = Guid.NewGuid().ToString()}));
             queue.AddMessageAsync(cloudMessage).GetAwaiter().GetResult();
         }
         catch (Exception ex)

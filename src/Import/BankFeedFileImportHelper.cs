@@ -136,16 +136,16 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Import
 
             // Sorting by date lets First and Last give the earliest and latest dates, e.g. lines
             // dated 3rd, 1st and 9th give 1st and 9th.
-            var actualTransactions = transactions
+            var transactionsByDate = transactions
                 .OrderBy(x => x.Date)
                 .ToList();
 
             // First throws on an empty list, so callers must pass at least one transaction.
-            bankFeedImportInformation.FirstTransactionDate = actualTransactions
+            bankFeedImportInformation.FirstTransactionDate = transactionsByDate
                 .Select(x => x.Date)
                 .First();
 
-            bankFeedImportInformation.LastTransactionDate = actualTransactions
+            bankFeedImportInformation.LastTransactionDate = transactionsByDate
                 .Select(x => x.Date)
                 .Last();
 

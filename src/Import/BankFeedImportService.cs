@@ -74,8 +74,8 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Import
 				// SingleOrDefault throws if more than one feed account is linked to the account
 				// id. The cast gives null if the result is not an ISAPIBankFeedAccount, and in
 				// that case a new feed account is created.
-				var existingBankFeedAccounts = bankFeedsAccountRepository.GetBankFeedAccountsByAccountIds(context, new[] { accountId }).SingleOrDefault() as ISAPIBankFeedAccount;
-				if (existingBankFeedAccounts == null)
+				var bankFeedAccount = bankFeedsAccountRepository.GetBankFeedAccountsByAccountIds(context, new[] { accountId }).SingleOrDefault() as ISAPIBankFeedAccount;
+				if (bankFeedAccount == null)
 				{
 					var account = CompanyFile.Application.CreateService<IAccountService>(CompanyFile).GetItemById(accountId);
 					if (account == null)
@@ -96,18 +96,18 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Import
 						existingBank = bankRepository.GetBankByCode(context, new[] { bank.Code }).SingleOrDefault();
 					}
 					// create the bank feed account
-					existingBankFeedAccounts = _translator.ToBankFeedAccount(existingBank, account);
-					bankFeedsAccountRepository.AddBankFeedAccount(context, existingBankFeedAccounts);
+					bankFeedAccount = _translator.ToBankFeedAccount(existingBank, account);
+					bankFeedsAccountRepository.AddBankFeedAccount(context, bankFeedAccount);
 					// Committed before the re-read for the same reason. Single() then expects
 					// exactly one feed account for the account id and throws if there are none or
 					// several.
 					context.Commit();
 					// get the account we have just inserted
-					existingBankFeedAccounts = (ISAPIBankFeedAccount)bankFeedsAccountRepository.GetBankFeedAccountsByAccountIds(context, new[] { accountId }).Single();
+					bankFeedAccount = (ISAPIBankFeedAccount)bankFeedsAccountRepository.GetBankFeedAccountsByAccountIds(context, new[] { accountId }).Single();
 				}
 				// create the transactions
-				var feedEvents = _translator.ToBankFeedEvent(existingBankFeedAccounts, transactions);
-				_factory.CreateRepository<IBankFeedsRepository>().AddBankFeedEventWithTransactions(context, new[] { feedEvents });
+				var bankFeedEvent = _translator.ToBankFeedEvent(bankFeedAccount, transactions);
+				_factory.CreateRepository<IBankFeedsRepository>().AddBankFeedEventWithTransactions(context, new[] { bankFeedEvent });
 				context.Commit();
 				tsc.Complete();
 			}
@@ -153,16 +153,15 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Import
 				// only process transactions if there are ones we have not imported yet
 				if (transactions.Count > 0)
 				{
-					// Transactions carry a currency code unless the feed account's bank currency
-					// is NZD or its country is NZ; a match on either one (case-insensitive) leaves
-					// the code off.
-					var needsCurrencyCode = (String.Compare(bankFeedAccount.BankCurrencyCode, "NZD", StringComparison.OrdinalIgnoreCase) != 0) && (String.Compare(bankFeedAccount.CountryCode, "NZ", StringComparison.OrdinalIgnoreCase) != 0);
+					// The feed account is taken as AUD unless its bank currency is NZD or its
+					// country is NZ; a match on either one (case-insensitive) makes it non-AUD.
+					var isCurrencyAud = (String.Compare(bankFeedAccount.BankCurrencyCode, "NZD", StringComparison.OrdinalIgnoreCase) != 0) && (String.Compare(bankFeedAccount.CountryCode, "NZ", StringComparison.OrdinalIgnoreCase) != 0);
 
 					var mostRecentTransactionDate = DateTime.MinValue;
 					foreach (var transaction in transactions)
 					{
-						var transactionEventTransaction = _bankFeedsHelper.ToBankFeedEventTransaction(transaction, needsCurrencyCode);
-						bankFeedEvent.AddBankFeedTransaction(transactionEventTransaction);
+						var bankFeedTransaction = _bankFeedsHelper.ToBankFeedEventTransaction(transaction, isCurrencyAud);
+						bankFeedEvent.AddBankFeedTransaction(bankFeedTransaction);
 						// Keeps the running maximum. Starting from DateTime.MinValue means any
 						// real date replaces it, so with dates of 3rd and 5th the result is the
 						// 5th.
@@ -183,7 +182,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Import
 
 					// Update last bank feed request for homepage 
 					var settingsService = CompanyFile.Application.CreateService<ICompanySettingsService>(CompanyFile);
-					var intCompanySettings = (VALNEVIK.Huxley.API.Entities.IIntCompanySettings)settingsService.GetSettings();
+					var intCompanySettings = (IIntCompanySettings)settingsService.GetSettings();
 
 					intCompanySettings.BankFeedLastRequest = DateUtility.NowForServices();
 					settingsService.SetSettings(intCompanySettings);
@@ -250,7 +249,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Import
 
 				// get the conversion date so we can exclude transactions prior to it
 				var companyConversionDate = CompanyFile.AccountingProperties.ConvertDate;
-				var companyPrefs = (VALNEVIK.Huxley.API.Entities.IIntCompanyPreferences)CompanyFile.Application.CreateService<ICompanyPreferencesService>(CompanyFile).GetPreferences();
+				var companyPrefs = (IIntCompanyPreferences)CompanyFile.Application.CreateService<ICompanyPreferencesService>(CompanyFile).GetPreferences();
 				// The lock date applies only when period locking is switched on; otherwise null is
 				// passed and only the conversion date filters lines.
 				var companyLockDate = companyPrefs.LockPeriods ? companyPrefs.LockDate : (DateTime?) null;
@@ -269,8 +268,8 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Import
 				{
 					foreach (var statementImportTransaction in newTransactions)
 					{
-						var transactionEventTransaction = _fileImportHelper.ToBankFeedEventTransaction(statementImportTransaction);
-						bankFeedEvent.AddBankFeedTransaction(transactionEventTransaction);
+						var bankFeedTransaction = _fileImportHelper.ToBankFeedEventTransaction(statementImportTransaction);
+						bankFeedEvent.AddBankFeedTransaction(bankFeedTransaction);
 						numberOfImportedTransactions++;
 						bankTransactionAggregator.AddUnmatchedTransaction(statementImportTransaction.Date);
 					}
@@ -297,8 +296,8 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Import
 					// Enqueue message to auto-approve BanktT for CSV only
 					if (CompanyFile.IsOnlineFile)
 					{
-						var autoMatchQueueHElper = new AutoMatchQueueHelper(CompanyFile);
-						autoMatchQueueHElper.EnqueueMessageToAutoApprovalQueue(fileUid, bankFeedAccount.TranslatorAccountId);
+						var autoMatchQueueHelper = new AutoMatchQueueHelper(CompanyFile);
+						autoMatchQueueHelper.EnqueueMessageToAutoApprovalQueue(fileUid, bankFeedAccount.TranslatorAccountId);
 					}
 				}
 				tsc.Complete();

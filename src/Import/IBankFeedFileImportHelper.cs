@@ -8,7 +8,7 @@ namespace VALNEVIK.Huxley.LiveServices.Services.BankFeeds.Import
 {
     public interface IBankFeedFileImportHelper
     {
-        ISAPIBankFeedAccount ToNewBankFeedAccount(IAccount accountId, IBankStatementInformation bankStatementInformation);
+        ISAPIBankFeedAccount ToNewBankFeedAccount(IAccount account, IBankStatementInformation bankStatementInformation);
 
         ISAPIBankFeedTransaction ToBankFeedEventTransaction(IBankStatementLine importTransaction);
 

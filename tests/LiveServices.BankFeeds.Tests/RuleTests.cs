@@ -16,11 +16,11 @@ namespace LiveServices.BankFeeds.Tests
             {
                 ["Name"] = name,
                 ["IsActive"] = true,
-                ["RuleType"] = 3,
+                ["RuleType"] = (int)BankFeedRuleType.Spending,
                 ["CategoryId"] = 12,
                 ["BankFeedRuleAccounts"] = new JArray(new JObject { ["AccountId"] = 1 }),
                 ["BankFeedRuleAllocations"] = new JArray(allocations.Select(a => new JObject { ["AccountId"] = a.accountId, ["Percentage"] = a.percentage, ["JobId"] = a.jobId })),
-                ["BankFeedRuleConditions"] = new JArray(new JObject { ["CriteriaField"] = 1, ["CriteriaMatch"] = 1, ["CriteriaValue"] = condition })
+                ["BankFeedRuleConditions"] = new JArray(new JObject { ["CriteriaField"] = (int)BankFeedRuleCriteriaField.Description, ["CriteriaMatch"] = (int)BankFeedRuleMatchCriteria.Contains, ["CriteriaValue"] = condition })
             };
         }
 
